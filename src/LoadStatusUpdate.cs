@@ -1,0 +1,7 @@
+namespace Galvirel.Applications
+{
+	/// <summary>
+	/// Handler for status updates reported while loading.
+	/// </summary>
+	public delegate void LoadStatusUpdateEventHandler(object sender, StatusUpdateEventArgs e);
+}
