@@ -307,7 +307,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 			if(art.BodyEncoding == Article.BodyTextEncoding.Html) {
 				content = content + art.Body;
 			} else if(art.BodyEncoding == Article.BodyTextEncoding.PlainText) {
-				content = content + Util.TextToHtml(art.Body);
+				content = content + BlogObjects.Util.TextToHtml(art.Body);
 			}
 			content = content + "</div>";
 			PreviewDocument.body.innerHTML = content;
@@ -975,7 +975,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 		}
 
 		public string ArticleIdFromRow(int row) {
-			App.Log("Selected row: " + row, Util.LogLevel.Debug);
+			App.Log("Selected row: " + row, BlogObjects.Util.LogLevel.Debug);
 			if(row < 1) {
 				throw new IndexOutOfRangeException();
 			}
@@ -984,7 +984,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 			if(cell != null) {
 				id = (string)cell.Text;
 			}
-			App.Log("Selected article id: " + id, Util.LogLevel.Debug);
+			App.Log("Selected article id: " + id, BlogObjects.Util.LogLevel.Debug);
 			return id;
 		}
 

@@ -63,10 +63,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		[System.Runtime.InteropServices.DllImport("kernel32")]
 		private static extern int GetSystemDirectoryA(System.Text.StringBuilder lpBuffer, int nSize);
 
-		[System.Runtime.InteropServices.DllImport("kernel32")]
-		private static extern int GetTempPathA(int nBufferLength,
-			System.Text.StringBuilder lpBuffer);
-
 		internal static Assembly Assembly
 		{
 			get
@@ -328,7 +324,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						}
 					}
 					
-					PlaySound(Wav, false, true);
+					PlaySound(TempFile, false, true);
 				}
 			}
 		}
@@ -399,10 +395,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		{
 			if (! File.Exists(sSoundFile))
 			{
-				// The Windows directory is taken as the parent of the system directory, e.g.
-				// C:\Windows\System32 gives C:\Windows\.
-				string host = Directory.GetParent(Environment.SystemDirectory).FullName;
-				if (host.Substring(host.Length - 1, 1) != @"\") { host = host + @"\"; }
+				// The Windows directory, e.g. C:\Windows\ ("" where there is none).
+				string host = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+				if (host != "" && host.Substring(host.Length - 1, 1) != @"\") { host = host + @"\"; }
 
 				if (File.Exists(Application.StartupPath + @"\" + sSoundFile)) 
 				{
@@ -619,7 +614,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				}
 				else
 				{
-					return Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf("\\"));
+					return Path.GetDirectoryName(Application.ExecutablePath);
 				}
 			}
 		}
@@ -698,35 +693,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 		internal static string GetTempPath()
 		{
-			System.Text.StringBuilder data = new System.Text.StringBuilder(255);
-
-			int n;
-			for (n = 0; n < data.Capacity; n++)
-			{
-				data.Append(" ");
-			}
-			int nLength = GetTempPathA(255, data);
-
-			if (nLength > data.ToString().Trim().Length)
-			{
-				data = new System.Text.StringBuilder(nLength + 1);
-
-				for (int i = 0; i < data.Capacity; i++)
-				{
-					data.Append(" ");
-				}
-
-				nLength = GetTempPathA(255, data);
-			}
-
-			if (nLength > 0)
-			{
-				return data.ToString().Substring(0, nLength);
-			}
-			else
-			{
-				return "";
-			}
+			return Path.GetTempPath();
 		}
 
 		public static object GetEmbeddedResource(string resName)
@@ -904,7 +871,10 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					data.Add("Subject", "PowerBlog Error");
 					data.Add("Body", report);
 					data.Add("AppKey", "PowerBlog 2.0 Pre-Release");
-					wc.UploadValues("http://services.blogclient.example/webmailer.aspx", "POST", data);
+					// The receiver's address is the "ErrorReportUrl" setting of the configuration file.
+					string reportUrl = System.Configuration.ConfigurationSettings.AppSettings["ErrorReportUrl"];
+					if (reportUrl == null || reportUrl == "") reportUrl = "http://services.blogclient.example/webmailer.aspx";
+					wc.UploadValues(reportUrl, "POST", data);
 
 					MessageBox.Show("Sent. Thank you.", "PowerBlog Error Report",
 						MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -7,21 +7,13 @@ using System.Runtime.InteropServices;
 using System.Timers;
 using System.Windows.Forms;
 using Galvirel.Applications.PowerBlog.BlogObjects;
-using Galvirel.Applications.PowerBlog.BlogObjects.Util;
+using static Galvirel.Applications.PowerBlog.BlogObjects.Util;
 using Galvirel.Applications.PowerBlog.BlogObjects.Collections;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing.Blogger;
-using Galvirel.Applications.PowerBlog.BlogObjects.Util.Plops;
 using Galvirel.Applications.PowerBlog.Controls;
-using AxSHDocVw;
-using AxPBGrid6;
-using CommonUtil;
-using CommonUtil.Unix.Diff;
-using CommonUtil.Win32;
-using DHTMLTextBox;
 using Microsoft.Win32;
 using Microsoft.VisualBasic.Compatibility.VB6;
-using Crownwood.Magic.Docking;
 using Crownwood.Magic.Menus;
 
 namespace Galvirel.Applications.PowerBlog.PersonalClient
@@ -663,6 +655,21 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				// tab.
 				RssTree_DoubleClick(sender,new System.EventArgs());
 			}
+		}
+		private void NewsgroupsTree_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			if ((e.Button == System.Windows.Forms.MouseButtons.Right))
+			{
+				System.Windows.Forms.TreeNode NodeUnder = NntpTree.GetNodeAt(e.X,e.Y);
+				if (NodeUnder != null)
+				{
+					NewsgroupContextMenu.Show((Control)sender, new System.Drawing.Point(e.X,e.Y));
+				}
+			}
+		}
+		private void NntpTree_DoubleClick(object sender, System.EventArgs e)
+		{
+			NewsgroupContextMenu_View_Click(sender, e);
 		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
-using CommonUtil;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 
 namespace Galvirel.Applications.PowerBlog.PersonalClient

@@ -7,7 +7,6 @@ using System.Xml;
 using Microsoft.VisualBasic;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
-using Galvirel.Applications.PowerBlog.BlogObjects.Export.Rss;
 using Galvirel.Applications.PowerBlog.Controls;
 using LogLevel = Galvirel.Applications.PowerBlog.BlogObjects.Util.LogLevel;
 
@@ -330,6 +329,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// names defined there.
 			XmlDocument xd = (XmlDocument)App.GetEmbeddedResource("Resources/MainMenu.xml");
 			MagicMenuLoader.LoadMenu(this, this.Images16, this.MainMenu.MenuCommands, xd.SelectSingleNode("/menu"));
+			this.MainMenu.Selected += new CommandHandler(MainMenu_Selected);
 
 			MenuCommand mc;
 			mc = MenuCmdByName("View", "AutoPreview");
@@ -582,7 +582,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		}
 		public void MainMenuViewNew_External_Web_Browser_Click(object sender, EventArgs e)
 		{
-			this.App.OpenExternalBrowser("http://www.product-site.example/?inApp=true&version="+BlogObjects.Util.UrlEncode(Application.ProductVersion));
+			App.OpenExternalBrowser("http://www.product-site.example/?inApp=true&version="+BlogObjects.Util.UrlEncode(Application.ProductVersion));
 		}
 		public void MainMenuViewTitle_Panel_Click(object sender, EventArgs e)
 		{

@@ -4,11 +4,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Drawing;
 using System.Windows.Forms;
-using Crownwood.Magic.Controls;
 using Crownwood.Magic.Menus;
-using AxSHDocVw;
-using SHDocVw;
-using MSHTML;
 
 namespace Galvirel.Applications.PowerBlog.PersonalClient
 {
@@ -335,6 +331,34 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			}
 		}
 
+		public void MainMenuPlopScriptsNew_Script_Click(object sender, System.EventArgs e)
+		{
+			BlogObjects.Publishing.Plop plop = this.BlogTree.PlopFromNode(this.BlogTree.SelectedNode);
+			if (plop != null)
+			{
+				ScriptEditor se = this.ShowScriptEditor(plop);
+				se.StartNewScript();
+			}
+		}
+
+		public void MainMenuPlopScriptsEdit_Script_Click(object sender, System.EventArgs e)
+		{
+			if (this.BlogTree.IsScriptNode(this.BlogTree.SelectedNode))
+			{
+				this.ShowScriptEditor(this.BlogTree.SelectedNode);
+			}
+		}
+
+		public void MainMenuPlopScriptsDelete_Script_Click(object sender, System.EventArgs e)
+		{
+			BlogObjects.Script script = this.BlogTree.ScriptFromNode(this.BlogTree.SelectedNode);
+			BlogObjects.Publishing.Plop plop = this.BlogTree.PlopFromNode(this.BlogTree.SelectedNode);
+			if (script != null && plop != null)
+			{
+				plop.Scripts.Remove(script);
+			}
+		}
+
 		#endregion
 
 		public void MainMenuPlopDisable_Click(object sender, System.EventArgs e)
@@ -471,7 +495,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		{
 			if (this.SelectedArticle != null)
 			{
-				this.App.OpenExternalBrowser(this.SelectedArticle.Url);
+				App.OpenExternalBrowser(this.SelectedArticle.Url);
 			}
 		}
 
@@ -737,7 +761,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 			// Initialization...
 			this.RaiseLoadStatusUpdate("Retrieving Font List", 65);
-			this.App.SystemFonts = System.Drawing.FontFamily.Families;
+			App.SystemFonts = System.Drawing.FontFamily.Families;
 
 			// initialize the script control...
 			// so it's ready quickly
@@ -764,13 +788,13 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// MenuCmdByName is used here without a null check, so these menu entries must exist or
 			// loading fails.
 			mc = this.MenuCmdByName(new string[]{"View", "AutoPreview"});
-			mc.Checked = this.App.UserViewSettings.AutoPreview;
+			mc.Checked = App.UserViewSettings.AutoPreview;
 
 			mc = this.MenuCmdByName(new string[]{"View", "Preview Pane"});
-			mc.Checked = this.App.UserViewSettings.DisplayPreviewPane;
+			mc.Checked = App.UserViewSettings.DisplayPreviewPane;
 
 			mc = this.MenuCmdByName(new string[]{"View", "Highlight Hover"});
-			mc.Checked = this.App.UserViewSettings.ArticleListHoverRows;
+			mc.Checked = App.UserViewSettings.ArticleListHoverRows;
 
 			// Load default user blogs, feeds, docs, etc
 			this.RaiseLoadStatusUpdate("Loading user default blogs, feeds, etc", 90);
@@ -858,7 +882,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 			// open other blogs...
 
-			string[] strStartupArgs = this.App.StartupArgs;
+			string[] strStartupArgs = App.StartupArgs;
 			// Startup arguments that aren't existing files are skipped. Files are matched by
 			// lower-cased extension, and unknown extensions are ignored.
 			for (int i=0; i<strStartupArgs.Length; i++)

@@ -7,17 +7,10 @@ using System.Threading;
 using System.Web;
 using System.Windows.Forms;
 
-using Crownwood.Magic.Controls;
-using Crownwood.Magic.Docking;
-using Crownwood.Magic.Events;
-using Crownwood.Magic.Menus;
-
-using mshtml;
-
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Collections;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
-using Galvirel.Applications.PowerBlog.BlogObjects.Util;
+using static Galvirel.Applications.PowerBlog.BlogObjects.Util;
 using Galvirel.Applications.PowerBlog.Controls;
 
 

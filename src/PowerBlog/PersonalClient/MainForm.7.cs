@@ -4,19 +4,15 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
-using Crownwood.Magic.Controls;
-using Crownwood.Magic.Docking;
 using TabPage = Crownwood.Magic.Controls.TabPage;
 using WebBrowser = Galvirel.Applications.PowerBlog.Controls.WebBrowser;
 
 using BlogObjects = Galvirel.Applications.PowerBlog.BlogObjects;
-using Galvirel.Applications.PowerBlog.User_Interface;
 using Galvirel.Applications.PowerBlog.Controls;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Collections;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
 using Galvirel.Applications.PowerBlog.BlogObjects.Rss;
-using Galvirel.Applications.PowerBlog.PersonalClient.User_Interface;
 
 namespace Galvirel.Applications.PowerBlog.PersonalClient
 {
@@ -427,7 +423,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		#region new sub : OpenBrowser()
 		public WebBrowser OpenBrowser()
 		{
-			return OpenBrowser("http://www.homepage.example/?inApp=true&version=" + Util.UrlEncode(Application.ProductVersion));
+			return OpenBrowser("http://www.homepage.example/?inApp=true&version=" + BlogObjects.Util.UrlEncode(Application.ProductVersion));
 		}
 		public WebBrowser OpenBrowser(string Url)
 		{
@@ -593,7 +589,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						switch (cur.GetType().Name)
 						{
 							case "BlogBrowser":
-								if (((BlogBrowser)cur).CurrentView == BlogBrowser.BlogBrowserView.Articles)
+								if (((BlogBrowser)cur).CurrentView == BlogBrowser.BlogBrowserView.Article)
 								{
 									selected = ((BlogBrowser)cur).SelectedArticle;
 								}

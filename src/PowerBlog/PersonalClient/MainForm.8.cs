@@ -3,17 +3,12 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Crownwood.Magic.Docking;
-using Crownwood.Magic.Menus;
-using Crownwood.Magic.Common;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
 using Galvirel.Applications.PowerBlog.Controls;
 using Galvirel.Applications.PowerBlog.BlogObjects.Collections;
 using mshtml;
 using Microsoft.VisualBasic;
-using Galvirel.Applications.PowerBlog.PersonalClient.Dialogs;
-using Galvirel.Applications.PowerBlog.PersonalClient.Networking;
 
 namespace Galvirel.Applications.PowerBlog.PersonalClient
 {
@@ -220,7 +215,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				(LogContextMenu as System.Windows.Forms.Menu).MenuItems[0].Enabled = txtLog.SelectionLength > 0;
 			}
 		}
-		private bool bLogFontResetting = false;
 		/// <summary>
 		/// Setting Font raises StyleChanged again; the flag stops that nested call from recursing,
 		/// so the log always stays in Courier New 8.25.
@@ -380,6 +374,10 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void LogMenuCopy_Click(object sender, System.EventArgs e)
 		{
             Clipboard.SetDataObject(txtLog.SelectedText.Replace("\r", "").Replace("\n", "\r\n"), true);
+		}
+		private void LogMenuClear_Click(object sender, System.EventArgs e)
+		{
+			txtLog.Clear();
 		}
 
 		private void ViewDescAddButton_Click(object sender, System.EventArgs e)

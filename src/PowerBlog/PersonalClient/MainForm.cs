@@ -5,11 +5,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Web.Services.Description;
 using Galvirel.Applications.PowerBlog.BlogObjects;
-using Galvirel.Applications.PowerBlog.DataStore;
 using Galvirel.Applications.PowerBlog.BlogObjects.Collections;
-using Galvirel.Applications.PowerBlog.BlogObjects.Util;
-using CodeBox;
-using TablePicker_;
+using static Galvirel.Applications.PowerBlog.BlogObjects.Util;
 
 namespace Galvirel.Applications.PowerBlog.PersonalClient
 {
@@ -69,7 +66,14 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			BrowsingNntp,
 			Syncing,
 			Finding,
-			FindingReplacing
+			FindingReplacing,
+			BrowsingArticles,
+			EditingArticle,
+			PublishingArticle,
+			RemovingArticle,
+			PlopImporting,
+			PlopExporting,
+			ModifyingPlopAsset
 		}
 
 		// *** CLASS-LEVEL CONSTANTS *** //
@@ -80,32 +84,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private const int IMG_BLOG					= 45, 
 						  IMG_WEB					= 37;
 
-		/// <summary>
-		/// Each change pushes the outgoing status onto a five-deep history, held in
-		/// stPreviousStatus0 (most recent) through stPreviousStatus4.
-		/// </summary>
-		public MainForm.StatusType Status
-		{
-			get { return stCurrentStatus; }
-			set
-			{
-				// History only shifts when the status actually changes, so setting the same status
-				// twice leaves the five earlier slots untouched. For example, Idle, then
-				// OpeningBlog, then SavingBlog leaves stPreviousStatus0 = OpeningBlog and
-				// stPreviousStatus1 = Idle.
-				if (value != stCurrentStatus)
-				{
-					// Shift from the oldest slot down, so each slot is copied before it is
-					// overwritten. Whatever was in stPreviousStatus4 is dropped.
-					stPreviousStatus4 = stPreviousStatus3;
-					stPreviousStatus3 = stPreviousStatus2;
-					stPreviousStatus2 = stPreviousStatus1;
-					stPreviousStatus1 = stPreviousStatus0;
-					stPreviousStatus0 = stCurrentStatus;
-				}
-				stCurrentStatus = value;
-			}
-		}
 
 		private LoadStatusUpdateEventHandler evtLoadStatusUpdate;
 		public event LoadStatusUpdateEventHandler LoadStatusUpdate
