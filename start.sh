@@ -16,4 +16,4 @@ python3 "$here/stubs/blogger_server.py" --port 8090 --user "${BLOGGER_USER:-blog
 blogger=$!
 trap 'kill $services $blogger 2>/dev/null' EXIT INT TERM
 sleep 1
-cd "$here/src/bin/Debug/net48" && PATH="$here/stubs:$PATH" MONO_IOMAP=all mono PowerBlog.exe "$@"
+PATH="$here/stubs:$PATH" MONO_IOMAP=all mono "$here/src/bin/Debug/net48/PowerBlog.exe" "$@"

@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
+using Galvirel;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
 using Galvirel.Applications.PowerBlog.PersonalClient;

@@ -22,7 +22,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Rss
 		{
 			if (xml == null || xml.Trim() == "")
 			{
-				throw new FormatException("The address gave no RSS feed (the response was empty).");
+				throw new FormatException("The address gave no RSS feed (nothing could be fetched from it).");
 			}
 			// Anything before the XML (stray headers, a byte order mark) is cut off.
 			int start = xml.IndexOf('<');
@@ -196,9 +196,16 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Rss
 			{
 				return "";
 			}
+			// A trailing comment such as "(UTC)" (news articles) is dropped.
+			text = text.Trim();
+			int comment = text.IndexOf('(');
+			if (comment > 0)
+			{
+				text = text.Substring(0, comment).Trim();
+			}
 			try
 			{
-				return MiscUtil.DateToRFC822String(MiscUtil.ParseDateTime(text.Trim()), true);
+				return MiscUtil.DateToRFC822String(MiscUtil.ParseDateTime(text), true);
 			}
 			catch (Exception)
 			{

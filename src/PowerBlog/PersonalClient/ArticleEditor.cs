@@ -103,13 +103,13 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			pnlFields.Dock = DockStyle.Top;
 			pnlFields.Height = 140;
 			int w = this.ClientSize.Width;
-			AddField("Title:", txtTitle, 6, 8, 90, w - 96);
+			AddField("Title:", txtTitle, 6, 8, 90, w - 98);
 			txtTitle.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			AddField("Author:", txtAuthor, 34, 8, 90, 240);
-			AddField("Nickname:", txtNickname, 34, 350, 440, w - 446);
+			AddField("Nickname:", txtNickname, 34, 350, 440, w - 448);
 			txtNickname.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			AddField("Email:", txtEmail, 62, 8, 90, 240);
-			AddField("Author URL:", txtAuthorUrl, 62, 350, 440, w - 446);
+			AddField("Author URL:", txtAuthorUrl, 62, 350, 440, w - 448);
 			txtAuthorUrl.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			AddField("Category:", txtCategory, 90, 8, 90, 240);
 			numSignificance.Minimum = -1000;

@@ -356,6 +356,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			if (script != null && plop != null)
 			{
 				plop.Scripts.Remove(script);
+				this.UpdateBlogTree();
 			}
 		}
 

@@ -1,0 +1,157 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Crownwood.Magic.Menus;
+using Galvirel.Applications;
+using Galvirel.Applications.PowerBlog.BlogObjects;
+using Galvirel.Applications.PowerBlog.PersonalClient;
+using Xunit;
+
+namespace PowerBlog.Tests
+{
+	/// <summary>Start-up and shell jobs (J1-J6).</summary>
+	public class MainFormTests
+	{
+		static MenuCommand Menu(MainForm form, params string[] path)
+		{
+			MenuCommand mc = null;
+			foreach (string name in path)
+			{
+				var list = mc == null ? Ui.Get<MenuControl>(form, "MainMenu").MenuCommands : mc.MenuCommands;
+				mc = Enumerable.Range(0, list.Count).Select(i => list[i]).First(c => c.Text.Replace("&", "") == name);
+			}
+			return mc;
+		}
+
+		static string SavedBlog(string name)
+		{
+			Blog blog = new Blog();
+			blog.Name = name;
+			blog.CreateArticle().Title = "First article";
+			string file = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N") + ".blog");
+			Assert.True(blog.SaveAs(file));
+			return file;
+		}
+
+		[Fact]
+		public void StartShowsSplashProgressAndTheWholeWindow()
+		{
+			Ui.Run(() =>
+			{
+				UserConfig.AutoUpdate = false;
+				App.StartupArgs = new string[0];
+				MainForm form = new MainForm();
+				App.fMainForm = form;
+				SplashScreen splash = new SplashScreen();
+				short last = 0;
+				form.LoadStatusUpdate += splash.UpdateLoadStatus;
+				form.LoadStatusUpdate += (s, e) => last = e.Progress;
+				splash.Show();
+				form.Show();
+				Ui.Pump(200);
+
+				Assert.Equal(90, last);
+				Assert.NotNull(Menu(form, "Plop", "Scripts", "New Script..."));
+				Assert.Equal(4, Ui.Get<Crownwood.Magic.Controls.TabControl>(form, "ViewTabs").TabPages.Count);
+				Assert.True(Ui.Get<ToolBar>(form, "MainToolbar").Buttons.Count > 0);
+				Assert.True(Ui.Get<StatusBar>(form, "sbStatusBar").Panels.Count >= 4);
+
+				App.PlayEventSound(App.SoundEvent.Startup);
+				Assert.True(File.Exists(Path.Combine(App.AppDir, "Resources", "Sounds", "thunder.wav")));
+				splash.Close();
+				Ui.Close(form);
+			});
+		}
+
+		[Fact]
+		public void RememberedBlogsComeBackAndAreWrittenOnExit()
+		{
+			string file = SavedBlog("Remembered");
+			Ui.Run(() =>
+			{
+				new UserConfig { DefaultBlogs = new[] { file } }.Save();
+				MainForm form = Ui.StartMainForm();
+				Assert.Contains(form.LoadedBlogs.Cast<Blog>(), b => b.SourceFile == file);
+				Ui.Close(form);
+				Assert.Contains(file, new UserConfig().DefaultBlogs);
+			});
+		}
+
+		[Fact]
+		public void CommandLineBlogFileOpens()
+		{
+			string file = SavedBlog("FromCommandLine");
+			Ui.Run(() =>
+			{
+				new UserConfig { DefaultBlogs = new string[0] }.Save();
+				MainForm form = Ui.StartMainForm(file);
+				Assert.Contains(form.LoadedBlogs.Cast<Blog>(), b => b.Name == "FromCommandLine");
+				Ui.Close(form);
+			});
+		}
+
+		[Fact]
+		public void LogLevelFiltersAndLogFileAndClear()
+		{
+			Ui.Run(() =>
+			{
+				App.UserViewSettings.LogToFile = true;
+				MainForm form = Ui.StartMainForm();
+				RichTextBox log = form.txtLog;
+
+				Menu(form, "View", "Log", "Log Level", "NONE").PerformClick();
+				form.Log("hidden line");
+				Assert.DoesNotContain("hidden line", log.Text);
+				Assert.True(Menu(form, "View", "Log", "Log Level", "NONE").Checked);
+
+				Menu(form, "View", "Log", "Log Level", "DEBUG").PerformClick();
+				form.Log("shown line");
+				Assert.Contains("shown line", log.Text);
+
+				Ui.Get<MenuItem>(form, "LogMenuClear").PerformClick();
+				Assert.Equal("", log.Text);
+				Ui.Close(form);
+				using (var reader = new StreamReader(new FileStream(Path.Combine(App.AppDir, "PowerBlog.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+				{
+					string text = reader.ReadToEnd();
+					Assert.Contains("shown line", text);
+					Assert.DoesNotContain("hidden line", text);
+				}
+			});
+		}
+
+		[Fact]
+		public void ViewToggleIsKeptAfterRestart()
+		{
+			Ui.Run(() =>
+			{
+				MainForm form = Ui.StartMainForm();
+				bool shown = Ui.Get<StatusBar>(form, "sbStatusBar").Visible;
+				Menu(form, "View", "Status Bar").PerformClick();
+				Assert.Equal(!shown, Ui.Get<StatusBar>(form, "sbStatusBar").Visible);
+				Ui.Close(form);
+
+				form = Ui.StartMainForm();
+				Assert.Equal(!shown, Ui.Get<StatusBar>(form, "sbStatusBar").Visible);
+				Assert.Equal(!shown, Menu(form, "View", "Status Bar").Checked);
+				Menu(form, "View", "Status Bar").PerformClick();
+				Ui.Close(form);
+			});
+		}
+
+		[Fact]
+		public void HelpAboutShowsTheSplashAsAboutBox()
+		{
+			Ui.Run(() =>
+			{
+				MainForm form = Ui.StartMainForm();
+				Menu(form, "Help", "About").PerformClick();
+				Ui.Pump(100);
+				Form about = Application.OpenForms.Cast<Form>().OfType<SplashScreen>().Single();
+				about.Close();
+				Ui.Close(form);
+			});
+		}
+	}
+}
