@@ -466,25 +466,40 @@ namespace AxPBGrid6
 			foreach(ListViewItem item in list.Items)
 				items.Add(item);
 			int col = sortColumn - 1;
-			// A stable insertion sort keeps equal rows in their present order.
-			for(int i = 1; i < items.Count; i++)
+			SortKey[] keys = new SortKey[items.Count];
+			for(int i = 0; i < keys.Length; i++)
+				keys[i] = new SortKey(items[i].SubItems[col].Text, i);
+			bool allDates = true;
+			bool allNumbers = true;
+			foreach(SortKey key in keys)
 			{
-				ListViewItem current = items[i];
-				int j = i - 1;
-				while(j >= 0 && Compare(items[j].SubItems[col].Text, current.SubItems[col].Text) > 0)
-				{
-					items[j + 1] = items[j];
-					j--;
-				}
-				items[j + 1] = current;
+				allDates = allDates && (key.Text == "" || key.IsDate);
+				allNumbers = allNumbers && (key.Text == "" || key.IsNumber);
 			}
+			// Equal rows keep their present order (the original index breaks ties).
+			Array.Sort(keys, delegate(SortKey a, SortKey b)
+			{
+				int result;
+				if(allDates)
+					result = a.Date.CompareTo(b.Date);
+				else if(allNumbers)
+					result = a.Number.CompareTo(b.Number);
+				else
+					result = string.Compare(a.Text, b.Text, StringComparison.CurrentCultureIgnoreCase);
+				if(!sortAscending)
+					result = -result;
+				return result != 0 ? result : a.Index.CompareTo(b.Index);
+			});
+			ListViewItem[] sorted = new ListViewItem[keys.Length];
+			for(int i = 0; i < keys.Length; i++)
+				sorted[i] = items[keys[i].Index];
 			bool wasRedrawing = redraw;
 			Redraw = false;
 			quiet = true;
 			try
 			{
 				list.Items.Clear();
-				list.Items.AddRange(items.ToArray());
+				list.Items.AddRange(sorted);
 				if(selected != null)
 				{
 					selected.Selected = true;
@@ -527,19 +542,27 @@ namespace AxPBGrid6
 			get { return list.BackColor; }
 		}
 
-		/// <summary>Compares two cell texts as dates, then as numbers, then as text, in the current sort direction.</summary>
-		private int Compare(string a, string b)
+		/// <summary>A cell text read once as a date and a number for sorting; empty cells sort first.</summary>
+		private class SortKey
 		{
-			int result;
-			DateTime da, db;
-			double na, nb;
-			if(a != "" && b != "" && DateTime.TryParse(a, out da) && DateTime.TryParse(b, out db))
-				result = da.CompareTo(db);
-			else if(double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out na) && double.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out nb))
-				result = na.CompareTo(nb);
-			else
-				result = string.Compare(a, b, StringComparison.CurrentCultureIgnoreCase);
-			return sortAscending ? result : -result;
+			public string Text;
+			public int Index;
+			public bool IsDate;
+			public bool IsNumber;
+			public DateTime Date = DateTime.MinValue;
+			public double Number = double.MinValue;
+
+			public SortKey(string text, int index)
+			{
+				Text = text;
+				Index = index;
+				IsDate = text != "" && DateTime.TryParse(text, out Date);
+				if(!IsDate)
+					Date = DateTime.MinValue;
+				IsNumber = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out Number);
+				if(!IsNumber)
+					Number = double.MinValue;
+			}
 		}
 
 		/// <summary>

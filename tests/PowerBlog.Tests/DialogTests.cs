@@ -2,22 +2,23 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Galvirel.Applications.PowerBlog.BlogObjects;
+using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
 using Galvirel.Applications.PowerBlog.PersonalClient;
 using Xunit;
 
 namespace PowerBlog.Tests
 {
 	/// <summary>
-	/// The main form's dialog jobs, driven as a user would: a timer finds the modal dialog the
-	/// main form opened, fills it in and presses OK, or closes it with the window's X.
+	/// The dialogs the main form's jobs open (J18), driven as a user would: a timer finds the modal
+	/// dialog, fills it in and presses OK, or closes it with the window's X.
 	/// </summary>
 	public class DialogTests
 	{
 		/// <summary>
 		/// Runs act on the first visible form of type T once the modal loop shows it; closes any
-		/// open dialog after 10 seconds so a test can't hang.
+		/// modal dialog after 10 seconds so a test can't hang.
 		/// </summary>
-		private static void WhenShown<T>(Action<T> act) where T : Form
+		static void WhenShown<T>(Action<T> act) where T : Form
 		{
 			DateTime giveUp = DateTime.Now.AddSeconds(10);
 			Timer timer = new Timer();
@@ -41,17 +42,14 @@ namespace PowerBlog.Tests
 					timer.Dispose();
 					foreach (Form f in Application.OpenForms)
 					{
-						if (f.Modal)
-						{
-							f.Close();
-						}
+						if (f.Modal) f.Close();
 					}
 				}
 			};
 			timer.Start();
 		}
 
-		private static void PressOK(Form dialog)
+		static void PressOK(Form dialog)
 		{
 			((Button)dialog.AcceptButton).PerformClick();
 		}
@@ -59,8 +57,9 @@ namespace PowerBlog.Tests
 		[Fact]
 		public void AddWebSite_UrlLeftAtHttp_AddsNothing_RealUrlIsAdded()
 		{
-			using (MainForm main = new MainForm())
+			Ui.Run(() =>
 			{
+				MainForm main = Ui.StartMainForm();
 				int before = main.WebSites.Count;
 				WhenShown<UrlDialog>(PressOK);
 				Assert.False(main.ShowAddWebSiteDialog());
@@ -70,14 +69,16 @@ namespace PowerBlog.Tests
 				main.ShowAddWebSiteDialog();
 				Assert.Equal(before + 1, main.WebSites.Count);
 				Assert.Equal("http://127.0.0.1:9/site/", main.WebSites[before]);
-			}
+				Ui.Close(main);
+			});
 		}
 
 		[Fact]
 		public void BlogDescription_OkStoresTheEdits_ClosingTheWindowKeepsTheBlog()
 		{
-			using (MainForm main = new MainForm())
+			Ui.Run(() =>
 			{
+				MainForm main = Ui.StartMainForm();
 				Blog blog = new Blog();
 				blog.Name = "Old name";
 				WhenShown<DescriptionDialog>(d => { d.Value_Name = "New name"; d.AuthorEmail = "ann@example.com"; PressOK(d); });
@@ -88,21 +89,23 @@ namespace PowerBlog.Tests
 				WhenShown<DescriptionDialog>(d => { d.Value_Name = "Discarded"; d.Close(); });
 				Assert.False(main.ShowBlogDescriptionDialog(blog));
 				Assert.Equal("New name", blog.Name);
-			}
+				Ui.Close(main);
+			});
 		}
 
 		[Fact]
-		public void ClearBlogs_SavesTheTickedBlogs_CancelKeepsThemLoaded()
+		public void ClearBlogs_CancelKeepsThemLoaded_OkSavesTheTickedBlogs()
 		{
 			string path = Path.Combine(Path.GetTempPath(), "dialogtests-" + Guid.NewGuid().ToString("N") + ".blog");
 			bool autoSave = UserConfig.AutoSaveBlogs;
 			UserConfig.AutoSaveBlogs = false;
 			try
 			{
-				using (MainForm main = new MainForm())
+				Ui.Run(() =>
 				{
+					MainForm main = Ui.StartMainForm();
 					Blog blog = new Blog();
-					blog.SaveAs(path);
+					Assert.True(blog.SaveAs(path));
 					main.LoadedBlogs.Add(blog);
 					blog.Name = "Renamed";
 					Assert.True(blog.Dirty);
@@ -116,13 +119,51 @@ namespace PowerBlog.Tests
 					Assert.True(main.QueryClearBlogs());
 					Assert.False(blog.Dirty);
 					Assert.Equal("Renamed", new Blog(path).Name);
-				}
+					Ui.Close(main);
+				});
 			}
 			finally
 			{
 				UserConfig.AutoSaveBlogs = autoSave;
 				File.Delete(path);
 			}
+		}
+
+		[Fact]
+		public void Login_RememberKeepsTheCredentialsOnThePlop_OtherwiseOnlyForThisRequest()
+		{
+			Ui.Run(() =>
+			{
+				MainForm main = Ui.StartMainForm();
+				Plop plop = new Blog().CreatePlop("RssSubscription");
+
+				CredentialsRequestedEventArgs once = new CredentialsRequestedEventArgs(plop, "", "", "Login to the server");
+				WhenShown<Login>(d => { d.Username = "ann"; d.Password = "secret"; PressOK(d); });
+				Assert.False(main.ShowCredentialsDialog(once));
+				Assert.Equal("ann", once.LoginId);
+				Assert.Equal("secret", once.Password);
+				Assert.Equal("", plop.LoginId);
+
+				CredentialsRequestedEventArgs kept = new CredentialsRequestedEventArgs(plop, "", "", "");
+				WhenShown<Login>(d =>
+				{
+					d.Username = "bob";
+					d.Password = "pw";
+					foreach (Control c in d.Controls)
+					{
+						if (c is CheckBox) ((CheckBox)c).Checked = true;
+					}
+					PressOK(d);
+				});
+				Assert.False(main.ShowCredentialsDialog(kept));
+				Assert.Equal("bob", plop.LoginId);
+				Assert.Equal("pw", plop.Password.DecodedValue);
+
+				CredentialsRequestedEventArgs cancelled = new CredentialsRequestedEventArgs(plop, "", "", "");
+				WhenShown<Login>(d => d.Close());
+				Assert.True(main.ShowCredentialsDialog(cancelled));
+				Ui.Close(main);
+			});
 		}
 	}
 }

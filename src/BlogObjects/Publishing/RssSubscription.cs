@@ -15,6 +15,12 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 		/// <summary>Minutes between timed synchronizations when none is set.</summary>
 		internal const string DefaultSyncInterval = "60";
 
+		/// <summary>A new subscription checks its feed every 60 minutes.</summary>
+		protected override void InitNew()
+		{
+			Settings["syncInterval"] = DefaultSyncInterval;
+		}
+
 		/// <summary>Subscriptions never publish.</summary>
 		public override bool PublishEnabled
 		{
@@ -33,10 +39,6 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 		/// </summary>
 		protected override void SynchronizeCore()
 		{
-			if (Settings["syncInterval"] == "")
-			{
-				Settings["syncInterval"] = DefaultSyncInterval;
-			}
 			OnSynchronizeProgress("Fetching " + Url, 10);
 			string data = Util.StringFromURL(Url);
 			RssDocument rss = new RssDocument(data);

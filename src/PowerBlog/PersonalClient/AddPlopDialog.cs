@@ -52,6 +52,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			lblPrompt.Text = "Choose the plops to add:";
 			lstTypes.SetBounds(10, 35, 340, 180);
 			lstTypes.CheckOnClick = true;
+			lstTypes.BackColor = SystemColors.Window;
 
 			btnOK.Text = "OK";
 			btnOK.DialogResult = DialogResult.OK;
@@ -64,7 +65,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			this.AcceptButton = btnOK;
 			this.CancelButton = btnCancel;
 
-			foreach (PlopTypeDescriptor descriptor in PlopTypeDescriptor.GetPlopTypes())
+			foreach (PlopTypeDescriptor descriptor in PlopTypeDescriptor.BuiltIn)
 			{
 				lstTypes.Items.Add(new Entry(descriptor, descriptor.UsageName));
 			}

@@ -29,6 +29,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			lblPrompt.Text = "Save changes to the following items?";
 			lstItems.SetBounds(10, 35, 340, 160);
 			lstItems.CheckOnClick = true;
+			lstItems.BackColor = SystemColors.Window;
 
 			btnOK.Text = "OK";
 			btnOK.DialogResult = DialogResult.OK;

@@ -79,7 +79,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Collections
 		/// <summary>
 		/// Removes a script (matched by its element, else by its id).
 		/// </summary>
-		public void Remove(PlopScript item)
+		public void Remove(Script item)
 		{
 			foreach (XmlElement e in Elements())
 			{
