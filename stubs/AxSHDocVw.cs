@@ -186,7 +186,10 @@ namespace AxSHDocVw
 			OnStatusTextChange("Done");
 		}
 
-		/// <summary>Runs one navigation; returns false when BeforeNavigate2 cancelled it.</summary>
+		/// <summary>
+		/// Starts one navigation; returns false when BeforeNavigate2 cancelled it. As in the real browser the
+		/// page loads after Navigate returns, once the message loop runs (a timer tick), and Busy is true till then.
+		/// </summary>
 		private bool Go(string url, bool addToHistory)
 		{
 			if(url == null)
@@ -198,11 +201,6 @@ namespace AxSHDocVw
 				return false;
 
 			busy = true;
-			string html = ReadPage(url);
-			mshtml.HTMLDocumentClass doc = new mshtml.HTMLDocumentClass(html);
-			doc.Changed += new EventHandler(Document_Changed);
-			document = doc;
-			locationUrl = url;
 			if(addToHistory)
 			{
 				if(historyIndex < history.Count - 1)
@@ -210,6 +208,21 @@ namespace AxSHDocVw
 				history.Add(url);
 				historyIndex = history.Count - 1;
 			}
+			Timer load = new Timer();
+			load.Interval = 1;
+			load.Tick += delegate { load.Dispose(); Complete(url); };
+			load.Start();
+			return true;
+		}
+
+		/// <summary>Loads the page of a started navigation and raises its completion events.</summary>
+		private void Complete(string url)
+		{
+			string html = ReadPage(url);
+			mshtml.HTMLDocumentClass doc = new mshtml.HTMLDocumentClass(html);
+			doc.Changed += new EventHandler(Document_Changed);
+			document = doc;
+			locationUrl = url;
 			ShowDocument();
 			busy = false;
 
@@ -217,7 +230,6 @@ namespace AxSHDocVw
 				NavigateComplete2(this, new DWebBrowserEvents2_NavigateComplete2Event(url));
 			OnTitleChange(TitleOf(doc));
 			OnStatusTextChange("Done");
-			return true;
 		}
 
 		private string TitleOf(mshtml.HTMLDocumentClass doc)

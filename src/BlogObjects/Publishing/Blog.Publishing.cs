@@ -468,7 +468,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 
 		/// <summary>
 		/// Synchronizes the blog with each plop that supports it, in turn (blocking), raising the
-		/// PlopSynchronize* events.
+		/// PlopSynchronize* events (and PlopLogEvent, PlopCredentialsRequested).
 		/// </summary>
 		public void Synchronize()
 		{
@@ -494,10 +494,15 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 				{
 					if (PlopLogEvent != null) PlopLogEvent(this, e);
 				};
+				CredentialsRequestedEventHandler credentials = delegate(object s, CredentialsRequestedEventArgs e)
+				{
+					if (PlopCredentialsRequested != null) PlopCredentialsRequested(this, e);
+				};
 				p.SynchronizeStarted += started;
 				p.SynchronizeProgress += progress;
 				p.SynchronizeStopped += stopped;
 				p.LogEvent += log;
+				if (PlopCredentialsRequested != null) p.CredentialsRequested += credentials;
 				try
 				{
 					p.RunSynchronize(null);
@@ -508,6 +513,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 					p.SynchronizeProgress -= progress;
 					p.SynchronizeStopped -= stopped;
 					p.LogEvent -= log;
+					p.CredentialsRequested -= credentials;
 				}
 			}
 		}

@@ -44,6 +44,12 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 	//   protected virtual void RemoteSetTemplate(string templateId, string text)
 	// The generic work lives here: which articles a publish mode sends, credentials, events,
 	// results, plop references of posted articles and imports.
+	// Threads: Async_PublishBlog, Async_Synchronize, Blog.Async_Publish and Article.Async_Post run
+	// on a worker thread. When they are started on a Windows Forms thread (which pumps messages
+	// while it waits, as the main form does), their events and their changes to the blog are
+	// made on that thread; otherwise on the worker. Imports and Blog.Synchronize block the caller.
+	// A .plop file is a <plop type="ShortTypeName"> element with <settings>, <templates> and
+	// <scripts>; Blog.ImportPlop makes it a plop of a blog.
 
 	/// <summary>
 	/// A publishing mechanism of a blog (a weblog host, a feed, a newsgroup).
@@ -842,7 +848,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 		/// The articles a mode sends, each with the post id to edit ("" = new post).
 		/// Deleted articles are never sent.
 		/// </summary>
-		internal List<KeyValuePair<Article, string>> ArticlesToSend(PublishMode mode, Article[] candidates)
+		private List<KeyValuePair<Article, string>> ArticlesToSend(PublishMode mode, Article[] candidates)
 		{
 			List<KeyValuePair<Article, string>> list = new List<KeyValuePair<Article, string>>();
 			if (mode == PublishMode.Remote) return list;
@@ -1149,7 +1155,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 					{
 						RaiseImportProgress("Reading template \"" + ids[i] + "\"", (short)(100 * i / ids.Length));
 						string text = RemoteGetTemplate(ids[i]);
-						Template t = FindTemplate(ids[i]);
+						Template t = m_Templates[ids[i]];
 						if (t == null)
 						{
 							m_Templates.Add(new Template(ids[i], text == null ? "" : text));
@@ -1169,16 +1175,6 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 				Log(outcome, Util.LogLevel.Normal, Util.LogEventSeverity.Error);
 			}
 			if (ImportStopped != null) ImportStopped(this, new DescribedEventArgs(outcome));
-		}
-
-		/// <summary>The plop's template with that id, or null.</summary>
-		protected Template FindTemplate(string id)
-		{
-			for (int i = 0; i < m_Templates.Count; i++)
-			{
-				if (m_Templates[i].Id == id) return m_Templates[i];
-			}
-			return null;
 		}
 
 		#endregion

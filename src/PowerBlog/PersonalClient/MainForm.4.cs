@@ -315,6 +315,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			if (template != null && plop != null)
 			{
 				plop.Templates.Remove(template);
+				this.UpdateBlogTree();
 			}
 		}
 

@@ -834,10 +834,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					aEdit.Closing += aEditorClosing;
 
 					// Both handlers are stored under the editor Id so the close events can drop
-					// them. Adding an Id that is already stored may throw and is reported by the
-					// catch below.
-					this.EditorWindowEventHandlers.Add( aEdit.Id + "_Closed", aEditorClosed );
-					this.EditorWindowEventHandlers.Add( aEdit.Id + "_Closing", aEditorClosing );
+					// them. An Id that is already stored keeps one entry.
+					this.EditorWindowEventHandlers[ aEdit.Id + "_Closed" ] = aEditorClosed;
+					this.EditorWindowEventHandlers[ aEdit.Id + "_Closing" ] = aEditorClosing;
 
 					// Only one editor per Id is shown. If one is already registered, that window
 					// is brought forward instead.

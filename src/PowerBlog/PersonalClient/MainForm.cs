@@ -363,6 +363,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				// Empty the loaded blog collections before the components are disposed.
 				this.BlogTree.LoadedBlogs.Clear();
 				this.RssBlogs.Clear();
+				// The log file is released with the form.
+				if (LogFileWriter != null) LogFileWriter.Close();
+				if (LogFile != null) LogFile.Close();
 	
 				if(components != null )
 				{

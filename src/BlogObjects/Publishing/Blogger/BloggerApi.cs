@@ -28,7 +28,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing.Blogger
 			string[] ids = RemoteTemplateIds;
 			for (int i = 0; i < ids.Length; i++)
 			{
-				if (FindTemplate(ids[i]) == null)
+				if (Templates[ids[i]] == null)
 				{
 					Template t = new Template(ids[i], "");
 					t.Locked = true;
