@@ -60,16 +60,22 @@ namespace PowerBlog.Tests
 			Ui.Run(() =>
 			{
 				MainForm main = Ui.StartMainForm();
-				int before = main.WebSites.Count;
-				WhenShown<UrlDialog>(PressOK);
-				Assert.False(main.ShowAddWebSiteDialog());
-				Assert.Equal(before, main.WebSites.Count);
+				try
+				{
+					int before = main.WebSites.Count;
+					WhenShown<UrlDialog>(PressOK);
+					Assert.False(main.ShowAddWebSiteDialog());
+					Assert.Equal(before, main.WebSites.Count);
 
-				WhenShown<UrlDialog>(d => { d.Url = "http://127.0.0.1:9/site/"; PressOK(d); });
-				main.ShowAddWebSiteDialog();
-				Assert.Equal(before + 1, main.WebSites.Count);
-				Assert.Equal("http://127.0.0.1:9/site/", main.WebSites[before]);
-				Ui.Close(main);
+					WhenShown<UrlDialog>(d => { d.Url = "http://127.0.0.1:9/site/"; PressOK(d); });
+					main.ShowAddWebSiteDialog();
+					Assert.Equal(before + 1, main.WebSites.Count);
+					Assert.Equal("http://127.0.0.1:9/site/", main.WebSites[before]);
+				}
+				finally
+				{
+					Ui.Close(main);
+				}
 			});
 		}
 
@@ -79,17 +85,23 @@ namespace PowerBlog.Tests
 			Ui.Run(() =>
 			{
 				MainForm main = Ui.StartMainForm();
-				Blog blog = new Blog();
-				blog.Name = "Old name";
-				WhenShown<DescriptionDialog>(d => { d.Value_Name = "New name"; d.AuthorEmail = "ann@example.com"; PressOK(d); });
-				Assert.True(main.ShowBlogDescriptionDialog(blog));
-				Assert.Equal("New name", blog.Name);
-				Assert.Equal("ann@example.com", blog.AuthorEmail);
+				try
+				{
+					Blog blog = new Blog();
+					blog.Name = "Old name";
+					WhenShown<DescriptionDialog>(d => { d.Value_Name = "New name"; d.AuthorEmail = "ann@example.com"; PressOK(d); });
+					Assert.True(main.ShowBlogDescriptionDialog(blog));
+					Assert.Equal("New name", blog.Name);
+					Assert.Equal("ann@example.com", blog.AuthorEmail);
 
-				WhenShown<DescriptionDialog>(d => { d.Value_Name = "Discarded"; d.Close(); });
-				Assert.False(main.ShowBlogDescriptionDialog(blog));
-				Assert.Equal("New name", blog.Name);
-				Ui.Close(main);
+					WhenShown<DescriptionDialog>(d => { d.Value_Name = "Discarded"; d.Close(); });
+					Assert.False(main.ShowBlogDescriptionDialog(blog));
+					Assert.Equal("New name", blog.Name);
+				}
+				finally
+				{
+					Ui.Close(main);
+				}
 			});
 		}
 
@@ -104,22 +116,30 @@ namespace PowerBlog.Tests
 				Ui.Run(() =>
 				{
 					MainForm main = Ui.StartMainForm();
-					Blog blog = new Blog();
-					Assert.True(blog.SaveAs(path));
-					main.LoadedBlogs.Add(blog);
-					blog.Name = "Renamed";
-					Assert.True(blog.Dirty);
+					try
+					{
+						Blog blog = new Blog();
+						Assert.True(blog.SaveAs(path));
+						main.LoadedBlogs.Add(blog);
+						blog.Name = "Renamed";
+						Assert.True(blog.Dirty);
 
-					WhenShown<SaveItemsDialog>(d => d.Close());
-					Assert.False(main.QueryClearBlogs());
-					Assert.True(blog.Dirty);
-					Assert.Equal(1, main.LoadedBlogs.Count);
+						WhenShown<SaveItemsDialog>(d => d.Close());
+						Assert.False(main.QueryClearBlogs());
+						Assert.True(blog.Dirty);
+						Assert.Equal(1, main.LoadedBlogs.Count);
 
-					WhenShown<SaveItemsDialog>(PressOK);
-					Assert.True(main.QueryClearBlogs());
-					Assert.False(blog.Dirty);
-					Assert.Equal("Renamed", new Blog(path).Name);
-					Ui.Close(main);
+						WhenShown<SaveItemsDialog>(PressOK);
+						Assert.True(main.QueryClearBlogs());
+						Assert.False(blog.Dirty);
+						Assert.Equal("Renamed", new Blog(path).Name);
+					}
+					finally
+					{
+						// An unsaved blog left loaded would make closing ask again.
+						main.LoadedBlogs.Clear();
+						Ui.Close(main);
+					}
 				});
 			}
 			finally
@@ -135,34 +155,40 @@ namespace PowerBlog.Tests
 			Ui.Run(() =>
 			{
 				MainForm main = Ui.StartMainForm();
-				Plop plop = new Blog().CreatePlop("RssSubscription");
-
-				CredentialsRequestedEventArgs once = new CredentialsRequestedEventArgs(plop, "", "", "Login to the server");
-				WhenShown<Login>(d => { d.Username = "ann"; d.Password = "secret"; PressOK(d); });
-				Assert.False(main.ShowCredentialsDialog(once));
-				Assert.Equal("ann", once.LoginId);
-				Assert.Equal("secret", once.Password);
-				Assert.Equal("", plop.LoginId);
-
-				CredentialsRequestedEventArgs kept = new CredentialsRequestedEventArgs(plop, "", "", "");
-				WhenShown<Login>(d =>
+				try
 				{
-					d.Username = "bob";
-					d.Password = "pw";
-					foreach (Control c in d.Controls)
-					{
-						if (c is CheckBox) ((CheckBox)c).Checked = true;
-					}
-					PressOK(d);
-				});
-				Assert.False(main.ShowCredentialsDialog(kept));
-				Assert.Equal("bob", plop.LoginId);
-				Assert.Equal("pw", plop.Password.DecodedValue);
+					Plop plop = new Blog().CreatePlop("RssSubscription");
 
-				CredentialsRequestedEventArgs cancelled = new CredentialsRequestedEventArgs(plop, "", "", "");
-				WhenShown<Login>(d => d.Close());
-				Assert.True(main.ShowCredentialsDialog(cancelled));
-				Ui.Close(main);
+					CredentialsRequestedEventArgs once = new CredentialsRequestedEventArgs(plop, "", "", "Login to the server");
+					WhenShown<Login>(d => { d.Username = "ann"; d.Password = "secret"; PressOK(d); });
+					Assert.False(main.ShowCredentialsDialog(once));
+					Assert.Equal("ann", once.LoginId);
+					Assert.Equal("secret", once.Password);
+					Assert.Equal("", plop.LoginId);
+
+					CredentialsRequestedEventArgs kept = new CredentialsRequestedEventArgs(plop, "", "", "");
+					WhenShown<Login>(d =>
+					{
+						d.Username = "bob";
+						d.Password = "pw";
+						foreach (Control c in d.Controls)
+						{
+							if (c is CheckBox) ((CheckBox)c).Checked = true;
+						}
+						PressOK(d);
+					});
+					Assert.False(main.ShowCredentialsDialog(kept));
+					Assert.Equal("bob", plop.LoginId);
+					Assert.Equal("pw", plop.Password.DecodedValue);
+
+					CredentialsRequestedEventArgs cancelled = new CredentialsRequestedEventArgs(plop, "", "", "");
+					WhenShown<Login>(d => d.Close());
+					Assert.True(main.ShowCredentialsDialog(cancelled));
+				}
+				finally
+				{
+					Ui.Close(main);
+				}
 			});
 		}
 	}

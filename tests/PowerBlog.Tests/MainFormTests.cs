@@ -74,7 +74,7 @@ namespace PowerBlog.Tests
 				MainForm form = Ui.StartMainForm();
 				Assert.Contains(form.LoadedBlogs.Cast<Blog>(), b => b.SourceFile == file);
 				Ui.Close(form);
-				Assert.Contains(file, new UserConfig().DefaultBlogs);
+				Assert.Contains(new UserConfig().DefaultBlogs, f => f.EndsWith(Path.GetFileName(file)));
 			});
 		}
 

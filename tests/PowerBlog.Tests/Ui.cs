@@ -52,15 +52,18 @@ namespace PowerBlog.Tests
 			while (DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(5); }
 		}
 
-		/// <summary>Starts the main form as App.Main does, without the update check, with these arguments.</summary>
+		static MainForm current;
+
+		/// <summary>Starts the main form as App.Main does, without the update check, with these arguments; a form a test left open goes first.</summary>
 		public static MainForm StartMainForm(params string[] args)
 		{
+			if (current != null) current.Dispose();
 			UserConfig.AutoUpdate = false;
 			Globals.LicenseKey = App.AppKey;
 			Globals.AppUserPath = App.UserDir;
 			App.StartupArgs = args;
 			MainForm form = new MainForm();
-			App.fMainForm = form;
+			App.fMainForm = current = form;
 			form.Show();
 			Pump(200);
 			return form;
@@ -71,6 +74,7 @@ namespace PowerBlog.Tests
 		{
 			form.Close();
 			Pump(100);
+			form.Dispose();
 		}
 
 		public static T Get<T>(object target, string name)

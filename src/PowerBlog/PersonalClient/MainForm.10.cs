@@ -380,9 +380,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 							// Synchronize is enabled only if the blog in the current browser tab
 							// has at least one target that supports synchronizing.
 							tb.Enabled = false;
-							// Unlike Up and Down, this reads the selected tab without first
-							// checking that any tabs exist.
-							Control cm = DocList.SelectedTab.Control;
+							Control cm = DocList.TabPages.Count > 0 ? DocList.SelectedTab.Control : null;
 							if(cm!=null && (cm.GetType()==typeof(Galvirel.Applications.PowerBlog.Controls.BlogBrowser)))
 							{
 								Galvirel.Applications.PowerBlog.Controls.BlogBrowser blogb =
@@ -399,7 +397,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 							}
 							break;
 						case "Refresh":
-							Control current2 = DocList.SelectedTab.Control;
+							Control current2 = DocList.TabPages.Count > 0 ? DocList.SelectedTab.Control : null;
 							if(current2!=null)
 							{
 								// Refresh is enabled for a blog browser tab or when the focused
