@@ -611,7 +611,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 			// constructor throws on a malformed string. The catch below reports that error.
 			Uri oUri = new Uri("news://news.blogserver.example/blog.discussion");
 			try {
-				oUri = new Uri(GroupUrl);
+				// The news scheme has no host part of its own, so the URL is read as nntp.
+				oUri = new Uri(Regex.Replace(GroupUrl, "^news:", "nntp:"));
 				string Server = oUri.Host;
 				int Port = oUri.Port;
 				string Group = oUri.AbsolutePath.Replace("/", "");

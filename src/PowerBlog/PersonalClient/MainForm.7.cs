@@ -197,7 +197,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		{
 			NewsgroupsTab.Selected = true;
 			Galvirel.Applications.PowerBlog.BlogObjects.Blog blog = new Galvirel.Applications.PowerBlog.BlogObjects.Blog();
-			blog.Name = new Uri(url).AbsolutePath.Replace("/", "");
+			// The news scheme has no host part of its own, so URLs are read as nntp.
+			blog.Name = new Uri(System.Text.RegularExpressions.Regex.Replace(url, "^news:", "nntp:")).AbsolutePath.Replace("/", "");
 			// Test for there being another Blog with same Newsgroup
 			int blogIndex = -1;
 			for (int i=0; i<NntpBlogs.Count; i++)
@@ -208,7 +209,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					{
 						// Existing subscriptions are matched by that same stripped path, so two
 						// servers carrying the same group count as the same newsgroup.
-						string sUrl = new Uri(NntpBlogs[i].Plops[j].Url).AbsolutePath.Replace("/", "");
+						string sUrl = new Uri(System.Text.RegularExpressions.Regex.Replace(NntpBlogs[i].Plops[j].Url, "^news:", "nntp:")).AbsolutePath.Replace("/", "");
 						if (sUrl == blog.Name)
 						{
 							blogIndex = i;
