@@ -79,14 +79,18 @@ namespace PowerBlog.Tests
 		}
 
 		[Fact]
-		public void CommandLineBlogFileOpens()
+		public void CommandLineBlogAndArticleFilesOpen()
 		{
 			string file = SavedBlog("FromCommandLine");
+			string ba = Path.ChangeExtension(file, ".ba");
+			File.WriteAllText(ba, new Blog(file).Articles[0].ArticleNode.OuterXml);
 			Ui.Run(() =>
 			{
 				new UserConfig { DefaultBlogs = new string[0] }.Save();
-				MainForm form = Ui.StartMainForm(file);
+				MainForm form = Ui.StartMainForm(file, ba);
 				Assert.Contains(form.LoadedBlogs.Cast<Blog>(), b => b.Name == "FromCommandLine");
+				Assert.Equal("First article", App.EditorWindows[App.EditorWindows.Count - 1].Article.Title);
+				App.EditorWindows[App.EditorWindows.Count - 1].Close();
 				Ui.Close(form);
 			});
 		}
