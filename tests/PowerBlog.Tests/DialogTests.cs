@@ -59,6 +59,7 @@ namespace PowerBlog.Tests
 		{
 			Ui.Run(() =>
 			{
+				string url = "http://127.0.0.1:9/" + Guid.NewGuid().ToString("N") + "/";
 				MainForm main = Ui.StartMainForm();
 				try
 				{
@@ -67,13 +68,24 @@ namespace PowerBlog.Tests
 					Assert.False(main.ShowAddWebSiteDialog());
 					Assert.Equal(before, main.WebSites.Count);
 
-					WhenShown<UrlDialog>(d => { d.Url = "http://127.0.0.1:9/site/"; PressOK(d); });
+					WhenShown<UrlDialog>(d => { d.Url = url; PressOK(d); });
 					main.ShowAddWebSiteDialog();
 					Assert.Equal(before + 1, main.WebSites.Count);
-					Assert.Equal("http://127.0.0.1:9/site/", main.WebSites[before]);
+					Assert.Equal(url, main.WebSites[before]);
 				}
 				finally
 				{
+					// Removed as the Web tree's Remove command does, so it isn't remembered.
+					TreeView webTree = Ui.Get<TreeView>(main, "WebTree");
+					foreach (TreeNode node in webTree.Nodes)
+					{
+						if (node.Text == url)
+						{
+							webTree.SelectedNode = node;
+							Ui.Call(main, "WebsContextMenu_Remove_Click", main, EventArgs.Empty);
+							break;
+						}
+					}
 					Ui.Close(main);
 				}
 			});
@@ -120,6 +132,7 @@ namespace PowerBlog.Tests
 					{
 						Blog blog = new Blog();
 						Assert.True(blog.SaveAs(path));
+						int loaded = main.LoadedBlogs.Count;
 						main.LoadedBlogs.Add(blog);
 						blog.Name = "Renamed";
 						Assert.True(blog.Dirty);
@@ -127,7 +140,7 @@ namespace PowerBlog.Tests
 						WhenShown<SaveItemsDialog>(d => d.Close());
 						Assert.False(main.QueryClearBlogs());
 						Assert.True(blog.Dirty);
-						Assert.Equal(1, main.LoadedBlogs.Count);
+						Assert.Equal(loaded + 1, main.LoadedBlogs.Count);
 
 						WhenShown<SaveItemsDialog>(PressOK);
 						Assert.True(main.QueryClearBlogs());

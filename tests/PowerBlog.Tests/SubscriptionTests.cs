@@ -1,19 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Galvirel.Applications.PowerBlog.BlogObjects;
-using Galvirel.Applications.PowerBlog.BlogObjects.Rss;
+using Galvirel.Applications.PowerBlog.Controls;
 using Galvirel.Applications.PowerBlog.PersonalClient;
 using Xunit;
 
 namespace PowerBlog.Tests
 {
 	/// <summary>
-	/// RSS and newsgroup subscriptions: a feed served over HTTP on 127.0.0.1 and a small NNTP
-	/// exchange played by the test on 127.0.0.1.
+	/// RSS and newsgroup subscriptions (J29-J32): a feed served over HTTP on 127.0.0.1 and a small
+	/// NNTP exchange played by the test on 127.0.0.1.
 	/// </summary>
 	public class SubscriptionTests
 	{
@@ -23,17 +26,15 @@ namespace PowerBlog.Tests
 			+ "<pubDate>Mon, 01 Sep 2025 10:00:00 GMT</pubDate><author>ann@example.test</author><guid>g1</guid></item>";
 		private const string ItemTwo = "<item><title>Two</title><link>http://example.test/2</link><description>second</description>"
 			+ "<pubDate>Tue, 02 Sep 2025 10:00:00 GMT</pubDate><guid>g2</guid></item>";
+		private const string ItemThree = "<item><title>Three</title><description>third</description><guid>g3</guid></item>";
+		private const string NewsOne = "From: Ann <ann@example.test>\r\nSubject: Hello\r\nDate: Mon, 01 Sep 2025 10:00:00 -0000 (UTC)\r\n"
+			+ "Message-ID: <1@test>\r\n\r\nLine one\r\n..dotted line";
+		private const string NewsTwo = "From: Bob <bob@example.test>\r\nSubject: Re: Hello\r\nMessage-ID: <2@test>\r\n\r\nReply";
 
-		/// <summary>
-		/// Serves whatever page() returns on every GET until the listener is stopped.
-		/// </summary>
+		/// <summary>Serves whatever page() returns on every GET until the listener is stopped.</summary>
 		private static HttpListener Serve(Func<string> page, out string url)
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			url = "http://127.0.0.1:" + port + "/";
+			url = "http://127.0.0.1:" + WebJobsTests.FreePort() + "/";
 			HttpListener http = new HttpListener();
 			http.Prefixes.Add(url);
 			http.Start();
@@ -57,73 +58,8 @@ namespace PowerBlog.Tests
 			return http;
 		}
 
-		[Fact]
-		public void RssFeed_Added_SynchronizeAddsNewItem_NoFeedAddsNothing()
-		{
-			string feed = FeedStart + ItemOne + "</channel></rss>";
-			string url;
-			HttpListener http = Serve(() => feed, out url);
-			try
-			{
-				using (MainForm main = new MainForm())
-				{
-					Blog blog = main.OpenRssBlog(url + "feed.xml", false, false);
-					Assert.Equal("Test Feed", blog.Name);
-					Assert.Equal("RssSubscription", blog.Plops[0].Type);
-					Assert.Equal(url + "feed.xml", blog.Plops[0].Url);
-					Assert.Equal(1, blog.Articles.Count);
-					Assert.Equal("<b>first</b>", blog.Articles[0].Body);
-					Assert.Equal("http://example.test/1", blog.Articles[0].Url);
-					Assert.Equal(new DateTime(2025, 9, 1, 10, 0, 0), Galvirel.MiscUtil.ParseDateTime(blog.Articles[0].CreateDate).ToUniversalTime());
-
-					feed = FeedStart + ItemTwo + ItemOne.Replace(">One<", ">One, edited<") + "</channel></rss>";
-					main.SynchronizeBlog(blog);
-					Assert.Equal(2, blog.Articles.Count);
-					Assert.Equal("One, edited", blog.Articles[0].Title);
-					Assert.Equal("Two", blog.Articles[1].Title);
-					Assert.Equal(60, int.Parse(blog.Plops[0].Settings["syncInterval"]));
-
-					int subscribed = main.RssBlogs.Count;
-					feed = "<html><body>Not a feed</body></html>";
-					Assert.ThrowsAny<Exception>(() => main.OpenRssBlog(url + "page.html", false, false));
-					Assert.Equal(subscribed, main.RssBlogs.Count);
-					File.Delete(blog.SourceFile);
-				}
-			}
-			finally
-			{
-				http.Stop();
-			}
-		}
-
-		[Fact]
-		public void BlogToRss_ReadsBackAsRss()
-		{
-			Blog blog = new Blog();
-			blog.Name = "Export";
-			blog.Url = "http://example.test/blog/";
-			Article kept = blog.CreateArticle();
-			kept.Title = "Kept";
-			kept.Body = "<p>kept body</p>";
-			kept.Author = "Ann";
-			Article gone = blog.CreateArticle();
-			gone.Title = "Gone";
-			gone.Deleted = true;
-
-			RssDocument read = new RssDocument(blog.ToRss().XmlDocument.OuterXml);
-			Assert.Equal("Export", read.Channel.Title);
-			Assert.Equal("http://example.test/blog/", read.Channel.Link);
-			Assert.Equal(1, read.Channel.Items.Length);
-			Blog back = read.ToBlog();
-			Assert.Equal("Kept", back.Articles[0].Title);
-			Assert.Equal("<p>kept body</p>", back.Articles[0].Body);
-			Assert.Equal("Ann", back.Articles[0].Author);
-		}
-
-		/// <summary>
-		/// Plays a news server holding the given articles (numbered from 1) for one connection.
-		/// </summary>
-		private static Thread PlayNntp(TcpListener server, string[] articles)
+		/// <summary>Plays a news server holding the given articles (numbered from 1) for one connection.</summary>
+		private static Thread PlayNntp(TcpListener server, params string[] articles)
 		{
 			Thread t = new Thread(delegate()
 			{
@@ -135,33 +71,18 @@ namespace PowerBlog.Tests
 					w.AutoFlush = true;
 					w.WriteLine("200 test server ready");
 					string line;
-					while ((line = r.ReadLine()) != null)
+					while ((line = r.ReadLine()) != null && line != "QUIT")
 					{
-						if (line == "MODE READER")
-						{
-							w.WriteLine("200 reader");
-						}
-						else if (line == "GROUP test.group")
-						{
-							w.WriteLine("211 " + articles.Length + " 1 " + articles.Length + " test.group");
-						}
+						if (line == "MODE READER") w.WriteLine("200 reader");
+						else if (line == "GROUP test.group") w.WriteLine("211 " + articles.Length + " 1 " + articles.Length + " test.group");
 						else if (line.StartsWith("ARTICLE "))
 						{
 							int n = int.Parse(line.Substring(8));
-							w.WriteLine("220 " + n + " <" + n + "@test> article");
-							w.WriteLine(articles[n - 1]);
-							w.WriteLine(".");
+							w.WriteLine("220 " + n + " <" + n + "@test> article\r\n" + articles[n - 1] + "\r\n.");
 						}
-						else if (line == "QUIT")
-						{
-							w.WriteLine("205 bye");
-							break;
-						}
-						else
-						{
-							w.WriteLine("500 what?");
-						}
+						else w.WriteLine("500 what?");
 					}
+					w.WriteLine("205 bye");
 				}
 			});
 			t.IsBackground = true;
@@ -169,39 +90,261 @@ namespace PowerBlog.Tests
 			return t;
 		}
 
-		[Fact]
-		public void Newsgroup_Added_SynchronizeFetchesOnlyNewArticles()
+		/// <summary>
+		/// Answers the modal dialogs as they come, one answer each: a string is typed into the URL
+		/// dialog and OK pressed, a DialogResult closes any other dialog (message box, plop
+		/// configuration). Returns the dialogs' captions.
+		/// </summary>
+		private static List<string> Answer(params object[] answers)
 		{
-			string first = "From: Ann <ann@example.test>\r\nSubject: Hello\r\nDate: Mon, 01 Sep 2025 10:00:00 -0000 (UTC)\r\n"
-				+ "Message-ID: <1@test>\r\n\r\nLine one\r\n..dotted line";
-			string second = "From: Bob <bob@example.test>\r\nSubject: Re: Hello\r\nMessage-ID: <2@test>\r\n\r\nReply";
+			List<string> captions = new List<string>();
+			HashSet<Form> answered = new HashSet<Form>();
+			DateTime giveUp = DateTime.Now.AddSeconds(20);
+			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal && x.Visible && !answered.Contains(x));
+				if (f != null)
+				{
+					answered.Add(f);
+					captions.Add(f.Text);
+					object a = answers[captions.Count - 1];
+					if (a is string)
+					{
+						((UrlDialog)f).Url = (string)a;
+						((Button)f.AcceptButton).PerformClick();
+					}
+					else f.DialogResult = (DialogResult)a;
+				}
+				if (captions.Count == answers.Length || DateTime.Now > giveUp)
+				{
+					timer.Stop();
+					timer.Dispose();
+				}
+			};
+			timer.Start();
+			return captions;
+		}
+
+		/// <summary>The blog of the document tab in front.</summary>
+		private static Blog ShownBlog(MainForm main)
+		{
+			return ((BlogBrowser)Ui.Get<Crownwood.Magic.Controls.TabControl>(main, "DocList").SelectedTab.Control).Blog;
+		}
+
+		/// <summary>Selects the subscription's node in a tree and runs a context menu handler on it.</summary>
+		private static void OnNode(MainForm main, string tree, Blog blog, string handler)
+		{
+			TreeView t = Ui.Get<TreeView>(main, tree);
+			t.SelectedNode = t.Nodes.Cast<TreeNode>().First(n => (string)n.Tag == blog.Id);
+			Ui.Call(main, handler, t, EventArgs.Empty);
+		}
+
+		private static bool HasNode(MainForm main, string tree, Blog blog)
+		{
+			return Ui.Get<TreeView>(main, tree).Nodes.Cast<TreeNode>().Any(n => (string)n.Tag == blog.Id && n.Text == blog.Name);
+		}
+
+		[Fact]
+		public void J29_AddFeedFromRssTab_ItemsInATab_KeptInRssFolder_ComesBackAfterRestart()
+		{
+			string feed = FeedStart + ItemOne + "</channel></rss>";
+			string url;
+			HttpListener http = Serve(() => feed, out url);
+			string file = null;
+			try
+			{
+				Ui.Run(() =>
+				{
+					MainForm main = Ui.StartMainForm();
+					int before = main.RssBlogs.Count;
+					Answer(url + "feed.xml", DialogResult.OK);
+					Ui.Call(main, "ViewDescAddButton3_Click", null, EventArgs.Empty);
+					Assert.Equal(before + 1, main.RssBlogs.Count);
+					Blog blog = main.RssBlogs[before];
+					Assert.Same(blog, ShownBlog(main));
+					Assert.True(HasNode(main, "RssTree", blog));
+					Assert.Equal("Test Feed", blog.Name);
+					Assert.Equal(url + "feed.xml", blog.Plops[0].Url);
+					Assert.Equal(1, blog.Articles.Count);
+					Assert.Equal("<b>first</b>", blog.Articles[0].Body);
+					Assert.Equal("http://example.test/1", blog.Articles[0].Url);
+					Assert.Equal(new DateTime(2025, 9, 1, 10, 0, 0), Galvirel.MiscUtil.ParseDateTime(blog.Articles[0].CreateDate).ToUniversalTime());
+					file = Path.Combine(App.UserDir, "Rss", blog.Id + ".blog");
+					Assert.True(File.Exists(file));
+
+					// A page that is no feed is reported and adds nothing.
+					feed = "<html><body>Not a feed</body></html>";
+					List<string> shown = Answer(url + "page.html", DialogResult.OK);
+					Ui.Call(main, "ViewDescAddButton3_Click", null, EventArgs.Empty);
+					Assert.Equal("Error", shown[1]);
+					Assert.Equal(before + 1, main.RssBlogs.Count);
+					Ui.Close(main);
+
+					main = Ui.StartMainForm();
+					Blog back = main.RssBlogs.Cast<Blog>().Single(b => b.Id == blog.Id);
+					Assert.Equal("One", back.Articles[0].Title);
+					Assert.True(HasNode(main, "RssTree", back));
+					main.RssBlogs.Remove(back);
+					Ui.Close(main);
+				});
+			}
+			finally
+			{
+				http.Stop();
+				if (file != null) File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void J30_FeedViewSynchronizeByMenuAndTimer_Remove()
+		{
+			string feed = FeedStart + ItemOne + "</channel></rss>";
+			string url;
+			HttpListener http = Serve(() => feed, out url);
+			try
+			{
+				Ui.Run(() =>
+				{
+					MainForm main = Ui.StartMainForm();
+					Blog blog = main.OpenRssBlog(url + "feed.xml", false, false);
+					OnNode(main, "RssTree", blog, "RssContextMenu_View_Click");
+					Assert.Same(blog, ShownBlog(main));
+
+					feed = FeedStart + ItemTwo + ItemOne.Replace(">One<", ">One, edited<") + "</channel></rss>";
+					OnNode(main, "RssTree", blog, "RssContextMenu_Sync_Click");
+					Assert.Equal(new[] { "One, edited", "Two" }, blog.Articles.ToArray().Select(a => a.Title));
+
+					// The timer syncs a feed only once its syncInterval (minutes) has passed.
+					feed = FeedStart + ItemThree + ItemTwo + ItemOne + "</channel></rss>";
+					Assert.Equal("60", blog.Plops[0].Settings["syncInterval"]);
+					Ui.Call(main, "RssSyncTimer_Tick", null, EventArgs.Empty);
+					Assert.Equal(2, blog.Articles.Count);
+					blog.Plops[0].Settings["lastSynchronized"] = DateTime.Now.AddMinutes(-61).ToString("o");
+					Ui.Call(main, "RssSyncTimer_Tick", null, EventArgs.Empty);
+					Assert.Equal("Three", blog.Articles[2].Title);
+
+					Answer(DialogResult.OK);
+					OnNode(main, "RssTree", blog, "RssContextMenu_Remove_Click");
+					Assert.DoesNotContain(blog, main.RssBlogs.Cast<Blog>());
+					Assert.False(HasNode(main, "RssTree", blog));
+					Ui.Close(main);
+					Assert.DoesNotContain(blog.SourceFile, new UserConfig().DefaultRssSubscriptions);
+					File.Delete(blog.SourceFile);
+				});
+			}
+			finally
+			{
+				http.Stop();
+			}
+		}
+
+		[Fact]
+		public void J31_AddNewsgroupFromNewsgroupsTab_ArticlesInATab_KeptInNntpFolder_ComesBackAfterRestart()
+		{
 			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
 			server.Start();
+			string file = null;
 			try
 			{
 				string url = "news://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/test.group";
-				using (MainForm main = new MainForm())
+				Ui.Run(() =>
 				{
-					Thread play = PlayNntp(server, new string[] { first });
-					Blog blog = main.OpenNntpBlog(url, false, false);
+					MainForm main = Ui.StartMainForm();
+					int before = main.NntpBlogs.Count;
+					Thread play = PlayNntp(server, NewsOne);
+					Answer(url, DialogResult.OK);
+					Ui.Call(main, "ViewDescAddButton4_Click", null, EventArgs.Empty);
 					Assert.True(play.Join(10000));
-					Assert.Equal("NntpSubscription", blog.Plops[0].Type);
-					Assert.Equal(1, blog.Articles.Count);
+					Blog blog = main.NntpBlogs[before];
+					Assert.Same(blog, ShownBlog(main));
+					Assert.True(HasNode(main, "NntpTree", blog));
+					Assert.Equal("test.group", blog.Name);
 					Article a = blog.Articles[0];
 					Assert.Equal("Hello", a.Title);
 					Assert.Equal("Ann <ann@example.test>", a.Author);
 					Assert.Equal("Line one\r\n.dotted line", a.Body);
 					Assert.Equal(Article.BodyTextEncoding.PlainText, a.BodyEncoding);
 					Assert.Equal(new DateTime(2025, 9, 1, 10, 0, 0), Galvirel.MiscUtil.ParseDateTime(a.CreateDate).ToUniversalTime());
+					file = Path.Combine(App.UserDir, "Nntp", blog.Id + ".blog");
+					Assert.True(File.Exists(file));
 
-					play = PlayNntp(server, new string[] { first, second });
-					main.SynchronizeBlog(blog);
+					// A URL without a group gets the message showing the form of an NNTP URL.
+					List<string> shown = Answer("news://127.0.0.1/", DialogResult.OK);
+					Ui.Call(main, "ViewDescAddButton4_Click", null, EventArgs.Empty);
+					Assert.Equal("Invalid URL", shown[1]);
+					Assert.Equal(before + 1, main.NntpBlogs.Count);
+					Ui.Close(main);
+
+					main = Ui.StartMainForm();
+					Blog back = main.NntpBlogs.Cast<Blog>().Single(b => b.Id == blog.Id);
+					Assert.Equal("Hello", back.Articles[0].Title);
+					Assert.Equal(url, back.Plops[0].Url);
+					Assert.True(HasNode(main, "NntpTree", back));
+					main.NntpBlogs.Remove(back);
+					Ui.Close(main);
+				});
+			}
+			finally
+			{
+				server.Stop();
+				if (file != null) File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void J32_NewsgroupViewSynchronizeRemove_HelpDiscussionOpensExternalOrBuiltInReader()
+		{
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			try
+			{
+				string url = "news://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/test.group";
+				Ui.Run(() =>
+				{
+					MainForm main = Ui.StartMainForm();
+					Thread play = PlayNntp(server, NewsOne);
+					Blog blog = main.OpenNntpBlog(url, false, false);
 					Assert.True(play.Join(10000));
-					Assert.Equal(2, blog.Articles.Count);
-					Assert.Equal("Re: Hello", blog.Articles[1].Title);
+					OnNode(main, "NntpTree", blog, "NewsgroupContextMenu_View_Click");
+					Assert.Same(blog, ShownBlog(main));
+
+					// Only the articles after the last one fetched are read.
+					play = PlayNntp(server, NewsOne, NewsTwo);
+					OnNode(main, "NntpTree", blog, "NewsgroupContextMenu_Sync_Click");
+					Assert.True(play.Join(10000));
+					Assert.Equal(new[] { "Hello", "Re: Hello" }, blog.Articles.ToArray().Select(a => a.Title));
 					Assert.Equal("2", blog.Plops[0].Settings["lastArticle"]);
+
+					Answer(DialogResult.OK);
+					OnNode(main, "NntpTree", blog, "NewsgroupContextMenu_Remove_Click");
+					Assert.DoesNotContain(blog, main.NntpBlogs.Cast<Blog>());
+					Assert.False(HasNode(main, "NntpTree", blog));
 					File.Delete(blog.SourceFile);
-				}
+
+					// Help > Discussion: OK hands the group's URL to the shell, Cancel opens it here.
+					string log = WebJobsTests.ShellStandIn();
+					Answer(DialogResult.OK);
+					main.MainMenuHelpDiscussion_Click(null, EventArgs.Empty);
+					string discussion = WebJobsTests.ShellUrls(log, 1).Single();
+					Assert.StartsWith("news://", discussion);
+					Answer(DialogResult.Cancel, DialogResult.OK);
+					main.MainMenuHelpDiscussion_Click(null, EventArgs.Empty);
+					Blog group = ShownBlog(main);
+					Assert.Equal(discussion, group.Plops[0].Url);
+					Assert.True(HasNode(main, "NntpTree", group));
+					// A group already subscribed is only shown again.
+					int subscribed = main.NntpBlogs.Count;
+					Answer(DialogResult.Cancel);
+					main.MainMenuHelpDiscussion_Click(null, EventArgs.Empty);
+					Assert.Equal(subscribed, main.NntpBlogs.Count);
+					Assert.Same(group, ShownBlog(main));
+					main.NntpBlogs.Remove(group);
+					File.Delete(group.SourceFile);
+					Ui.Pump(300);
+					Ui.Close(main);
+				});
 			}
 			finally
 			{

@@ -240,8 +240,8 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 			Size = new Size(400, 80);
 			Label urlLabel = new Label();
 			urlLabel.Text = "Newsgroup (news://host/group):";
-			urlLabel.SetBounds(8, 12, 170, 20);
-			m_Url.SetBounds(180, 10, 210, 20);
+			urlLabel.SetBounds(8, 12, 200, 20);
+			m_Url.SetBounds(210, 10, 180, 20);
 			m_Url.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
 			m_Url.Text = plop.Url;
 			m_Save.Text = "Save";

@@ -79,14 +79,14 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 			Size = new Size(400, 110);
 			Label urlLabel = new Label();
 			urlLabel.Text = "Feed address:";
-			urlLabel.SetBounds(8, 12, 110, 20);
-			m_Url.SetBounds(120, 10, 270, 20);
+			urlLabel.SetBounds(8, 12, 140, 20);
+			m_Url.SetBounds(150, 10, 240, 20);
 			m_Url.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
 			m_Url.Text = plop.Url;
 			Label intervalLabel = new Label();
 			intervalLabel.Text = "Check every (minutes):";
-			intervalLabel.SetBounds(8, 42, 110, 20);
-			m_Interval.SetBounds(120, 40, 80, 20);
+			intervalLabel.SetBounds(8, 42, 140, 20);
+			m_Interval.SetBounds(150, 40, 80, 20);
 			m_Interval.Minimum = 1;
 			m_Interval.Maximum = 10080;
 			int minutes;

@@ -154,10 +154,15 @@ namespace Galvirel.Applications.PowerBlog.Controls
 		private void cmdGo_Click(object sender, System.EventArgs e)
 		{
 			IE.Focus();
+			// A typed address is navigated to. With the current page's address in the box, Go
+			// first tries moving forward in history, and navigates when that throws (no forward page).
+			if(this.txtNavigation.Text!=IE.LocationURL)
+			{
+				Navigate(this.txtNavigation.Text);
+				return;
+			}
 			try
 			{
-				// Go first tries moving forward in history; only when that throws, such as with no
-				// forward page, does it navigate to the typed address.
 				IE.GoForward();
 			}
 			catch

@@ -457,6 +457,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 		private void WebsContextMenu_Remove_Click(object sender, System.EventArgs e)
 		{
+			WebSites.Remove(WebTree.SelectedNode.Text);
 			WebTree.SelectedNode.Remove();
 		}
 
@@ -631,7 +632,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				if (NodeUnder != null)
 				{
 					// The WinForms context menu takes coordinates relative to the control, so the
-					// event coordinates are passed unchanged.
+					// event coordinates are passed unchanged. View and Remove act on the node clicked.
+					WebTree.SelectedNode = NodeUnder;
 					WebsContextMenu.Show((Control)sender, new System.Drawing.Point(e.X,e.Y));
 				}
 			}

@@ -426,7 +426,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		}
 		public void MainMenuFileAdd_Blog_Click(object sender, EventArgs e)
 		{
-			this.ShowOpenBlogDialog();
+			this.ShowAddBlogDialog();
 		}
 
 		public void MainMenuFileImportBlog_Articles_Click(object sender, EventArgs e)

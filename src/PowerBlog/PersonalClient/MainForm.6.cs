@@ -494,6 +494,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 				string sWeb = (string) sDefaultWebs.GetValue(i);
 				System.Windows.Forms.TreeNode oNode = CreateWebSiteNode( sWeb, sWeb );
 				oNode.Tag = sWeb;
+				this.WebSites.Add( sWeb, sWeb );
 				this.WebTree.Nodes.Add( oNode );
 			}
 

@@ -225,7 +225,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// If we found the Blog with the same Newsgroup
 			if (blogIndex > -1)
 			{
-				OpenBlog(NntpBlogs[blogIndex], true, true);
+				return OpenBlog(NntpBlogs[blogIndex], true, true);
 			}
 
 			Plop plop = blog.CreatePlop("NntpSubscription");

@@ -349,6 +349,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
             DocList.TabPages.Remove(tb);
             CheckDocListVisibility();
+            // A closed page's control must not stay the selected one (Blog > Remove, File > Close).
+            if (ctl == ctrlSelectedControl)
+                SelectedControl = null;
 
             // Status is reverted only when the last document closes, based on the type of that
             // last control.
