@@ -358,22 +358,32 @@ namespace PowerBlog.Tests
 					Click(main, "Plop", "Enable");
 					Assert.True(first.PublishEnabled);
 
-					// Double-click on a plop node opens its configuration window.
-					TreeNode node = Select(main, first.Id + "__PLOP");
-					node.Collapse();
-					q = Answer(Config());
-					Ui.Call(main, "BlogTree_DoubleClick", Tree(main), EventArgs.Empty);
-					Assert.Empty(q);
+					// Double-click on a plop node (which the tree first expands or collapses) opens its configuration window.
+					foreach (bool expanded in new[] { false, true })
+					{
+						TreeNode node = Select(main, first.Id + "__PLOP");
+						node.Toggle();
+						q = Answer(Config());
+						Ui.Call(main, "BlogTree_DoubleClick", Tree(main), EventArgs.Empty);
+						Assert.Empty(q);
+					}
 
-					// The blog tab's Plops tab shows the configuration form; its button opens it in a window.
+					// The blog tab's Plops tab shows the configuration form, with changes made in the
+					// plop's window; its button opens that window.
 					BlogBrowser browser = main.SelectedBlogBrowser;
 					browser.CurrentView = BlogBrowser.BlogBrowserView.Plop;
 					browser.SelectedPlop = first;
-					Assert.IsType<BloggerConfigForm>(Ui.Get<Panel>(browser, "PlopConfigPanel").Controls[0]);
+					Func<string> shownBlogId = () => ((BloggerConfigForm)Ui.Get<Panel>(browser, "PlopConfigPanel").Controls[0]).Controls.OfType<TextBox>().ToArray()[1].Text;
+					Assert.Equal("7", shownBlogId());
 					q = Answer(Config(null, "8"));
 					Ui.Get<Button>(browser, "cmdExternUI").PerformClick();
 					Assert.Empty(q);
 					Assert.Equal("8", first.Settings["blogId"]);
+					Assert.Equal("8", shownBlogId());
+					q = Answer(Config(null, "9"));
+					Click(main, "Plop", "Configuration...");
+					Assert.Empty(q);
+					Assert.Equal("9", shownBlogId());
 
 					Select(main, second.Id + "__PLOP");
 					Click(main, "Plop", "Primary");
@@ -649,6 +659,13 @@ namespace PowerBlog.Tests
 					Select(main, plop.Id + "__PLOP");
 					Click(main, "Plop", "Import Template(s)");
 
+					// Double-click on the Templates node (which the tree first expands) opens the editor.
+					Select(main, plop.Id + "__TEMPLATES").Toggle();
+					Ui.Call(main, "BlogTree_DoubleClick", Tree(main), EventArgs.Empty);
+					Application.OpenForms.OfType<TemplateEditor>().Single().Close();
+					Ui.Pump(100);
+
+					Select(main, plop.Id + "__PLOP");
 					Click(main, "Plop", "Templates", "Template Editor");
 					TemplateEditor editor = Application.OpenForms.OfType<TemplateEditor>().Single();
 					Assert.Equal("<html>host</html>", Ui.Get<TextBox>(editor, "txtText").Text);

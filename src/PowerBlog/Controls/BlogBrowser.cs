@@ -1559,6 +1559,17 @@ namespace Galvirel.Applications.PowerBlog.Controls
 			Plop plop = SelectedPlop;
 			if(plop != null) {
 				SelectedPlop.ShowConfigUI(true, this.ParentForm);
+				ReloadPlopConfig(plop);
+			}
+		}
+
+		/// <summary>
+		/// Shows the plop's configuration form again when it is the selected one: the form holds the
+		/// values it was made with, so a change made in the plop's own window would not show.
+		/// </summary>
+		public void ReloadPlopConfig(Plop plop) {
+			if(plop == SelectedPlop) {
+				PlopList_SelectedIndexChanged(PlopList, EventArgs.Empty);
 			}
 		}
 		#endregion

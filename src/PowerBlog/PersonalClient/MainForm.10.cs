@@ -451,8 +451,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void Browser_NavigateComplete(object sender, AxSHDocVw.DWebBrowserEvents2_NavigateComplete2Event e)
 		{
 			// Re-runs the tab selection handling only when the finished navigation belongs to the
-			// tab in front, so the menus follow that page.
-			if(DocList.SelectedTab.Control==sender) DocList_SelectionChanged(DocList, new System.EventArgs());
+			// tab in front, so the menus follow that page. A page that finishes loading after its
+			// tab was closed (no tab left) changes nothing.
+			if(DocList.SelectedTab!=null && DocList.SelectedTab.Control==sender) DocList_SelectionChanged(DocList, new System.EventArgs());
 		}
 
 		private void WebsContextMenu_Remove_Click(object sender, System.EventArgs e)

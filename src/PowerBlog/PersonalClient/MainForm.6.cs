@@ -311,6 +311,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 								oPlop.ShowTemplateEditor -= deConfigTemplateEditor;
 								if ( lCancelled == true ) {
 									blog.RemovePlop( oPlop );
+								} else if ( SelectedBlogBrowser != null ) {
+									SelectedBlogBrowser.ReloadPlopConfig( oPlop );
 								}
 								UpdateBlogTree();
 							} catch ( Exception exception ) {

@@ -530,6 +530,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			}
 			plop.ShowTemplateEditor -= ehShowTemplateEditor;
 			plop.ShowScriptEditor -= ehShowScriptEditor;
+			if (this.SelectedBlogBrowser != null) this.SelectedBlogBrowser.ReloadPlopConfig(plop);
 		}
 
 		private void Plop_ShowScriptEditor(object sender, DescribedEventArgs e)
@@ -571,22 +572,18 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				this.OpenBlog(this.BlogTree.BlogFromNode(this.BlogTree.SelectedNode));
 			}
 
+			// The tree toggles a node's expansion on double-click before this runs, so the node's
+			// expanded state says nothing about the user's intent here.
 			if (this.BlogTree.IsPlopNode(nd))
 			{
-				if (nd.IsExpanded == false)
-				{
-					nd.Expand();
-					Plop plop = this.BlogTree.PlopFromNode(nd);
-					this.ShowPlopConfigUI(plop);
-				}
+				nd.Expand();
+				Plop plop = this.BlogTree.PlopFromNode(nd);
+				this.ShowPlopConfigUI(plop);
 			}
 			if (this.BlogTree.IsPlopTemplatesNode(nd))
 			{
-				if (nd.IsExpanded == false)
-				{
-					nd.Expand();
-					this.ShowTemplateEditor(nd);
-				}
+				nd.Expand();
+				this.ShowTemplateEditor(nd);
 			}
 			if (this.BlogTree.IsTemplateNode(nd))
 			{
