@@ -1,7 +1,7 @@
 // Stand-in for the Internet Explorer ActiveX browser wrapper (AxSHDocVw, made by aximp from shdocvw.dll) and the
 // part of its HTML DOM (mshtml) the program uses. It is a plain renderer: it loads about:blank, local files,
-// file: URLs and http(s) URLs synchronously on the calling thread, raises the browser events on that thread,
-// and shows the page as plain text in a read-only text box.
+// file: URLs and http(s) URLs on the UI thread once the message loop runs after Navigate, raises the browser
+// events there, and shows the page as plain text in a read-only text box.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -80,8 +80,8 @@ namespace AxSHDocVw
 	public delegate void DWebBrowserEvents2_NewWindow2EventHandler(object sender, DWebBrowserEvents2_NewWindow2Event e);
 
 	/// <summary>
-	/// The browser control. Navigation is synchronous: Navigate returns after BeforeNavigate2, NavigateComplete2,
-	/// TitleChange and StatusTextChange have been raised, so Busy is false again when it returns.
+	/// The browser control. Navigate raises BeforeNavigate2 and returns with Busy true; the page then loads on the
+	/// next timer tick of the message loop, which raises NavigateComplete2, TitleChange and StatusTextChange.
 	/// </summary>
 	public class AxWebBrowser : UserControl, ISupportInitialize
 	{

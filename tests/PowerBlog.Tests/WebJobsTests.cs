@@ -105,12 +105,17 @@ namespace PowerBlog.Tests
 			return lines;
 		}
 
-		/// <summary>Sets a setting of the configuration file's appSettings for this process.</summary>
+		/// <summary>
+		/// Sets a setting of the configuration file's appSettings for this process. A web service
+		/// client is made first: till one is, Mono's every read gives a new empty collection.
+		/// </summary>
 		internal static void SetAppSetting(string key, string value)
 		{
+			new Galvirel.Applications.PowerBlog.PersonalClient.net.powerblog.services.version.VersionSvc().Dispose();
 			NameValueCollection settings = System.Configuration.ConfigurationSettings.AppSettings;
 			typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false, null);
 			settings[key] = value;
+			Assert.Equal(value, System.Configuration.ConfigurationSettings.AppSettings[key]);
 		}
 
 		/// <summary>

@@ -287,8 +287,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 				// User defaults are saved before the clear-blogs prompt, so they are written even
-				// when the user then cancels the close.
-				this.SaveUserDefaults();
+				// when the user then cancels the close. A form closed before it finished loading
+				// (an accepted update) has not read them yet and leaves them as they are.
+				if (this.Initialized) this.SaveUserDefaults();
 				if (this.QueryClearBlogs() == false)
 				{
 					e.Cancel = true;
