@@ -39,6 +39,7 @@ namespace PowerBlog.Tests
 		{
 			Ui.Run(() =>
 			{
+				bool autoUpdate = UserConfig.AutoUpdate;
 				UserConfig.AutoUpdate = false;
 				App.StartupArgs = new string[0];
 				MainForm form = new MainForm();
@@ -50,6 +51,7 @@ namespace PowerBlog.Tests
 				splash.Show();
 				form.Show();
 				Ui.Pump(200);
+				UserConfig.AutoUpdate = autoUpdate;
 
 				Assert.Equal(90, last);
 				Assert.NotNull(Menu(form, "Plop", "Scripts", "New Script..."));

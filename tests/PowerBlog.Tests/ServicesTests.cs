@@ -83,6 +83,7 @@ namespace PowerBlog.Tests
 			List<string> captions = null;
 			Ui.Run(() =>
 			{
+				bool autoUpdate = UserConfig.AutoUpdate;
 				UserConfig.AutoUpdate = true;
 				App.StartupArgs = new string[0];
 				using (WebJobsTests.MessageBoxAnswers boxes = new WebJobsTests.MessageBoxAnswers(answers))
@@ -96,7 +97,7 @@ namespace PowerBlog.Tests
 					}
 					finally
 					{
-						UserConfig.AutoUpdate = false;
+						UserConfig.AutoUpdate = autoUpdate;
 					}
 					captions = boxes.Captions;
 				}

@@ -21,6 +21,9 @@ namespace PowerBlog.Tests
 
 		static Ui()
 		{
+			// The program's user folder (powerblog.config, cached feeds) lies under the XDG config folder:
+			// the tests get their own, so they leave the user's remembered blogs alone.
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "powerblog-tests-" + Guid.NewGuid().ToString("N")));
 			Thread t = new Thread(() =>
 			{
 				while (true)
@@ -58,14 +61,22 @@ namespace PowerBlog.Tests
 		public static MainForm StartMainForm(params string[] args)
 		{
 			if (current != null) current.Dispose();
+			bool autoUpdate = UserConfig.AutoUpdate;
 			UserConfig.AutoUpdate = false;
 			Globals.LicenseKey = App.AppKey;
 			Globals.AppUserPath = App.UserDir;
 			App.StartupArgs = args;
 			MainForm form = new MainForm();
 			App.fMainForm = current = form;
-			form.Show();
-			Pump(200);
+			try
+			{
+				form.Show();
+				Pump(200);
+			}
+			finally
+			{
+				UserConfig.AutoUpdate = autoUpdate;
+			}
 			return form;
 		}
 
