@@ -32,26 +32,15 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 		public delegate void ArticleEventHandler(object sender, ArticleEventArgs e);
 
 		/// <summary>
-		/// Event data naming an article.
+		/// Event data naming an article (the same as Article.ArticleEventArgs).
 		/// </summary>
-		public class ArticleEventArgs : EventArgs
+		public class ArticleEventArgs : Article.ArticleEventArgs
 		{
-			private Article article;
-
 			/// <summary>
 			/// Creates the event data.
 			/// </summary>
-			public ArticleEventArgs(Article article)
+			public ArticleEventArgs(Article article) : base(article)
 			{
-				this.article = article;
-			}
-
-			/// <summary>
-			/// The article.
-			/// </summary>
-			public Article Article
-			{
-				get { return article; }
 			}
 		}
 

@@ -1,47 +1,39 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Xml;
 
 namespace Galvirel.Applications.PowerBlog.BlogObjects
 {
 	/// <summary>
-	/// A plop template: an id and its text. Once added to a PlopTemplateList it lives in the
-	/// blog document as &lt;template id=".." locked="true|false"&gt;text&lt;/template&gt; and its
-	/// setters write through to that element.
+	/// An id, a text and a lock flag kept by a plop (the base of Template and Script). Once added to
+	/// its plop's list it lives in the blog document as an element with id and locked attributes and
+	/// the text inside, and its setters write through to that element.
 	/// </summary>
-	public class Template
+	public abstract class PlopItem
 	{
-		private static readonly ConditionalWeakTable<XmlElement, Template> wrappers = new ConditionalWeakTable<XmlElement, Template>();
-
 		private XmlElement node;
 		private string id;
 		private string text;
 		private bool locked;
 
 		/// <summary>
-		/// A new template, not yet in any list.
+		/// A new item, not yet in any list.
 		/// </summary>
-		public Template(string id, string text)
+		protected PlopItem(string id, string text)
 		{
 			this.id = id == null ? "" : id;
 			this.text = text == null ? "" : text;
 		}
 
-		private Template(XmlElement node)
+		/// <summary>
+		/// An item backed by an existing element.
+		/// </summary>
+		internal PlopItem(XmlElement node)
 		{
 			this.node = node;
 		}
 
 		/// <summary>
-		/// The one Template object for a &lt;template&gt; element.
-		/// </summary>
-		internal static Template For(XmlElement node)
-		{
-			return wrappers.GetValue(node, n => new Template(n));
-		}
-
-		/// <summary>
-		/// The element backing this template; null while it is in no list.
+		/// The element backing this item; null while it is in no list.
 		/// </summary>
 		internal XmlElement Node
 		{
@@ -49,7 +41,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 		}
 
 		/// <summary>
-		/// Moves the template's values into a new element and backs the template with it.
+		/// Moves the item's values into a new element and backs the item with it.
 		/// </summary>
 		internal void Attach(XmlElement element)
 		{
@@ -60,11 +52,10 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 			element.SetAttribute("locked", l ? "true" : "false");
 			element.InnerText = t;
 			node = element;
-			wrappers.Add(element, this);
 		}
 
 		/// <summary>
-		/// The template id.
+		/// The item id.
 		/// </summary>
 		public string Id
 		{
@@ -72,7 +63,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 		}
 
 		/// <summary>
-		/// The template text.
+		/// The item text.
 		/// </summary>
 		public string Text
 		{
@@ -92,7 +83,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 		}
 
 		/// <summary>
-		/// A locked template cannot be deleted.
+		/// A locked item cannot be deleted.
 		/// </summary>
 		public bool Locked
 		{
@@ -112,100 +103,44 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 	}
 
 	/// <summary>
-	/// A script: an id and its text. Once added to a PlopScriptList it lives in the blog document
-	/// as &lt;script id=".." locked="true|false"&gt;text&lt;/script&gt; and its setters write through.
+	/// A plop template: an id and its text. Once added to a PlopTemplateList it lives in the
+	/// blog document as &lt;template id=".." locked="true|false"&gt;text&lt;/template&gt;.
 	/// </summary>
-	public class Script
+	public class Template : PlopItem
 	{
-		private XmlElement node;
-		private string id;
-		private string text;
-		private bool locked;
+		/// <summary>
+		/// A new template, not yet in any list.
+		/// </summary>
+		public Template(string id, string text) : base(id, text)
+		{
+		}
 
+		/// <summary>
+		/// A template backed by an existing element.
+		/// </summary>
+		internal Template(XmlElement node) : base(node)
+		{
+		}
+	}
+
+	/// <summary>
+	/// A script: an id and its text. Once added to a PlopScriptList it lives in the blog document
+	/// as &lt;script id=".." locked="true|false"&gt;text&lt;/script&gt;.
+	/// </summary>
+	public class Script : PlopItem
+	{
 		/// <summary>
 		/// A new script, not yet in any list.
 		/// </summary>
-		public Script(string id, string text)
+		public Script(string id, string text) : base(id, text)
 		{
-			this.id = id == null ? "" : id;
-			this.text = text == null ? "" : text;
 		}
 
 		/// <summary>
 		/// A script backed by an existing element.
 		/// </summary>
-		internal Script(XmlElement node)
+		internal Script(XmlElement node) : base(node)
 		{
-			this.node = node;
-		}
-
-		/// <summary>
-		/// The element backing this script; null while it is in no list.
-		/// </summary>
-		internal XmlElement Node
-		{
-			get { return node; }
-		}
-
-		/// <summary>
-		/// Moves the script's values into a new element and backs the script with it.
-		/// </summary>
-		internal void Attach(XmlElement element)
-		{
-			string i = Id;
-			string t = Text;
-			bool l = Locked;
-			element.SetAttribute("id", i);
-			element.SetAttribute("locked", l ? "true" : "false");
-			element.InnerText = t;
-			node = element;
-		}
-
-		/// <summary>
-		/// The script id.
-		/// </summary>
-		public string Id
-		{
-			get { return node != null ? node.GetAttribute("id") : id; }
-		}
-
-		/// <summary>
-		/// The script text.
-		/// </summary>
-		public string Text
-		{
-			get { return node != null ? node.InnerText : text; }
-			set
-			{
-				string v = value == null ? "" : value;
-				if (node != null)
-				{
-					node.InnerText = v;
-				}
-				else
-				{
-					text = v;
-				}
-			}
-		}
-
-		/// <summary>
-		/// A locked script cannot be deleted.
-		/// </summary>
-		public bool Locked
-		{
-			get { return node != null ? node.GetAttribute("locked") == "true" : locked; }
-			set
-			{
-				if (node != null)
-				{
-					node.SetAttribute("locked", value ? "true" : "false");
-				}
-				else
-				{
-					locked = value;
-				}
-			}
 		}
 	}
 
@@ -214,8 +149,6 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 	/// </summary>
 	public class PlopScript : Script
 	{
-		private static readonly ConditionalWeakTable<XmlElement, PlopScript> wrappers = new ConditionalWeakTable<XmlElement, PlopScript>();
-
 		/// <summary>
 		/// A new script, not yet in any list.
 		/// </summary>
@@ -223,25 +156,11 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 		{
 		}
 
-		private PlopScript(XmlElement node) : base(node)
-		{
-		}
-
 		/// <summary>
-		/// The one PlopScript object for a &lt;script&gt; element.
+		/// A script backed by an existing element.
 		/// </summary>
-		internal static PlopScript For(XmlElement node)
+		internal PlopScript(XmlElement node) : base(node)
 		{
-			return wrappers.GetValue(node, n => new PlopScript(n));
-		}
-
-		/// <summary>
-		/// Backs the script with a new element and remembers it as that element's wrapper.
-		/// </summary>
-		internal void AttachTo(XmlElement element)
-		{
-			Attach(element);
-			wrappers.Add(element, this);
 		}
 	}
 }

@@ -386,17 +386,9 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 				StatusUpdateEventHandler h = hasArticle ? PlopPublishArticleProgress : PlopPublishBlogProgress;
 				if (h != null) h(this, e);
 			};
-			Plop.PlopLogEventHandler log = delegate(object s, Plop.PlopLogEventArgs e)
-			{
-				if (PlopLogEvent != null) PlopLogEvent(this, e);
-			};
 			Plop.PublishResultsEventHandler stopped = delegate(object s, Plop.PublishResultsEventArgs e)
 			{
 				if (PlopPublishStopped != null) PlopPublishStopped(this, e);
-			};
-			CredentialsRequestedEventHandler credentials = delegate(object s, CredentialsRequestedEventArgs e)
-			{
-				if (PlopCredentialsRequested != null) PlopCredentialsRequested(this, e);
 			};
 			EventHandler<Article.ArticleEventArgs> posted = delegate(object s, Article.ArticleEventArgs e)
 			{
@@ -404,22 +396,47 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 			};
 			p.PublishBlogStarted += started;
 			p.PublishBlogProgress += progress;
-			p.LogEvent += log;
 			p.PublishBlogStopped += stopped;
-			if (PlopCredentialsRequested != null) p.CredentialsRequested += credentials;
 			p.ArticlePublishedStateChanged += posted;
 			try
 			{
-				return p.RunPublish(mode, selection, null, true, ui);
+				Plop.Result result = null;
+				WithPlopLog(p, delegate() { result = p.RunPublish(mode, selection, null, true, ui); });
+				return result;
 			}
 			finally
 			{
 				p.PublishBlogStarted -= started;
 				p.PublishBlogProgress -= progress;
-				p.LogEvent -= log;
 				p.PublishBlogStopped -= stopped;
-				p.CredentialsRequested -= credentials;
 				p.ArticlePublishedStateChanged -= posted;
+			}
+		}
+
+		/// <summary>
+		/// Runs work with the plop's LogEvent and CredentialsRequested passed on as this blog's
+		/// PlopLogEvent and PlopCredentialsRequested.
+		/// </summary>
+		private void WithPlopLog(Plop p, ThreadStart work)
+		{
+			Plop.PlopLogEventHandler log = delegate(object s, Plop.PlopLogEventArgs e)
+			{
+				if (PlopLogEvent != null) PlopLogEvent(this, e);
+			};
+			CredentialsRequestedEventHandler credentials = delegate(object s, CredentialsRequestedEventArgs e)
+			{
+				if (PlopCredentialsRequested != null) PlopCredentialsRequested(this, e);
+			};
+			p.LogEvent += log;
+			if (PlopCredentialsRequested != null) p.CredentialsRequested += credentials;
+			try
+			{
+				work();
+			}
+			finally
+			{
+				p.LogEvent -= log;
+				p.CredentialsRequested -= credentials;
 			}
 		}
 
@@ -435,26 +452,11 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 				PlopReference r = article.PlopReferences[i];
 				Plop p = m_Plops[r.PlopId];
 				if (p == null || !p.CanPost) continue;
-				Plop.PlopLogEventHandler log = delegate(object s, Plop.PlopLogEventArgs e)
-				{
-					if (PlopLogEvent != null) PlopLogEvent(this, e);
-				};
-				CredentialsRequestedEventHandler credentials = delegate(object s, CredentialsRequestedEventArgs e)
-				{
-					if (PlopCredentialsRequested != null) PlopCredentialsRequested(this, e);
-				};
-				p.LogEvent += log;
-				if (PlopCredentialsRequested != null) p.CredentialsRequested += credentials;
-				try
+				WithPlopLog(p, delegate()
 				{
 					string error;
 					p.RemovePost(article, republish, out error);
-				}
-				finally
-				{
-					p.LogEvent -= log;
-					p.CredentialsRequested -= credentials;
-				}
+				});
 			}
 			if (delete && !article.Deleted)
 			{
@@ -490,30 +492,18 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects
 				{
 					if (PlopSynchronizeStopped != null) PlopSynchronizeStopped(this, e);
 				};
-				Plop.PlopLogEventHandler log = delegate(object s, Plop.PlopLogEventArgs e)
-				{
-					if (PlopLogEvent != null) PlopLogEvent(this, e);
-				};
-				CredentialsRequestedEventHandler credentials = delegate(object s, CredentialsRequestedEventArgs e)
-				{
-					if (PlopCredentialsRequested != null) PlopCredentialsRequested(this, e);
-				};
 				p.SynchronizeStarted += started;
 				p.SynchronizeProgress += progress;
 				p.SynchronizeStopped += stopped;
-				p.LogEvent += log;
-				if (PlopCredentialsRequested != null) p.CredentialsRequested += credentials;
 				try
 				{
-					p.RunSynchronize(null);
+					WithPlopLog(p, delegate() { p.RunSynchronize(null); });
 				}
 				finally
 				{
 					p.SynchronizeStarted -= started;
 					p.SynchronizeProgress -= progress;
 					p.SynchronizeStopped -= stopped;
-					p.LogEvent -= log;
-					p.CredentialsRequested -= credentials;
 				}
 			}
 		}

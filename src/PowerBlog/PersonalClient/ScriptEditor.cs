@@ -1,7 +1,4 @@
 using System;
-using System.Collections;
-using System.Drawing;
-using System.Windows.Forms;
 
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Collections;
@@ -13,86 +10,13 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 	/// Lists a plop's scripts and edits their text. New, Save and Delete change the plop's scripts
 	/// (and so its blog's document) and raise Saved.
 	/// </summary>
-	public class ScriptEditor : Form
+	public class ScriptEditor : PlopAssetEditor<PlopScript>
 	{
-		private Plop plop = null;
-		private ArrayList items = new ArrayList();
-
-		private ListBox lstScripts = new ListBox();
-		private TextBox txtText = new TextBox();
-		private Panel pnlButtons = new Panel();
-		private Button btnNew = new Button();
-		private Button btnSave = new Button();
-		private Button btnDelete = new Button();
-		private Button btnClose = new Button();
-
-		/// <summary>
-		/// Raised after a script was saved, added or deleted.
-		/// </summary>
-		public event EventHandler Saved;
-
 		/// <summary>
 		/// Creates the window; set OwnerPlop to list its scripts.
 		/// </summary>
-		public ScriptEditor()
+		public ScriptEditor() : base("Script")
 		{
-			this.Text = "Script Editor";
-			this.ClientSize = new Size(700, 480);
-
-			lstScripts.Name = "lstScripts";
-			lstScripts.Dock = DockStyle.Left;
-			lstScripts.Width = 180;
-			lstScripts.IntegralHeight = false;
-			lstScripts.SelectedIndexChanged += new EventHandler(lstScripts_SelectedIndexChanged);
-
-			txtText.Name = "txtText";
-			txtText.Multiline = true;
-			txtText.AcceptsReturn = true;
-			txtText.AcceptsTab = true;
-			txtText.ScrollBars = ScrollBars.Both;
-			txtText.WordWrap = false;
-			txtText.Font = new Font(FontFamily.GenericMonospace, 9f);
-			txtText.Dock = DockStyle.Fill;
-
-			pnlButtons.Dock = DockStyle.Bottom;
-			pnlButtons.Height = 36;
-			btnNew.Name = "btnNew";
-			btnNew.Text = "&New";
-			btnNew.SetBounds(6, 5, 80, 26);
-			btnNew.Click += new EventHandler(btnNew_Click);
-			btnSave.Name = "btnSave";
-			btnSave.Text = "&Save";
-			btnSave.SetBounds(92, 5, 80, 26);
-			btnSave.Click += new EventHandler(btnSave_Click);
-			btnDelete.Name = "btnDelete";
-			btnDelete.Text = "&Delete";
-			btnDelete.SetBounds(178, 5, 80, 26);
-			btnDelete.Click += new EventHandler(btnDelete_Click);
-			btnClose.Name = "btnClose";
-			btnClose.Text = "&Close";
-			btnClose.SetBounds(264, 5, 80, 26);
-			btnClose.Click += new EventHandler(btnClose_Click);
-			pnlButtons.Controls.AddRange(new Control[] { btnNew, btnSave, btnDelete, btnClose });
-
-			// The fill control goes first so that the list and the buttons dock around it.
-			this.Controls.Add(txtText);
-			this.Controls.Add(lstScripts);
-			this.Controls.Add(pnlButtons);
-			UpdateButtons();
-		}
-
-		/// <summary>
-		/// The plop whose scripts are edited. Setting it lists them.
-		/// </summary>
-		public Plop OwnerPlop
-		{
-			get { return plop; }
-			set
-			{
-				plop = value;
-				this.Text = "Script Editor" + (plop != null ? " - " + plop.Name : "");
-				FillList(null);
-			}
 		}
 
 		/// <summary>
@@ -100,13 +24,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		/// </summary>
 		public Script CurrentScript
 		{
-			set
-			{
-				if (value != null)
-				{
-					FillList(value.Id);
-				}
-			}
+			set { SelectItem(value); }
 		}
 
 		/// <summary>
@@ -114,144 +32,22 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		/// </summary>
 		public void StartNewScript()
 		{
-			if (plop == null)
-			{
-				return;
-			}
-			InputBox box = new InputBox();
-			box.Caption = "New Script";
-			box.Message = "Script id:";
-			if (box.ShowDialog(this) != DialogResult.OK)
-			{
-				return;
-			}
-			string newId = box.Value.Trim();
-			if (newId == "")
-			{
-				return;
-			}
-			if (IndexOf(newId) >= 0)
-			{
-				MessageBox.Show(this, "The plop already has a script named \"" + newId + "\".", "New Script", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-				FillList(newId);
-				return;
-			}
-			plop.Scripts.Add(new PlopScript(newId, ""));
-			FillList(newId);
-			OnSaved();
+			StartNew();
 		}
 
-		/// <summary>
-		/// Lists the plop's scripts and selects the one with the given id (or the first).
-		/// </summary>
-		private void FillList(string selectId)
+		protected override PlopItemList<PlopScript> ItemsOf(Plop plop)
 		{
-			items.Clear();
-			lstScripts.Items.Clear();
-			if (plop != null)
-			{
-				for (int i = 0; i < plop.Scripts.Count; i++)
-				{
-					PlopScript t = plop.Scripts[i];
-					items.Add(t);
-					lstScripts.Items.Add(t.Id);
-				}
-			}
-			int index = (selectId != null) ? IndexOf(selectId) : -1;
-			if (index < 0 && items.Count > 0)
-			{
-				index = 0;
-			}
-			lstScripts.SelectedIndex = index;
-			ShowSelected();
+			return plop.Scripts;
 		}
 
-		private int IndexOf(string scriptId)
+		protected override PlopScript CreateItem(string id)
 		{
-			for (int i = 0; i < items.Count; i++)
-			{
-				if (((PlopScript)items[i]).Id == scriptId)
-				{
-					return i;
-				}
-			}
-			return -1;
+			return new PlopScript(id, "");
 		}
 
-		private PlopScript Selected
+		protected override void RemoveItem(Plop plop, PlopScript item)
 		{
-			get
-			{
-				int i = lstScripts.SelectedIndex;
-				return (i >= 0 && i < items.Count) ? (PlopScript)items[i] : null;
-			}
-		}
-
-		private void ShowSelected()
-		{
-			PlopScript t = Selected;
-			txtText.Text = (t != null) ? t.Text.Replace("\r\n", "\n").Replace("\n", "\r\n") : "";
-			UpdateButtons();
-		}
-
-		private void UpdateButtons()
-		{
-			PlopScript t = Selected;
-			btnNew.Enabled = (plop != null);
-			btnSave.Enabled = (t != null);
-			txtText.Enabled = (t != null);
-			// A locked script cannot be deleted.
-			btnDelete.Enabled = (t != null && !t.Locked);
-		}
-
-		private void OnSaved()
-		{
-			if (Saved != null)
-			{
-				Saved(this, EventArgs.Empty);
-			}
-		}
-
-		private void lstScripts_SelectedIndexChanged(object sender, EventArgs e)
-		{
-			ShowSelected();
-		}
-
-		private void btnNew_Click(object sender, EventArgs e)
-		{
-			StartNewScript();
-		}
-
-		private void btnSave_Click(object sender, EventArgs e)
-		{
-			PlopScript t = Selected;
-			if (t != null)
-			{
-				// The text is written through to the blog's document.
-				t.Text = txtText.Text;
-				OnSaved();
-			}
-		}
-
-		private void btnDelete_Click(object sender, EventArgs e)
-		{
-			PlopScript t = Selected;
-			if (t == null || t.Locked)
-			{
-				return;
-			}
-			if (MessageBox.Show(this, "Delete the script \"" + t.Id + "\"?", "Delete Script", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
-			{
-				return;
-			}
-			plop.Scripts.Remove(t);
-			FillList(null);
-			OnSaved();
-		}
-
-		private void btnClose_Click(object sender, EventArgs e)
-		{
-			this.Close();
+			plop.Scripts.Remove(item);
 		}
 	}
 }

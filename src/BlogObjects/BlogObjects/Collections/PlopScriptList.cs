@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Xml;
 
 namespace Galvirel.Applications.PowerBlog.BlogObjects.Collections
@@ -7,73 +6,21 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Collections
 	/// <summary>
 	/// The scripts of a plop, kept as &lt;script&gt; children of its &lt;scripts&gt; element.
 	/// </summary>
-	public class PlopScriptList
+	public class PlopScriptList : PlopItemList<PlopScript>
 	{
-		private XmlElement container;
-
 		/// <summary>
 		/// The list backed by a plop's &lt;scripts&gt; element.
 		/// </summary>
-		public PlopScriptList(XmlElement container)
+		public PlopScriptList(XmlElement container) : base(container, "script")
 		{
-			this.container = container;
-		}
-
-		private List<XmlElement> Elements()
-		{
-			List<XmlElement> list = new List<XmlElement>();
-			foreach (XmlNode n in container.ChildNodes)
-			{
-				if (n is XmlElement && n.Name == "script")
-				{
-					list.Add((XmlElement)n);
-				}
-			}
-			return list;
 		}
 
 		/// <summary>
-		/// Number of scripts.
+		/// A script object for a &lt;script&gt; element.
 		/// </summary>
-		public int Count
+		protected override PlopScript Wrap(XmlElement node)
 		{
-			get { return Elements().Count; }
-		}
-
-		/// <summary>
-		/// The script at a position.
-		/// </summary>
-		public PlopScript this[int index]
-		{
-			get { return PlopScript.For(Elements()[index]); }
-		}
-
-		/// <summary>
-		/// The script with an id; null when there is none.
-		/// </summary>
-		public PlopScript this[string id]
-		{
-			get
-			{
-				foreach (XmlElement e in Elements())
-				{
-					if (e.GetAttribute("id") == id)
-					{
-						return PlopScript.For(e);
-					}
-				}
-				return null;
-			}
-		}
-
-		/// <summary>
-		/// Adds a script (stored in the document from now on).
-		/// </summary>
-		public void Add(PlopScript item)
-		{
-			XmlElement e = container.OwnerDocument.CreateElement("script");
-			item.AttachTo(e);
-			container.AppendChild(e);
+			return new PlopScript(node);
 		}
 
 		/// <summary>
@@ -81,14 +28,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Collections
 		/// </summary>
 		public void Remove(Script item)
 		{
-			foreach (XmlElement e in Elements())
-			{
-				if (e == item.Node || (item.Node == null && e.GetAttribute("id") == item.Id))
-				{
-					container.RemoveChild(e);
-					return;
-				}
-			}
+			RemoveItem(item);
 		}
 	}
 }
