@@ -54,12 +54,12 @@ namespace PowerBlog.Tests
 			((Button)dialog.AcceptButton).PerformClick();
 		}
 
+		/// <summary>Left at "http://", the URL dialog adds nothing (Cancel and a real URL are WebJobsTests.J34).</summary>
 		[Fact]
-		public void AddWebSite_UrlLeftAtHttp_AddsNothing_RealUrlIsAdded()
+		public void AddWebSite_UrlLeftAtHttp_AddsNothing()
 		{
 			Ui.Run(() =>
 			{
-				string url = "http://127.0.0.1:9/" + Guid.NewGuid().ToString("N") + "/";
 				MainForm main = Ui.StartMainForm();
 				try
 				{
@@ -67,25 +67,9 @@ namespace PowerBlog.Tests
 					WhenShown<UrlDialog>(PressOK);
 					Assert.False(main.ShowAddWebSiteDialog());
 					Assert.Equal(before, main.WebSites.Count);
-
-					WhenShown<UrlDialog>(d => { d.Url = url; PressOK(d); });
-					main.ShowAddWebSiteDialog();
-					Assert.Equal(before + 1, main.WebSites.Count);
-					Assert.Equal(url, main.WebSites[before]);
 				}
 				finally
 				{
-					// Removed as the Web tree's Remove command does, so it isn't remembered.
-					TreeView webTree = Ui.Get<TreeView>(main, "WebTree");
-					foreach (TreeNode node in webTree.Nodes)
-					{
-						if (node.Text == url)
-						{
-							webTree.SelectedNode = node;
-							Ui.Call(main, "WebsContextMenu_Remove_Click", main, EventArgs.Empty);
-							break;
-						}
-					}
 					Ui.Close(main);
 				}
 			});

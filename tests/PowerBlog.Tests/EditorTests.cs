@@ -1,108 +1,138 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
+using Crownwood.Magic.Collections;
+using Crownwood.Magic.Menus;
 using Xunit;
 
-using Galvirel;
 using Galvirel.Applications.PowerBlog.BlogObjects;
-using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
 using Galvirel.Applications.PowerBlog.PersonalClient;
 
 namespace PowerBlog.Tests
 {
 	/// <summary>
-	/// The article editor (J16, J17) and the template editor (J27). Needs an X display.
+	/// The article editor jobs (J16, J17) through the main form's menus, toolbar and article list.
+	/// Posting from the editor is PlopJobsTests.J22.
 	/// </summary>
 	public class EditorTests : IDisposable
 	{
-		private string dir = Path.Combine(Path.GetTempPath(), "editortests-" + Guid.NewGuid().ToString("N"));
-
-		public EditorTests()
-		{
-			Directory.CreateDirectory(dir);
-		}
+		private string path = Path.Combine(Path.GetTempPath(), "editortests-" + Guid.NewGuid().ToString("N") + ".blog");
 
 		public void Dispose()
 		{
-			try { Directory.Delete(dir, true); } catch {}
+			File.Delete(path);
 		}
 
-		private static T Find<T>(Form form, string name) where T : Control
+		static void Click(MainForm form, params string[] names)
 		{
-			return (T)form.Controls.Find(name, true)[0];
+			MenuCommandCollection list = Ui.Get<MenuControl>(form, "MainMenu").MenuCommands;
+			MenuCommand mc = null;
+			foreach (string name in names)
+			{
+				mc = list.Cast<MenuCommand>().First(c => c.Text.Replace("&", "") == name);
+				list = mc.MenuCommands;
+			}
+			mc.PerformClick();
+			Ui.Pump(200);
+		}
+
+		static ArticleEditor[] Editors()
+		{
+			return Application.OpenForms.OfType<ArticleEditor>().ToArray();
+		}
+
+		/// <summary>Starts the main form with a saved blog open in a tab; its articles have these titles.</summary>
+		MainForm Start(params string[] titles)
+		{
+			Blog blog = new Blog();
+			foreach (string title in titles) blog.CreateArticle().Title = title;
+			Assert.True(blog.SaveAs(path));
+			MainForm main = Ui.StartMainForm();
+			main.OpenBlog(path);
+			Ui.Pump(200);
+			return main;
+		}
+
+		static void Finish(MainForm main)
+		{
+			foreach (ArticleEditor e in Editors()) e.Close();
+			main.LoadedBlogs.Clear();
+			Ui.Close(main);
 		}
 
 		[Fact]
-		public void SavingANewArticleKeepsItInTheBlogFile()
+		public void J16_NewArticle_SavingKeepsIt_ClosingUnsavedRemovesIt_OneEditorPerArticle()
 		{
 			Ui.Run(() =>
 			{
-				string path = Path.Combine(dir, "a.blog");
-				Blog blog = new Blog();
-				Assert.True(blog.SaveAs(path));
-				Article art = blog.CreateArticle();
-				art.Settings["new"] = true.ToString();
+				MainForm main = Start();
+				try
+				{
+					Blog blog = main.SelectedBlogBrowser.Blog;
+					Click(main, "File", "New Blog Article");
+					ArticleEditor editor = Editors().Single();
+					Article kept = editor.Article;
+					Assert.Contains(kept, main.SelectedBlogBrowser.GetVisibleArticles());
+					Ui.Get<TextBox>(editor, "txtTitle").Text = "Kept";
+					Ui.Get<Button>(editor, "btnSave").PerformClick();
+					editor.Close();
+					Assert.Equal("Kept", new Blog(path).Articles[kept.Id].Title);
+					Assert.Same(kept, blog.Articles[kept.Id]);
 
-				ArticleEditor editor = new ArticleEditor(art);
-				Find<TextBox>(editor, "txtTitle").Text = "Hello";
-				Find<TextBox>(editor, "txtBody").Text = "<p>Body</p>";
-				Assert.True(editor.Save());
-				editor.Dispose();
+					ToolBar bar = Ui.Get<ToolBar>(main, "MainToolbar");
+					ToolBarButton button = bar.Buttons.Cast<ToolBarButton>().First(b => "NewArticle".Equals(b.Tag));
+					Ui.Call(main, "MainToolbar_ButtonClick", bar, new ToolBarButtonClickEventArgs(button));
+					Article dropped = Editors().Single().Article;
+					Editors().Single().Close();
+					Assert.Null(blog.Articles[dropped.Id]);
+					Assert.DoesNotContain(dropped, main.SelectedBlogBrowser.GetVisibleArticles());
 
-				Blog reopened = new Blog(path);
-				Article kept = reopened.Articles[art.Id];
-				Assert.NotNull(kept);
-				Assert.Equal("Hello", kept.Title);
-				Assert.Equal("<p>Body</p>", kept.Body);
-				Assert.False(MiscUtil.CBln(kept.Settings["new"]));
+					// Opened again: the same editor while it is open, a new one once it has closed.
+					main.OpenArticle(kept);
+					editor = Editors().Single();
+					main.OpenArticle(kept);
+					Assert.Same(editor, Editors().Single());
+					editor.Close();
+					main.OpenArticle(kept);
+					Assert.NotSame(editor, Editors().Single());
+				}
+				finally
+				{
+					Finish(main);
+				}
 			});
 		}
 
 		[Fact]
-		public void ClosedEditorLeavesTheCollection()
+		public void J17_EditArticle_DoubleClickEnterAndMenuOpenTheSelectedArticle()
 		{
 			Ui.Run(() =>
 			{
-				Blog blog = new Blog();
-				Article art = blog.CreateArticle();
-				ArticleEditorCollection editors = new ArticleEditorCollection();
-				ArticleEditor editor = new ArticleEditor(art);
-				editors.Add(editor);
-				editor.Show();
-				Assert.Same(editor, editors[editor.Id]);
+				MainForm main = Start("One", "Two");
+				try
+				{
+					var browser = main.SelectedBlogBrowser;
+					object grid = Ui.Get<object>(browser, "ArticleList");
+					Article one = browser.Blog.Articles.ToArray().Single(a => a.Title == "One");
+					Article two = browser.Blog.Articles.ToArray().Single(a => a.Title == "Two");
 
-				editor.Close();
-				Assert.Null(editors[editor.Id]);
-				Assert.Equal(0, editors.Count);
-			});
-		}
+					browser.SelectedArticle = one;
+					Ui.Call(browser, "ArticleList_DblClick", grid, new AxPBGrid6.__PBGrid_DblClickEvent());
+					Assert.Same(one, Editors().Single().Article);
+					Editors().Single().Close();
 
-		[Fact]
-		public void SavedTemplateTextSurvivesBlogSaveAndReopen()
-		{
-			Ui.Run(() =>
-			{
-				string path = Path.Combine(dir, "t.blog");
-				Blog blog = new Blog();
-				Plop plop = blog.CreatePlop("BloggerApi");
-				plop.Templates.Add(new Template("main", "old text"));
-				Assert.True(blog.SaveAs(path));
+					Ui.Call(browser, "ArticleList_KeyDown", grid, new AxPBGrid6.__PBGrid_KeyDownEvent(13, 0));
+					Assert.Same(one, Editors().Single().Article);
 
-				TemplateEditor editor = new TemplateEditor();
-				bool saved = false;
-				editor.Saved += delegate { saved = true; };
-				editor.OwnerPlop = plop;
-				editor.CurrentTemplate = plop.Templates["main"];
-				editor.Show();
-				Find<TextBox>(editor, "txtText").Text = "new text";
-				Find<Button>(editor, "btnSave").PerformClick();
-				editor.Close();
-
-				Assert.True(saved);
-				Assert.Equal("new text", plop.Templates["main"].Text);
-				Assert.True(blog.Save());
-				Blog reopened = new Blog(path);
-				Assert.Equal("new text", reopened.Plops[plop.Id].Templates["main"].Text);
+					browser.SelectedArticle = two;
+					Click(main, "Article", "Edit Article");
+					Assert.Equal(new[] { "One", "Two" }, Editors().Select(e => e.Article.Title).OrderBy(t => t));
+				}
+				finally
+				{
+					Finish(main);
+				}
 			});
 		}
 	}

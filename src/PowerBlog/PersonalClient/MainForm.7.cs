@@ -849,6 +849,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					else
 					{
 						App.EditorWindows[aEdit.Id].Show();
+						App.EditorWindows[aEdit.Id].BringToFront();
 						App.EditorWindows[aEdit.Id].Focus();
 					}
 				}
