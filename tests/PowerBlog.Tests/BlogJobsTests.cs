@@ -5,8 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
-using Crownwood.Magic.Menus;
 using Xunit;
+using static PowerBlog.Tests.Ui;
 
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
@@ -20,147 +20,8 @@ namespace PowerBlog.Tests
 	/// The blog jobs (J7-J15) through the main form's menus, toolbar and tree, with the modal
 	/// dialogs (Mono's message boxes and file dialogs included) answered as a user would.
 	/// </summary>
-	public class BlogJobsTests : IDisposable
+	public class BlogJobsTests : BlogFilesTests
 	{
-		private string dir = Path.Combine(Path.GetTempPath(), "blogjobs-" + Guid.NewGuid().ToString("N"));
-		private bool autoSave = UserConfig.AutoSaveBlogs;
-
-		public BlogJobsTests()
-		{
-			Directory.CreateDirectory(dir);
-		}
-
-		public void Dispose()
-		{
-			UserConfig.AutoSaveBlogs = autoSave;
-			try { Directory.Delete(dir, true); } catch {}
-		}
-
-		#region Helpers
-
-		/// <summary>
-		/// Answers the windows the next command shows, in order: each step takes the first shown
-		/// window it fits. Returns the steps still waiting (empty when all were used); after 20
-		/// seconds the open modal windows are closed so a test can't hang.
-		/// </summary>
-		static Queue<Func<Form, bool>> Answer(params Func<Form, bool>[] steps)
-		{
-			Queue<Func<Form, bool>> queue = new Queue<Func<Form, bool>>(steps);
-			List<Form> done = new List<Form>();
-			DateTime giveUp = DateTime.Now.AddSeconds(20);
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate
-			{
-				if (queue.Count == 0 || DateTime.Now > giveUp)
-				{
-					timer.Stop();
-					timer.Dispose();
-					if (queue.Count > 0)
-					{
-						foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-						{
-							if (f.Modal) f.Close();
-						}
-					}
-					return;
-				}
-				foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-				{
-					if (f.Visible && !done.Contains(f) && queue.Peek()(f))
-					{
-						done.Add(f);
-						queue.Dequeue();
-						return;
-					}
-				}
-			};
-			timer.Start();
-			return queue;
-		}
-
-		static Func<Form, bool> On<T>(Action<T> act) where T : Form
-		{
-			return f =>
-			{
-				T d = f as T;
-				if (d == null) return false;
-				act(d);
-				return true;
-			};
-		}
-
-		/// <summary>Answers a message box; its caption is added to captions.</summary>
-		static Func<Form, bool> Box(DialogResult answer, List<string> captions = null)
-		{
-			return f =>
-			{
-				if (f.GetType().Name != "MessageBoxForm") return false;
-				if (captions != null) captions.Add(f.Text);
-				f.DialogResult = answer;
-				return true;
-			};
-		}
-
-		/// <summary>Answers an open or save file dialog with a file and a filter (1-based).</summary>
-		static Func<Form, bool> FileName(string path, int filterIndex = 1)
-		{
-			return f =>
-			{
-				if (f.GetType().Name != "DialogForm") return false;
-				FileDialog d = (FileDialog)Field(f, "owner");
-				((ComboBox)Field(d, "fileTypeComboBox")).SelectedIndex = filterIndex - 1;
-				((ComboBox)Field(d, "fileNameComboBox")).Text = path;
-				typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(d, new object[] { d, EventArgs.Empty });
-				return true;
-			};
-		}
-
-		static object Field(object target, string name)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo fi = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (fi != null) return fi.GetValue(target);
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
-
-		static void PressOK(Form dialog)
-		{
-			((Button)dialog.AcceptButton).PerformClick();
-		}
-
-		static MenuCommand Menu(MainForm form, params string[] path)
-		{
-			MenuCommand mc = null;
-			foreach (string name in path)
-			{
-				var list = mc == null ? Ui.Get<MenuControl>(form, "MainMenu").MenuCommands : mc.MenuCommands;
-				mc = Enumerable.Range(0, list.Count).Select(i => list[i]).First(c => c.Text.Replace("&", "") == name);
-			}
-			return mc;
-		}
-
-		static void Click(MainForm form, params string[] path)
-		{
-			Menu(form, path).PerformClick();
-			Ui.Pump(300);
-		}
-
-		static void Toolbar(MainForm form, string tag)
-		{
-			ToolBar bar = Ui.Get<ToolBar>(form, "MainToolbar");
-			ToolBarButton button = bar.Buttons.Cast<ToolBarButton>().First(b => b.Tag != null && b.Tag.ToString() == tag);
-			Ui.Call(form, "MainToolbar_ButtonClick", bar, new ToolBarButtonClickEventArgs(button));
-			Ui.Pump(300);
-		}
-
-		static BlogTreeView Tree(MainForm form)
-		{
-			return Ui.Get<BlogTreeView>(form, "BlogTree");
-		}
-
 		static TreeNode BlogNode(MainForm form, Blog blog)
 		{
 			return Tree(form).Nodes.Cast<TreeNode>().Single(n => n.Tag.ToString() == blog.Id + "__BLOG");
@@ -171,72 +32,39 @@ namespace PowerBlog.Tests
 			return browser.GetVisibleArticles().Select(a => a.Title).OrderBy(t => t).ToArray();
 		}
 
-		/// <summary>A .blog file with one article per title (body "&lt;p&gt;title body&lt;/p&gt;").</summary>
-		string SavedBlog(string name, params string[] titles)
-		{
-			Blog blog = new Blog();
-			blog.Name = name;
-			foreach (string title in titles)
-			{
-				Article a = blog.CreateArticle();
-				a.Title = title;
-				a.Body = "<p>" + title + " body</p>";
-			}
-			string path = Path.Combine(dir, name + ".blog");
-			Assert.True(blog.SaveAs(path));
-			return path;
-		}
-
-		/// <summary>Closes the form without saving or remembering the test's blogs.</summary>
-		static void Finish(MainForm main)
-		{
-			main.LoadedBlogs.Clear();
-			Ui.Close(main);
-		}
-
-		#endregion
-
 		[Fact]
 		public void J7_NewBlog_JoinsTreeIsAutosavedOffersPlopsAndOpensATab()
 		{
 			string path = Path.Combine(dir, "fresh.blog");
 			UserConfig.AutoSaveBlogs = true;
-			Ui.Run(() =>
+			WithMainForm(main =>
 			{
-				MainForm main = Ui.StartMainForm();
-				try
+				main.LoadedBlogs.Clear();
+				bool plopsOffered = false;
+				var q = Answer(
+					On<DescriptionDialog>(d => { d.Value_Name = "Fresh blog"; PressOK(d); }),
+					FileName(path),
+					On<AddPlopDialog>(d => { plopsOffered = true; d.Close(); }));
+				Click(main, "File", "New Blog");
+				Assert.Empty(q);
+				Assert.True(plopsOffered);
+
+				Blog blog = main.LoadedBlogs[0];
+				Assert.Equal("Fresh blog", blog.Name);
+				Assert.Equal("Fresh blog", new Blog(path).Name);
+				TreeNode node = BlogNode(main, blog);
+				Assert.StartsWith("Fresh blog", node.Text);
+				Assert.Equal(new[] { "Articles", "Deleted Articles", "Plops" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text));
+				Assert.Same(blog, main.SelectedBlogBrowser.Blog);
+
+				// Blog > New Blog and File > Add New Blog ask for the description too.
+				foreach (string[] path2 in new[] { new[] { "Blog", "New Blog" }, new[] { "File", "Add New Blog..." } })
 				{
-					main.LoadedBlogs.Clear();
-					bool plopsOffered = false;
-					var q = Answer(
-						On<DescriptionDialog>(d => { d.Value_Name = "Fresh blog"; PressOK(d); }),
-						FileName(path),
-						On<AddPlopDialog>(d => { plopsOffered = true; d.Close(); }));
-					Click(main, "File", "New Blog");
+					q = Answer(On<DescriptionDialog>(d => d.Close()));
+					Click(main, path2);
 					Assert.Empty(q);
-					Assert.True(plopsOffered);
-
-					Blog blog = main.LoadedBlogs[0];
-					Assert.Equal("Fresh blog", blog.Name);
-					Assert.Equal("Fresh blog", new Blog(path).Name);
-					TreeNode node = BlogNode(main, blog);
-					Assert.StartsWith("Fresh blog", node.Text);
-					Assert.Equal(new[] { "Articles", "Deleted Articles", "Plops" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text));
-					Assert.Same(blog, main.SelectedBlogBrowser.Blog);
-
-					// Blog > New Blog and File > Add New Blog ask for the description too.
-					foreach (string[] path2 in new[] { new[] { "Blog", "New Blog" }, new[] { "File", "Add New Blog..." } })
-					{
-						q = Answer(On<DescriptionDialog>(d => d.Close()));
-						Click(main, path2);
-						Assert.Empty(q);
-					}
-					Assert.Equal(1, main.LoadedBlogs.Count);
 				}
-				finally
-				{
-					Finish(main);
-				}
+				Assert.Equal(1, main.LoadedBlogs.Count);
 			});
 		}
 
@@ -244,42 +72,34 @@ namespace PowerBlog.Tests
 		public void J8_OpenBlog_FromMenuToolbarAndAddBlog_ShowsTreeAndArticleList()
 		{
 			string a = SavedBlog("OpenA", "A1", "A2"), b = SavedBlog("OpenB", "B1"), c = SavedBlog("OpenC", "C1");
-			Ui.Run(() =>
+			WithMainForm(main =>
 			{
-				MainForm main = Ui.StartMainForm();
-				try
-				{
-					var q = Answer(FileName(a));
-					Click(main, "File", "Open Blog...");
-					Assert.Empty(q);
-					Blog blog = main.SelectedBlogBrowser.Blog;
-					Assert.Equal("OpenA", blog.Name);
-					Assert.Equal(new[] { "A1", "A2" }, Titles(main.SelectedBlogBrowser));
-					Assert.StartsWith("OpenA", BlogNode(main, blog).Text);
+				var q = Answer(FileName(a));
+				Click(main, "File", "Open Blog...");
+				Assert.Empty(q);
+				Blog blog = main.SelectedBlogBrowser.Blog;
+				Assert.Equal("OpenA", blog.Name);
+				Assert.Equal(new[] { "A1", "A2" }, Titles(main.SelectedBlogBrowser));
+				Assert.StartsWith("OpenA", BlogNode(main, blog).Text);
 
-					q = Answer(FileName(b));
-					Toolbar(main, "OpenBlog");
-					Assert.Empty(q);
-					Assert.Equal(new[] { "B1" }, Titles(main.SelectedBlogBrowser));
+				q = Answer(FileName(b));
+				Toolbar(main, "OpenBlog");
+				Assert.Empty(q);
+				Assert.Equal(new[] { "B1" }, Titles(main.SelectedBlogBrowser));
 
-					bool asked = false;
-					q = Answer(
-						On<NewOrOpenBlogDialog>(d =>
-						{
-							asked = true;
-							d.Controls.OfType<RadioButton>().Single(r => r.Text.Contains("existing")).Checked = true;
-							PressOK(d);
-						}),
-						FileName(c));
-					Click(main, "File", "Add Blog...");
-					Assert.Empty(q);
-					Assert.True(asked);
-					Assert.Equal(new[] { "C1" }, Titles(main.SelectedBlogBrowser));
-				}
-				finally
-				{
-					Finish(main);
-				}
+				bool asked = false;
+				q = Answer(
+					On<NewOrOpenBlogDialog>(d =>
+					{
+						asked = true;
+						d.Controls.OfType<RadioButton>().Single(r => r.Text.Contains("existing")).Checked = true;
+						PressOK(d);
+					}),
+					FileName(c));
+				Click(main, "File", "Add Blog...");
+				Assert.Empty(q);
+				Assert.True(asked);
+				Assert.Equal(new[] { "C1" }, Titles(main.SelectedBlogBrowser));
 			});
 		}
 
@@ -288,9 +108,8 @@ namespace PowerBlog.Tests
 		{
 			UserConfig.AutoSaveBlogs = false;
 			string a = SavedBlog("SaveA", "A1"), b = SavedBlog("SaveB", "B1"), copy = Path.Combine(dir, "copy.blog");
-			Ui.Run(() =>
+			WithMainForm(main =>
 			{
-				MainForm main = Ui.StartMainForm();
 				Blog blogB = main.OpenBlog(b);
 				Blog blogA = main.OpenBlog(a);
 				Ui.Pump(300);
@@ -328,60 +147,50 @@ namespace PowerBlog.Tests
 		{
 			UserConfig.AutoSaveBlogs = false;
 			string a = SavedBlog("Manage", "M1"), b = SavedBlog("Other", "O1");
-			Ui.Run(() =>
+			WithBlog(a, (main, blog) =>
 			{
-				MainForm main = Ui.StartMainForm();
-				try
-				{
-					Blog blog = main.OpenBlog(a);
-					Ui.Pump(300);
-					BlogBrowser browser = main.SelectedBlogBrowser;
+				BlogBrowser browser = main.SelectedBlogBrowser;
 
-					var q = Answer(On<DescriptionDialog>(d => { d.Value_Name = "Managed"; PressOK(d); }));
-					Click(main, "Blog", "Description...");
-					Assert.Empty(q);
-					Assert.Equal("Managed", blog.Name);
-					Assert.StartsWith("Managed [", BlogNode(main, blog).Text);
+				var q = Answer(On<DescriptionDialog>(d => { d.Value_Name = "Managed"; PressOK(d); }));
+				Click(main, "Blog", "Description...");
+				Assert.Empty(q);
+				Assert.Equal("Managed", blog.Name);
+				Assert.StartsWith("Managed [", BlogNode(main, blog).Text);
 
-					bool enabled = blog.PublishEnabled;
-					Click(main, "Blog", "Enabled");
-					Assert.Equal(!enabled, blog.PublishEnabled);
-					Assert.Equal(blog.PublishEnabled, Menu(main, "Blog", "Enabled").Checked);
-					Click(main, "Blog", "Enabled");
+				bool enabled = blog.PublishEnabled;
+				Click(main, "Blog", "Enabled");
+				Assert.Equal(!enabled, blog.PublishEnabled);
+				Assert.Equal(blog.PublishEnabled, Menu(main, "Blog", "Enabled").Checked);
+				Click(main, "Blog", "Enabled");
 
-					blog.CreateArticle().Title = "Added behind the list";
-					Click(main, "Blog", "Reload");
-					Assert.Equal(new[] { "Added behind the list", "M1" }, Titles(browser));
+				blog.CreateArticle().Title = "Added behind the list";
+				Click(main, "Blog", "Reload");
+				Assert.Equal(new[] { "Added behind the list", "M1" }, Titles(browser));
 
-					main.OpenArticle(blog.Articles[0]);
-					Assert.Equal(1, App.EditorWindows.Count);
-					Click(main, "Blog", "Close Open Articles");
-					Assert.Equal(0, App.EditorWindows.Count);
+				main.OpenArticle(blog.Articles[0]);
+				Assert.Equal(1, App.EditorWindows.Count);
+				Click(main, "Blog", "Close Open Articles");
+				Assert.Equal(0, App.EditorWindows.Count);
 
-					Click(main, "File", "Close");
-					Assert.Null(main.SelectedBlogBrowser);
-					Tree(main).SelectedNode = BlogNode(main, blog);
-					Ui.Call(main, "BlogTree_DoubleClick", Tree(main), EventArgs.Empty);
-					Assert.Same(blog, main.SelectedBlogBrowser.Blog);
-					main.OpenBlog(b);
-					Click(main, "File", "Close All");
-					Assert.Null(main.SelectedBlogBrowser);
+				Click(main, "File", "Close");
+				Assert.Null(main.SelectedBlogBrowser);
+				Tree(main).SelectedNode = BlogNode(main, blog);
+				Ui.Call(main, "BlogTree_DoubleClick", Tree(main), EventArgs.Empty);
+				Assert.Same(blog, main.SelectedBlogBrowser.Blog);
+				main.OpenBlog(b);
+				Click(main, "File", "Close All");
+				Assert.Null(main.SelectedBlogBrowser);
 
-					// Remove asks to save the changed blog first.
-					main.OpenBlog(blog);
-					List<string> captions = new List<string>();
-					q = Answer(Box(DialogResult.OK, captions), Box(DialogResult.Yes, captions));
-					Click(main, "Blog", "Remove");
-					Assert.Empty(q);
-					Assert.Equal(new[] { "Remove blog?", "Save blog?" }, captions);
-					Assert.DoesNotContain(blog, main.LoadedBlogs.Cast<Blog>());
-					Assert.Null(main.SelectedBlogBrowser);
-					Assert.Equal(2, new Blog(a).Articles.Count);
-				}
-				finally
-				{
-					Finish(main);
-				}
+				// Remove asks to save the changed blog first.
+				main.OpenBlog(blog);
+				List<string> captions = new List<string>();
+				q = Answer(Box(DialogResult.OK, captions), Box(DialogResult.Yes, captions));
+				Click(main, "Blog", "Remove");
+				Assert.Empty(q);
+				Assert.Equal(new[] { "Remove blog?", "Save blog?" }, captions);
+				Assert.DoesNotContain(blog, main.LoadedBlogs.Cast<Blog>());
+				Assert.Null(main.SelectedBlogBrowser);
+				Assert.Equal(2, new Blog(a).Articles.Count);
 			});
 		}
 
@@ -394,55 +203,45 @@ namespace PowerBlog.Tests
 			App.UserViewSettings.ArticleListHoverRows = true;
 			try
 			{
-				Ui.Run(() =>
+				WithBlog(path, (main, blog) =>
 				{
-					MainForm main = Ui.StartMainForm();
-					try
-					{
-						Blog blog = main.OpenBlog(path);
-						Ui.Pump(500);
-						BlogBrowser browser = main.SelectedBlogBrowser;
-						AxPBGrid6.AxPBGrid grid = Ui.Get<AxPBGrid6.AxPBGrid>(browser, "ArticleList");
-						Func<int, string, string> cell = (row, key) => (string)grid.get_Cell(row, grid.get_ColumnIndex(key)).Text;
+					BlogBrowser browser = main.SelectedBlogBrowser;
+					AxPBGrid6.AxPBGrid grid = Ui.Get<AxPBGrid6.AxPBGrid>(browser, "ArticleList");
+					Func<int, string, string> cell = (row, key) => (string)grid.get_Cell(row, grid.get_ColumnIndex(key)).Text;
 
-						Assert.Equal(3, grid.Rows);
-						Article first = browser.GetArticleFromRow(1);
-						Assert.Equal(first.Title, cell(1, "COL_TITLE"));
-						Assert.Equal(first.Title + " body", cell(1, "COL_BODY"));
-						Assert.NotEqual("", cell(1, "COL_CREATEDATE"));
+					Assert.Equal(3, grid.Rows);
+					Article first = browser.GetArticleFromRow(1);
+					Assert.Equal(first.Title, cell(1, "COL_TITLE"));
+					Assert.Equal(first.Title + " body", cell(1, "COL_BODY"));
+					Assert.NotEqual("", cell(1, "COL_CREATEDATE"));
 
-						// the selected article is rendered in the preview pane
-						Assert.Same(first, browser.SelectedArticle);
-						AxSHDocVw.AxWebBrowser preview = Ui.Get<AxSHDocVw.AxWebBrowser>(browser, "ArticlePreview");
-						Assert.Contains(first.Body, ((mshtml.HTMLDocument)preview.Document).body.innerHTML);
+					// the selected article is rendered in the preview pane
+					Assert.Same(first, browser.SelectedArticle);
+					AxSHDocVw.AxWebBrowser preview = Ui.Get<AxSHDocVw.AxWebBrowser>(browser, "ArticlePreview");
+					Assert.Contains(first.Body, ((mshtml.HTMLDocument)preview.Document).body.innerHTML);
 
-						// hovering a row highlights it and shows its author, title and date
-						ListView list = Ui.Get<ListView>(grid, "list");
-						System.Drawing.Rectangle r = list.Items[1].Bounds;
-						typeof(Control).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic)
-							.Invoke(list, new object[] { new MouseEventArgs(MouseButtons.None, 0, r.X + 40, r.Y + 2, 0) });
-						Article second = browser.GetArticleFromRow(2);
-						Assert.Equal(System.Drawing.Color.Beige.ToArgb(), list.Items[1].SubItems[4].BackColor.ToArgb());
-						Assert.Equal(": " + second.Title + " - " + second.CreateDate, main.TempStatusText);
+					// hovering a row highlights it and shows its author, title and date
+					ListView list = Ui.Get<ListView>(grid, "list");
+					System.Drawing.Rectangle r = list.Items[1].Bounds;
+					typeof(Control).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic)
+						.Invoke(list, new object[] { new MouseEventArgs(MouseButtons.None, 0, r.X + 40, r.Y + 2, 0) });
+					Article second = browser.GetArticleFromRow(2);
+					Assert.Equal(System.Drawing.Color.Beige.ToArgb(), list.Items[1].SubItems[4].BackColor.ToArgb());
+					Assert.Equal(": " + second.Title + " - " + second.CreateDate, main.TempStatusText);
 
-						// read after five seconds
-						Assert.False(first.ReadState);
-						Ui.Pump(5500);
-						Assert.True(first.ReadState);
+					// read after five seconds
+					Assert.False(first.ReadState);
+					Ui.Pump(5500);
+					Assert.True(first.ReadState);
 
-						Click(main, "Article", "Next Article");
-						Assert.Same(second, browser.SelectedArticle);
-						Assert.Contains(second.Body, ((mshtml.HTMLDocument)preview.Document).body.innerHTML);
-						Toolbar(main, "Down");
-						Assert.Equal(3, grid.SelectedRow);
-						Toolbar(main, "Up");
-						Click(main, "Article", "Previous Article");
-						Assert.Same(first, browser.SelectedArticle);
-					}
-					finally
-					{
-						Finish(main);
-					}
+					Click(main, "Article", "Next Article");
+					Assert.Same(second, browser.SelectedArticle);
+					Assert.Contains(second.Body, ((mshtml.HTMLDocument)preview.Document).body.innerHTML);
+					Toolbar(main, "Down");
+					Assert.Equal(3, grid.SelectedRow);
+					Toolbar(main, "Up");
+					Click(main, "Article", "Previous Article");
+					Assert.Same(first, browser.SelectedArticle);
 				});
 			}
 			finally
@@ -460,48 +259,38 @@ namespace PowerBlog.Tests
 			Article live0 = file.Articles.ToArray().Single(x => x.Title == "Live");
 			live0.PlopReferences.GetOrCreate("someplop").Settings["publishDate"] = live0.CreateDate;
 			Assert.True(file.Save());
-			Ui.Run(() =>
+			WithBlog(path, (main, blog) =>
 			{
-				MainForm main = Ui.StartMainForm();
-				try
-				{
-					Blog blog = main.OpenBlog(path);
-					Ui.Pump(500);
-					BlogBrowser browser = main.SelectedBlogBrowser;
-					Article bin = blog.Articles.ToArray().Single(x => x.Title == "Bin");
-					browser.SelectedArticle = bin;
-					var q = Answer(Box(DialogResult.OK));
-					Click(main, "Article", "Delete Article");
-					Assert.Empty(q);
-					Assert.True(bin.Deleted);
-					Assert.Equal(new[] { "Keep", "Live" }, Titles(browser));
+				BlogBrowser browser = main.SelectedBlogBrowser;
+				Article bin = blog.Articles.ToArray().Single(x => x.Title == "Bin");
+				browser.SelectedArticle = bin;
+				var q = Answer(Box(DialogResult.OK));
+				Click(main, "Article", "Delete Article");
+				Assert.Empty(q);
+				Assert.True(bin.Deleted);
+				Assert.Equal(new[] { "Keep", "Live" }, Titles(browser));
 
-					TreeNode node = BlogNode(main, blog);
-					Tree(main).SelectedNode = node.Nodes[1];
-					Ui.Pump(300);
-					Assert.Equal(new[] { "Bin" }, Titles(browser));
-					browser.SelectedArticle = bin;
-					q = Answer(Box(DialogResult.OK));
-					Toolbar(main, "Delete");
-					Assert.Empty(q);
-					Assert.Null(blog.Articles[bin.Id]);
-					Assert.Empty(Titles(browser));
+				TreeNode node = BlogNode(main, blog);
+				Tree(main).SelectedNode = node.Nodes[1];
+				Ui.Pump(300);
+				Assert.Equal(new[] { "Bin" }, Titles(browser));
+				browser.SelectedArticle = bin;
+				q = Answer(Box(DialogResult.OK));
+				Toolbar(main, "Delete");
+				Assert.Empty(q);
+				Assert.Null(blog.Articles[bin.Id]);
+				Assert.Empty(Titles(browser));
 
-					Tree(main).SelectedNode = node.Nodes[0];
-					Ui.Pump(300);
-					Article live = blog.Articles.ToArray().Single(x => x.Title == "Live");
-					browser.SelectedArticle = live;
-					List<string> captions = new List<string>();
-					q = Answer(Box(DialogResult.OK, captions), Box(DialogResult.Cancel, captions));
-					Click(main, "Article", "Delete Article");
-					Assert.Empty(q);
-					Assert.Equal(new[] { "Delete", "Remove from web?" }, captions);
-					Assert.False(live.Deleted);
-				}
-				finally
-				{
-					Finish(main);
-				}
+				Tree(main).SelectedNode = node.Nodes[0];
+				Ui.Pump(300);
+				Article live = blog.Articles.ToArray().Single(x => x.Title == "Live");
+				browser.SelectedArticle = live;
+				List<string> captions = new List<string>();
+				q = Answer(Box(DialogResult.OK, captions), Box(DialogResult.Cancel, captions));
+				Click(main, "Article", "Delete Article");
+				Assert.Empty(q);
+				Assert.Equal(new[] { "Delete", "Remove from web?" }, captions);
+				Assert.False(live.Deleted);
 			});
 		}
 
@@ -515,33 +304,23 @@ namespace PowerBlog.Tests
 			arts[1].Category = "weather";
 			arts[1].CreateDate = Galvirel.MiscUtil.DateToRFC822String(new DateTime(2020, 3, 4, 10, 0, 0), true);
 			Assert.True(file.Save());
-			Ui.Run(() =>
+			WithBlog(path, (main, blog) =>
 			{
-				MainForm main = Ui.StartMainForm();
-				try
-				{
-					main.OpenBlog(path);
-					Ui.Pump(500);
-					BlogBrowser browser = main.SelectedBlogBrowser;
-					Click(main, "Edit", "Find...");
-					Assert.True(Ui.Get<Panel>(browser, "FindPanel").Visible);
-					TextBox text = Ui.Get<TextBox>(browser, "txtSimpleFind");
-					Button search = Ui.Get<Button>(browser, "cmdSimpleSearch");
-					Func<string, string[]> find = s => { text.Text = s; search.PerformClick(); Ui.Pump(300); return Titles(browser); };
+				BlogBrowser browser = main.SelectedBlogBrowser;
+				Click(main, "Edit", "Find...");
+				Assert.True(Ui.Get<Panel>(browser, "FindPanel").Visible);
+				TextBox text = Ui.Get<TextBox>(browser, "txtSimpleFind");
+				Button search = Ui.Get<Button>(browser, "cmdSimpleSearch");
+				Func<string, string[]> find = s => { text.Text = s; search.PerformClick(); Ui.Pump(300); return Titles(browser); };
 
-					Assert.Equal(new[] { "Alpha", "Gamma beach" }, find("beach"));
-					Assert.Equal(new[] { "Beta" }, find("weather"));
-					Assert.Equal(new[] { "Beta" }, find("March 4, 2020"));
-					Assert.Empty(find("nowhere"));
+				Assert.Equal(new[] { "Alpha", "Gamma beach" }, find("beach"));
+				Assert.Equal(new[] { "Beta" }, find("weather"));
+				Assert.Equal(new[] { "Beta" }, find("March 4, 2020"));
+				Assert.Empty(find("nowhere"));
 
-					Ui.Get<Button>(browser, "cmdFindClose").PerformClick();
-					Ui.Pump(300);
-					Assert.Equal(new[] { "Alpha", "Beta", "Gamma beach" }, Titles(browser));
-				}
-				finally
-				{
-					Finish(main);
-				}
+				Ui.Get<Button>(browser, "cmdFindClose").PerformClick();
+				Ui.Pump(300);
+				Assert.Equal(new[] { "Alpha", "Beta", "Gamma beach" }, Titles(browser));
 			});
 		}
 
@@ -550,34 +329,24 @@ namespace PowerBlog.Tests
 		{
 			string path = SavedBlog("Copies", "Copy me");
 			string ba = Path.Combine(dir, "copy.ba"), html = Path.Combine(dir, "copy.html");
-			Ui.Run(() =>
+			WithBlog(path, (main, blog) =>
 			{
-				MainForm main = Ui.StartMainForm();
-				try
-				{
-					Blog blog = main.OpenBlog(path);
-					Ui.Pump(500);
-					Article art = blog.Articles[0];
-					var q = Answer(FileName(ba, 1));
-					Click(main, "File", "Save Article (copy) As...");
-					Assert.Empty(q);
-					XmlDocument x = new XmlDocument();
-					x.Load(ba);
-					Assert.Equal("article", x.DocumentElement.Name);
-					Assert.Equal(art.Id, x.DocumentElement.GetAttribute("id"));
-					Assert.Equal("Copy me", x.DocumentElement["title"].InnerText);
+				Article art = blog.Articles[0];
+				var q = Answer(FileName(ba, 1));
+				Click(main, "File", "Save Article (copy) As...");
+				Assert.Empty(q);
+				XmlDocument x = new XmlDocument();
+				x.Load(ba);
+				Assert.Equal("article", x.DocumentElement.Name);
+				Assert.Equal(art.Id, x.DocumentElement.GetAttribute("id"));
+				Assert.Equal("Copy me", x.DocumentElement["title"].InnerText);
 
-					q = Answer(FileName(html, 2));
-					Click(main, "File", "Save Article (copy) As...");
-					Assert.Empty(q);
-					string page = File.ReadAllText(html);
-					Assert.Contains("<title>Copy me</title>", page);
-					Assert.Contains("<p>Copy me body</p>", page);
-				}
-				finally
-				{
-					Finish(main);
-				}
+				q = Answer(FileName(html, 2));
+				Click(main, "File", "Save Article (copy) As...");
+				Assert.Empty(q);
+				string page = File.ReadAllText(html);
+				Assert.Contains("<title>Copy me</title>", page);
+				Assert.Contains("<p>Copy me body</p>", page);
 			});
 		}
 
@@ -591,34 +360,24 @@ namespace PowerBlog.Tests
 			single.Title = "From ba";
 			File.WriteAllText(ba, single.ArticleNode.OuterXml);
 			File.WriteAllText(html, "<html><head><title>From html</title></head><body><p>html body</p></body></html>");
-			Ui.Run(() =>
+			WithBlog(target, (main, blog) =>
 			{
-				MainForm main = Ui.StartMainForm();
-				try
+				foreach (var file in new[] { Tuple.Create(source, 1), Tuple.Create(ba, 2), Tuple.Create(html, 3) })
 				{
-					Blog blog = main.OpenBlog(target);
-					Ui.Pump(300);
-					foreach (var file in new[] { Tuple.Create(source, 1), Tuple.Create(ba, 2), Tuple.Create(html, 3) })
-					{
-						var q = Answer(Box(DialogResult.OK), FileName(file.Item1, file.Item2), Box(DialogResult.OK));
-						Click(main, "File", "Import", "Blog Articles");
-						Assert.Empty(q);
-					}
-					Assert.Equal(new[] { "From ba", "From blog 1", "From blog 2", "From html", "Own" }, blog.Articles.ToArray().Select(x => x.Title).OrderBy(t => t));
-					Assert.Contains("<p>html body</p>", blog.Articles.ToArray().Single(x => x.Title == "From html").Body);
-					Assert.Equal(5, new Blog(target).Articles.Count);
+					var q = Answer(Box(DialogResult.OK), FileName(file.Item1, file.Item2), Box(DialogResult.OK));
+					Click(main, "File", "Import", "Blog Articles");
+					Assert.Empty(q);
+				}
+				Assert.Equal(new[] { "From ba", "From blog 1", "From blog 2", "From html", "Own" }, blog.Articles.ToArray().Select(x => x.Title).OrderBy(t => t));
+				Assert.Contains("<p>html body</p>", blog.Articles.ToArray().Single(x => x.Title == "From html").Body);
+				Assert.Equal(5, new Blog(target).Articles.Count);
 
-					var q2 = Answer(FileName(rss), Box(DialogResult.OK));
-					Click(main, "File", "Export", "RSS 2.0 Document");
-					Assert.Empty(q2);
-					RssDocument doc = new RssDocument(File.ReadAllText(rss));
-					Assert.Equal("Target", doc.Channel.Title);
-					Assert.Equal(new[] { "From ba", "From blog 1", "From blog 2", "From html", "Own" }, doc.Channel.Items.Select(i => i.Title).OrderBy(t => t));
-				}
-				finally
-				{
-					Finish(main);
-				}
+				var q2 = Answer(FileName(rss), Box(DialogResult.OK));
+				Click(main, "File", "Export", "RSS 2.0 Document");
+				Assert.Empty(q2);
+				RssDocument doc = new RssDocument(File.ReadAllText(rss));
+				Assert.Equal("Target", doc.Channel.Title);
+				Assert.Equal(new[] { "From ba", "From blog 1", "From blog 2", "From html", "Own" }, doc.Channel.Items.Select(i => i.Title).OrderBy(t => t));
 			});
 		}
 	}

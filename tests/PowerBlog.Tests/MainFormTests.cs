@@ -2,36 +2,20 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Crownwood.Magic.Menus;
 using Galvirel.Applications;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.PersonalClient;
 using Xunit;
+using static PowerBlog.Tests.Ui;
 
 namespace PowerBlog.Tests
 {
 	/// <summary>Start-up and shell jobs (J1-J6).</summary>
 	public class MainFormTests
 	{
-		static MenuCommand Menu(MainForm form, params string[] path)
-		{
-			MenuCommand mc = null;
-			foreach (string name in path)
-			{
-				var list = mc == null ? Ui.Get<MenuControl>(form, "MainMenu").MenuCommands : mc.MenuCommands;
-				mc = Enumerable.Range(0, list.Count).Select(i => list[i]).First(c => c.Text.Replace("&", "") == name);
-			}
-			return mc;
-		}
-
 		static string SavedBlog(string name)
 		{
-			Blog blog = new Blog();
-			blog.Name = name;
-			blog.CreateArticle().Title = "First article";
-			string file = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N") + ".blog");
-			Assert.True(blog.SaveAs(file));
-			return file;
+			return Save(NewBlog(name, "First article"), Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N") + ".blog"));
 		}
 
 		[Fact]
@@ -130,9 +114,8 @@ namespace PowerBlog.Tests
 		[Fact]
 		public void ViewToggleIsKeptAfterRestart()
 		{
-			Ui.Run(() =>
+			WithMainForm(form =>
 			{
-				MainForm form = Ui.StartMainForm();
 				bool shown = Ui.Get<StatusBar>(form, "sbStatusBar").Visible;
 				Menu(form, "View", "Status Bar").PerformClick();
 				Assert.Equal(!shown, Ui.Get<StatusBar>(form, "sbStatusBar").Visible);
@@ -142,21 +125,18 @@ namespace PowerBlog.Tests
 				Assert.Equal(!shown, Ui.Get<StatusBar>(form, "sbStatusBar").Visible);
 				Assert.Equal(!shown, Menu(form, "View", "Status Bar").Checked);
 				Menu(form, "View", "Status Bar").PerformClick();
-				Ui.Close(form);
 			});
 		}
 
 		[Fact]
 		public void HelpAboutShowsTheSplashAsAboutBox()
 		{
-			Ui.Run(() =>
+			WithMainForm(form =>
 			{
-				MainForm form = Ui.StartMainForm();
 				Menu(form, "Help", "About").PerformClick();
 				Ui.Pump(100);
 				Form about = Application.OpenForms.Cast<Form>().OfType<SplashScreen>().Single();
 				about.Close();
-				Ui.Close(form);
 			});
 		}
 	}

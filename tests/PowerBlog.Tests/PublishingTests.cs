@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
-using Galvirel.Applications.PowerBlog.BlogObjects.Publishing.Blogger;
 using Xunit;
+using static PowerBlog.Tests.Ui;
 
 namespace PowerBlog.Tests
 {
@@ -18,62 +13,16 @@ namespace PowerBlog.Tests
 	/// </summary>
 	public class PublishingTests : IDisposable
 	{
-		private readonly Process server;
-		private readonly string dataFile;
-		private readonly string url;
+		private readonly Ui.BloggerHost host = new Ui.BloggerHost();
 
 		public PublishingTests()
 		{
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			dataFile = Path.Combine(Path.GetTempPath(), "blogger_test_" + port + ".json");
-			url = "http://127.0.0.1:" + port + "/";
-			string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/blogger_server.py"));
-			ProcessStartInfo psi = new ProcessStartInfo("python3", "\"" + script + "\" --port " + port + " --user me --password pw --data \"" + dataFile + "\"");
-			psi.UseShellExecute = false;
-			server = Process.Start(psi);
-			for (int i = 0; i < 100; i++)
-			{
-				try
-				{
-					new TcpClient("127.0.0.1", port).Close();
-					break;
-				}
-				catch (SocketException)
-				{
-					Thread.Sleep(100);
-				}
-			}
 			Globals.LicenseKey = "test-key";
 		}
 
 		public void Dispose()
 		{
-			server.Kill();
-			server.WaitForExit();
-			File.Delete(dataFile);
-		}
-
-		private Plop NewPlop(Blog blog, bool saveLogin)
-		{
-			Plop plop = blog.CreatePlop("BloggerApi");
-			plop.Url = url;
-			if (saveLogin)
-			{
-				plop.LoginId = "me";
-				plop.Password.DecodedValue = "pw";
-			}
-			return plop;
-		}
-
-		private static Article Add(Blog blog, string title)
-		{
-			Article a = blog.CreateArticle();
-			a.Title = title;
-			a.Body = "<p>" + title + "</p>";
-			return a;
+			host.Dispose();
 		}
 
 		private static Plop.Result Publish(Blog blog, Plop.PublishMode mode)
@@ -86,33 +35,26 @@ namespace PowerBlog.Tests
 			return result;
 		}
 
-		/// <summary>The server's post contents, by post id.</summary>
-		private Dictionary<string, string> ServerPosts()
-		{
-			object[] posts = (object[])new XmlRpcClient(url).Call("blogger.getRecentPosts", "k", "1", "me", "pw", 1000);
-			return posts.Cast<IDictionary<string, object>>().ToDictionary(p => (string)p["postid"], p => (string)p["content"]);
-		}
-
 		[Fact]
 		public void NewAndUpdatedPostsNewEditsModifiedLeavesTheRest()
 		{
 			Blog blog = new Blog();
-			NewPlop(blog, true);
-			Article kept = Add(blog, "Kept");
-			Article edited = Add(blog, "Edited");
+			host.AddPlop(blog, true);
+			Article kept = AddArticle(blog, "Kept");
+			Article edited = AddArticle(blog, "Edited");
 			Assert.True(Publish(blog, Plop.PublishMode.NewAndUpdated).PublishSuccess);
-			Assert.Equal(2, ServerPosts().Count);
+			Assert.Equal(2, host.Posts().Count);
 
 			edited.Title = "Edited again";
-			Article fresh = Add(blog, "Fresh");
-			Article gone = Add(blog, "Gone");
+			Article fresh = AddArticle(blog, "Fresh");
+			Article gone = AddArticle(blog, "Gone");
 			gone.Deleted = true;
 			Plop.Result r = Publish(blog, Plop.PublishMode.NewAndUpdated);
 
 			Assert.True(r.PublishSuccess, r.Details);
-			Dictionary<string, string> posts = ServerPosts();
+			Dictionary<string, string> posts = host.Posts();
 			Assert.Equal(3, posts.Count);
-			Assert.Equal("<title>Edited again</title><p>Edited</p>", posts[edited.PlopReferences[0].Settings["postId"]]);
+			Assert.Equal("<title>Edited again</title><p>Edited body</p>", posts[edited.PlopReferences[0].Settings["postId"]]);
 			Assert.Contains("Fresh", posts[fresh.PlopReferences[0].Settings["postId"]]);
 			Assert.Equal(0, gone.PlopReferences.Count);
 			Assert.False(edited.Modified);
@@ -123,28 +65,28 @@ namespace PowerBlog.Tests
 		public void NewOnlySkipsModifiedAndFullResendsAll()
 		{
 			Blog blog = new Blog();
-			NewPlop(blog, true);
-			Article a = Add(blog, "First");
+			host.AddPlop(blog, true);
+			Article a = AddArticle(blog, "First");
 			Publish(blog, Plop.PublishMode.NewOnly);
 			a.Title = "First changed";
-			Add(blog, "Second");
+			AddArticle(blog, "Second");
 
 			Publish(blog, Plop.PublishMode.NewOnly);
-			Assert.Equal(2, ServerPosts().Count);
-			Assert.Contains("<title>First</title>", ServerPosts()[a.PlopReferences[0].Settings["postId"]]);
+			Assert.Equal(2, host.Posts().Count);
+			Assert.Contains("<title>First</title>", host.Posts()[a.PlopReferences[0].Settings["postId"]]);
 
 			Plop.Result full = Publish(blog, Plop.PublishMode.Full);
 			Assert.True(full.PublishSuccess, full.Details);
-			Assert.Equal(2, ServerPosts().Count);
-			Assert.Contains("First changed", ServerPosts()[a.PlopReferences[0].Settings["postId"]]);
+			Assert.Equal(2, host.Posts().Count);
+			Assert.Contains("First changed", host.Posts()[a.PlopReferences[0].Settings["postId"]]);
 		}
 
 		[Fact]
 		public void MissingLoginIsRequestedAndUsedForTheRunOnly()
 		{
 			Blog blog = new Blog();
-			Plop plop = NewPlop(blog, false);
-			Add(blog, "Needs login");
+			Plop plop = host.AddPlop(blog, false);
+			AddArticle(blog, "Needs login");
 			string message = null;
 			blog.PlopCredentialsRequested += delegate(object s, CredentialsRequestedEventArgs e)
 			{
@@ -156,7 +98,7 @@ namespace PowerBlog.Tests
 
 			Assert.True(Publish(blog, Plop.PublishMode.NewAndUpdated).PublishSuccess);
 			Assert.False(string.IsNullOrEmpty(message));
-			Assert.Single(ServerPosts());
+			Assert.Single(host.Posts());
 			Assert.Equal("", plop.LoginId);
 			Assert.Equal("", plop.Password.DecodedValue);
 		}
@@ -165,9 +107,9 @@ namespace PowerBlog.Tests
 		public void WrongPasswordIsReportedAndCancelStops()
 		{
 			Blog blog = new Blog();
-			Plop plop = NewPlop(blog, true);
+			Plop plop = host.AddPlop(blog, true);
 			plop.Password.DecodedValue = "wrong";
-			Add(blog, "Refused");
+			AddArticle(blog, "Refused");
 
 			Plop.Result r = Publish(blog, Plop.PublishMode.NewAndUpdated);
 			Assert.False(r.PublishSuccess);
@@ -182,27 +124,27 @@ namespace PowerBlog.Tests
 			};
 			Assert.False(Publish(blog, Plop.PublishMode.NewAndUpdated).PostSuccess);
 			Assert.Equal(1, asked);
-			Assert.Empty(ServerPosts());
+			Assert.Empty(host.Posts());
 		}
 
 		[Fact]
 		public void ImportBringsOnlyPostsNotHeld()
 		{
 			Blog source = new Blog();
-			NewPlop(source, true);
-			Add(source, "One");
-			Add(source, "Two");
+			host.AddPlop(source, true);
+			AddArticle(source, "One");
+			AddArticle(source, "Two");
 			Publish(source, Plop.PublishMode.NewAndUpdated);
 
 			Blog blog = new Blog();
-			Plop plop = NewPlop(blog, true);
+			Plop plop = host.AddPlop(blog, true);
 			plop.ImportRecentPosts(10);
 			Assert.Equal(2, blog.Articles.Count);
 			Article one = blog.Articles.ToArray().Single(a => a.Title == "One");
-			Assert.Equal("<p>One</p>", one.Body);
+			Assert.Equal("<p>One body</p>", one.Body);
 			Assert.False(one.Modified);
 
-			Add(source, "Three");
+			AddArticle(source, "Three");
 			Publish(source, Plop.PublishMode.NewAndUpdated);
 			blog.Synchronize();
 			plop.ImportAllPosts();
@@ -214,14 +156,14 @@ namespace PowerBlog.Tests
 		public void RemoveRemotePostDeletesItOnTheServer()
 		{
 			Blog blog = new Blog();
-			NewPlop(blog, true);
-			Article a = Add(blog, "Doomed");
-			Add(blog, "Stays");
+			host.AddPlop(blog, true);
+			Article a = AddArticle(blog, "Doomed");
+			AddArticle(blog, "Stays");
 			Publish(blog, Plop.PublishMode.NewAndUpdated);
 
 			blog.RemoveRemotePost(a, true, true);
 
-			Assert.Single(ServerPosts());
+			Assert.Single(host.Posts());
 			Assert.Equal(0, a.PlopReferences.Count);
 			Assert.True(a.Deleted);
 		}

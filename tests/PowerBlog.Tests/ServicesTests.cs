@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Galvirel.Applications.PowerBlog.PersonalClient;
 using Galvirel.Applications.PowerBlog.PersonalClient.net.powerblog.services.version;
 using Xunit;
+using static PowerBlog.Tests.Ui;
 
 namespace PowerBlog.Tests
 {
@@ -24,22 +25,14 @@ namespace PowerBlog.Tests
 
 		public ServicesTests()
 		{
-			port = WebJobsTests.FreePort();
+			port = FreePort();
 			server = StartServer(port, "2.0.0.0");
 		}
 
 		/// <summary>Starts the stand-in saying version is current; its reports go to Reports(port).</summary>
 		private static Process StartServer(int port, string version)
 		{
-			ProcessStartInfo psi = new ProcessStartInfo("python3",
-				"\"" + Path.Combine(WebJobsTests.RepoDir(), "stubs", "services_server.py") + "\" --port " + port +
-				" --current-version " + version + " --download-url " + DownloadUrl +
-				" --reports \"" + Reports(port) + "\"");
-			psi.UseShellExecute = false;
-			psi.RedirectStandardOutput = true;
-			Process p = Process.Start(psi);
-			p.StandardOutput.ReadLine();	// "services stand-in on ..." once it listens
-			return p;
+			return StandIn("services_server.py", "--port " + port + " --current-version " + version + " --download-url " + DownloadUrl + " --reports \"" + Reports(port) + "\"");
 		}
 
 		private static string Reports(int port)
@@ -49,8 +42,7 @@ namespace PowerBlog.Tests
 
 		public void Dispose()
 		{
-			server.Kill();
-			server.WaitForExit();
+			Stop(server);
 		}
 
 		private VersionSvc Client()
@@ -75,31 +67,41 @@ namespace PowerBlog.Tests
 			Assert.Equal(DownloadUrl, vs.getCurrentDownloadURL("YOUR-PRODUCT-KEY", "YOUR-CLIENT-SOFTWARE-ID"));
 		}
 
-		/// <summary>Shows a new main form with the update check on, as App.Main does; returns the message boxes' captions.</summary>
+		/// <summary>
+		/// Sets a setting of the configuration file's appSettings for this process. A web service
+		/// client is made first: till one is, Mono's every read gives a new empty collection.
+		/// </summary>
+		private static void SetAppSetting(string key, string value)
+		{
+			new VersionSvc().Dispose();
+			NameValueCollection settings = System.Configuration.ConfigurationSettings.AppSettings;
+			typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false, null);
+			settings[key] = value;
+			Assert.Equal(value, System.Configuration.ConfigurationSettings.AppSettings[key]);
+		}
+
+		/// <summary>Shows a new main form with the update check on, as App.Main does, answering its message boxes; returns their captions.</summary>
 		private static List<string> Start(string serviceUrl, out MainForm form, params DialogResult[] answers)
 		{
-			WebJobsTests.SetAppSetting("VersionServiceUrl", serviceUrl);
+			SetAppSetting("VersionServiceUrl", serviceUrl);
 			MainForm f = null;
-			List<string> captions = null;
+			List<string> captions = new List<string>();
 			Ui.Run(() =>
 			{
 				bool autoUpdate = UserConfig.AutoUpdate;
 				UserConfig.AutoUpdate = true;
 				App.StartupArgs = new string[0];
-				using (WebJobsTests.MessageBoxAnswers boxes = new WebJobsTests.MessageBoxAnswers(answers))
+				Answer(answers.Select(a => Box(a, captions)).ToArray());
+				try
 				{
-					try
-					{
-						f = App.fMainForm = new MainForm();
-						// A form that closes itself in Load ends Application.Run; a bare Show then throws.
-						try { f.Show(); } catch (ObjectDisposedException) when (f.IsDisposed) { }
-						Ui.Pump(500);
-					}
-					finally
-					{
-						UserConfig.AutoUpdate = autoUpdate;
-					}
-					captions = boxes.Captions;
+					f = App.fMainForm = new MainForm();
+					// A form that closes itself in Load ends Application.Run; a bare Show then throws.
+					try { f.Show(); } catch (ObjectDisposedException) when (f.IsDisposed) { }
+					Ui.Pump(500);
+				}
+				finally
+				{
+					UserConfig.AutoUpdate = autoUpdate;
 				}
 			});
 			form = f;
@@ -109,7 +111,7 @@ namespace PowerBlog.Tests
 		[Fact]
 		public void J36_UpdateCheckAtStart_CurrentGoesOn_NewerAsksAndYesOpensTheDownloadPageAndCloses()
 		{
-			string log = WebJobsTests.ShellStandIn();
+			string log = ShellStandIn();
 			MainForm form;
 			// The installed version (the test host's) is at least 2.0.0.0: no prompt, the form loads.
 			Assert.Empty(Start("http://127.0.0.1:" + port + "/VersionSvc.asmx", out form));
@@ -120,7 +122,7 @@ namespace PowerBlog.Tests
 				Ui.Close(form);
 			});
 
-			int newerPort = WebJobsTests.FreePort();
+			int newerPort = FreePort();
 			Process newer = StartServer(newerPort, "999.0.0.0");
 			try
 			{
@@ -129,49 +131,38 @@ namespace PowerBlog.Tests
 				{
 					Assert.True(form.IsDisposed);
 				});
-				Assert.Equal(new[] { DownloadUrl }, WebJobsTests.ShellUrls(log, 1));
+				Assert.Equal(new[] { DownloadUrl }, ShellUrls(log, 1));
 			}
 			finally
 			{
-				newer.Kill();
-				newer.WaitForExit();
+				Stop(newer);
 			}
 		}
 
 		[Fact]
 		public void J37_CrashReport_YesSendsProductVersionExceptionAndLog_NoSendsNothing()
 		{
-			WebJobsTests.SetAppSetting("ErrorReportUrl", "http://127.0.0.1:" + port + "/webmailer.aspx");
+			SetAppSetting("ErrorReportUrl", "http://127.0.0.1:" + port + "/webmailer.aspx");
 			MethodInfo handler = typeof(App).GetMethod("AppUnhandledException", BindingFlags.Static | BindingFlags.NonPublic);
-			Ui.Run(() =>
+			WithMainForm(main =>
 			{
-				MainForm main = Ui.StartMainForm();
-				try
-				{
-					main.Log("Logged before the crash");
-					using (var boxes = new WebJobsTests.MessageBoxAnswers(DialogResult.Yes, DialogResult.OK))
-					{
-						handler.Invoke(null, new object[] { main, new UnhandledExceptionEventArgs(new InvalidOperationException("Worker failed"), true) });
-						Assert.Equal(new[] { "PowerBlog Error", "PowerBlog Error Report" }, boxes.Captions);
-					}
-					string[] reports = Directory.GetFiles(Reports(port));
-					Assert.Single(reports);
-					string report = File.ReadAllText(reports[0]);
-					Assert.Contains("PowerBlog 2.0.0.0", report);	// the program's product name and version
-					Assert.Contains("System.InvalidOperationException: Worker failed", report);
-					Assert.Contains("Logged before the crash", report);
+				main.Log("Logged before the crash");
+				List<string> captions = new List<string>();
+				Answer(Box(DialogResult.Yes, captions), Box(DialogResult.OK, captions));
+				handler.Invoke(null, new object[] { main, new UnhandledExceptionEventArgs(new InvalidOperationException("Worker failed"), true) });
+				Assert.Equal(new[] { "PowerBlog Error", "PowerBlog Error Report" }, captions);
+				string[] reports = Directory.GetFiles(Reports(port));
+				Assert.Single(reports);
+				string report = File.ReadAllText(reports[0]);
+				Assert.Contains("PowerBlog 2.0.0.0", report);	// the program's product name and version
+				Assert.Contains("System.InvalidOperationException: Worker failed", report);
+				Assert.Contains("Logged before the crash", report);
 
-					using (var boxes = new WebJobsTests.MessageBoxAnswers(DialogResult.No))
-					{
-						handler.Invoke(null, new object[] { main, new UnhandledExceptionEventArgs(new InvalidOperationException("Worker failed again"), true) });
-						Assert.Single(boxes.Captions);
-					}
-					Assert.Single(Directory.GetFiles(Reports(port)));
-				}
-				finally
-				{
-					Ui.Close(main);
-				}
+				captions.Clear();
+				Answer(Box(DialogResult.No, captions));
+				handler.Invoke(null, new object[] { main, new UnhandledExceptionEventArgs(new InvalidOperationException("Worker failed again"), true) });
+				Assert.Single(captions);
+				Assert.Single(Directory.GetFiles(Reports(port)));
 			});
 		}
 	}

@@ -4,13 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.Controls;
 using Galvirel.Applications.PowerBlog.PersonalClient;
 using Xunit;
+using static PowerBlog.Tests.Ui;
 
 namespace PowerBlog.Tests
 {
@@ -30,33 +30,6 @@ namespace PowerBlog.Tests
 		private const string NewsOne = "From: Ann <ann@example.test>\r\nSubject: Hello\r\nDate: Mon, 01 Sep 2025 10:00:00 -0000 (UTC)\r\n"
 			+ "Message-ID: <1@test>\r\n\r\nLine one\r\n..dotted line";
 		private const string NewsTwo = "From: Bob <bob@example.test>\r\nSubject: Re: Hello\r\nMessage-ID: <2@test>\r\n\r\nReply";
-
-		/// <summary>Serves whatever page() returns on every GET until the listener is stopped.</summary>
-		private static HttpListener Serve(Func<string> page, out string url)
-		{
-			url = "http://127.0.0.1:" + WebJobsTests.FreePort() + "/";
-			HttpListener http = new HttpListener();
-			http.Prefixes.Add(url);
-			http.Start();
-			ThreadPool.QueueUserWorkItem(delegate
-			{
-				while (http.IsListening)
-				{
-					try
-					{
-						HttpListenerContext ctx = http.GetContext();
-						byte[] data = Encoding.UTF8.GetBytes(page());
-						ctx.Response.ContentType = "text/xml";
-						ctx.Response.OutputStream.Write(data, 0, data.Length);
-						ctx.Response.Close();
-					}
-					catch (Exception)
-					{
-					}
-				}
-			});
-			return http;
-		}
 
 		/// <summary>Plays a news server holding the given articles (numbered from 1) for one connection.</summary>
 		private static Thread PlayNntp(TcpListener server, params string[] articles)
@@ -90,43 +63,6 @@ namespace PowerBlog.Tests
 			return t;
 		}
 
-		/// <summary>
-		/// Answers the modal dialogs as they come, one answer each: a string is typed into the URL
-		/// dialog and OK pressed, a DialogResult closes any other dialog (message box, plop
-		/// configuration). Returns the dialogs' captions.
-		/// </summary>
-		private static List<string> Answer(params object[] answers)
-		{
-			List<string> captions = new List<string>();
-			HashSet<Form> answered = new HashSet<Form>();
-			DateTime giveUp = DateTime.Now.AddSeconds(20);
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate
-			{
-				Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal && x.Visible && !answered.Contains(x));
-				if (f != null)
-				{
-					answered.Add(f);
-					captions.Add(f.Text);
-					object a = answers[captions.Count - 1];
-					if (a is string)
-					{
-						((UrlDialog)f).Url = (string)a;
-						((Button)f.AcceptButton).PerformClick();
-					}
-					else f.DialogResult = (DialogResult)a;
-				}
-				if (captions.Count == answers.Length || DateTime.Now > giveUp)
-				{
-					timer.Stop();
-					timer.Dispose();
-				}
-			};
-			timer.Start();
-			return captions;
-		}
-
 		/// <summary>The blog of the document tab in front.</summary>
 		private static Blog ShownBlog(MainForm main)
 		{
@@ -150,16 +86,15 @@ namespace PowerBlog.Tests
 		public void J29_AddFeedFromRssTab_ItemsInATab_KeptInRssFolder_ComesBackAfterRestart()
 		{
 			string feed = FeedStart + ItemOne + "</channel></rss>";
-			string url;
-			HttpListener http = Serve(() => feed, out url);
+			WebServer http = new WebServer(path => feed);
+			string url = http.Root;
 			string file = null;
 			try
 			{
-				Ui.Run(() =>
+				WithMainForm(main =>
 				{
-					MainForm main = Ui.StartMainForm();
 					int before = main.RssBlogs.Count;
-					Answer(url + "feed.xml", DialogResult.OK);
+					Answer(EnterUrl(url + "feed.xml"), Config());
 					Ui.Call(main, "ViewDescAddButton3_Click", null, EventArgs.Empty);
 					Assert.Equal(before + 1, main.RssBlogs.Count);
 					Blog blog = main.RssBlogs[before];
@@ -176,9 +111,10 @@ namespace PowerBlog.Tests
 
 					// A page that is no feed is reported and adds nothing.
 					feed = "<html><body>Not a feed</body></html>";
-					List<string> shown = Answer(url + "page.html", DialogResult.OK);
+					List<string> shown = new List<string>();
+					Answer(EnterUrl(url + "page.html"), Box(DialogResult.OK, shown));
 					Ui.Call(main, "ViewDescAddButton3_Click", null, EventArgs.Empty);
-					Assert.Equal("Error", shown[1]);
+					Assert.Equal("Error", shown[0]);
 					Assert.Equal(before + 1, main.RssBlogs.Count);
 					Ui.Close(main);
 
@@ -187,12 +123,11 @@ namespace PowerBlog.Tests
 					Assert.Equal("One", back.Articles[0].Title);
 					Assert.True(HasNode(main, "RssTree", back));
 					main.RssBlogs.Remove(back);
-					Ui.Close(main);
 				});
 			}
 			finally
 			{
-				http.Stop();
+				http.Dispose();
 				if (file != null) File.Delete(file);
 			}
 		}
@@ -201,13 +136,12 @@ namespace PowerBlog.Tests
 		public void J30_FeedViewSynchronizeByMenuAndTimer_Remove()
 		{
 			string feed = FeedStart + ItemOne + "</channel></rss>";
-			string url;
-			HttpListener http = Serve(() => feed, out url);
+			WebServer http = new WebServer(path => feed);
+			string url = http.Root;
 			try
 			{
-				Ui.Run(() =>
+				WithMainForm(main =>
 				{
-					MainForm main = Ui.StartMainForm();
 					Blog blog = main.OpenRssBlog(url + "feed.xml", false, false);
 					OnNode(main, "RssTree", blog, "RssContextMenu_View_Click");
 					Assert.Same(blog, ShownBlog(main));
@@ -225,7 +159,7 @@ namespace PowerBlog.Tests
 					Ui.Call(main, "RssSyncTimer_Tick", null, EventArgs.Empty);
 					Assert.Equal("Three", blog.Articles[2].Title);
 
-					Answer(DialogResult.OK);
+					Answer(Box(DialogResult.OK));
 					OnNode(main, "RssTree", blog, "RssContextMenu_Remove_Click");
 					Assert.DoesNotContain(blog, main.RssBlogs.Cast<Blog>());
 					Assert.False(HasNode(main, "RssTree", blog));
@@ -236,7 +170,7 @@ namespace PowerBlog.Tests
 			}
 			finally
 			{
-				http.Stop();
+				http.Dispose();
 			}
 		}
 
@@ -249,12 +183,11 @@ namespace PowerBlog.Tests
 			try
 			{
 				string url = "news://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/test.group";
-				Ui.Run(() =>
+				WithMainForm(main =>
 				{
-					MainForm main = Ui.StartMainForm();
 					int before = main.NntpBlogs.Count;
 					Thread play = PlayNntp(server, NewsOne);
-					Answer(url, DialogResult.OK);
+					Answer(EnterUrl(url), Config());
 					Ui.Call(main, "ViewDescAddButton4_Click", null, EventArgs.Empty);
 					Assert.True(play.Join(10000));
 					Blog blog = main.NntpBlogs[before];
@@ -271,9 +204,10 @@ namespace PowerBlog.Tests
 					Assert.True(File.Exists(file));
 
 					// A URL without a group gets the message showing the form of an NNTP URL.
-					List<string> shown = Answer("news://127.0.0.1/", DialogResult.OK);
+					List<string> shown = new List<string>();
+					Answer(EnterUrl("news://127.0.0.1/"), Box(DialogResult.OK, shown));
 					Ui.Call(main, "ViewDescAddButton4_Click", null, EventArgs.Empty);
-					Assert.Equal("Invalid URL", shown[1]);
+					Assert.Equal("Invalid URL", shown[0]);
 					Assert.Equal(before + 1, main.NntpBlogs.Count);
 					Ui.Close(main);
 
@@ -283,7 +217,6 @@ namespace PowerBlog.Tests
 					Assert.Equal(url, back.Plops[0].Url);
 					Assert.True(HasNode(main, "NntpTree", back));
 					main.NntpBlogs.Remove(back);
-					Ui.Close(main);
 				});
 			}
 			finally
@@ -301,9 +234,8 @@ namespace PowerBlog.Tests
 			try
 			{
 				string url = "news://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/test.group";
-				Ui.Run(() =>
+				WithMainForm(main =>
 				{
-					MainForm main = Ui.StartMainForm();
 					Thread play = PlayNntp(server, NewsOne);
 					Blog blog = main.OpenNntpBlog(url, false, false);
 					Assert.True(play.Join(10000));
@@ -317,33 +249,32 @@ namespace PowerBlog.Tests
 					Assert.Equal(new[] { "Hello", "Re: Hello" }, blog.Articles.ToArray().Select(a => a.Title));
 					Assert.Equal("2", blog.Plops[0].Settings["lastArticle"]);
 
-					Answer(DialogResult.OK);
+					Answer(Box(DialogResult.OK));
 					OnNode(main, "NntpTree", blog, "NewsgroupContextMenu_Remove_Click");
 					Assert.DoesNotContain(blog, main.NntpBlogs.Cast<Blog>());
 					Assert.False(HasNode(main, "NntpTree", blog));
 					File.Delete(blog.SourceFile);
 
 					// Help > Discussion: OK hands the group's URL to the shell, Cancel opens it here.
-					string log = WebJobsTests.ShellStandIn();
-					Answer(DialogResult.OK);
+					string log = ShellStandIn();
+					Answer(Box(DialogResult.OK));
 					main.MainMenuHelpDiscussion_Click(null, EventArgs.Empty);
-					string discussion = WebJobsTests.ShellUrls(log, 1).Single();
+					string discussion = ShellUrls(log, 1).Single();
 					Assert.StartsWith("news://", discussion);
-					Answer(DialogResult.Cancel, DialogResult.OK);
+					Answer(Box(DialogResult.Cancel), Config());
 					main.MainMenuHelpDiscussion_Click(null, EventArgs.Empty);
 					Blog group = ShownBlog(main);
 					Assert.Equal(discussion, group.Plops[0].Url);
 					Assert.True(HasNode(main, "NntpTree", group));
 					// A group already subscribed is only shown again.
 					int subscribed = main.NntpBlogs.Count;
-					Answer(DialogResult.Cancel);
+					Answer(Box(DialogResult.Cancel));
 					main.MainMenuHelpDiscussion_Click(null, EventArgs.Empty);
 					Assert.Equal(subscribed, main.NntpBlogs.Count);
 					Assert.Same(group, ShownBlog(main));
 					main.NntpBlogs.Remove(group);
 					File.Delete(group.SourceFile);
 					Ui.Pump(300);
-					Ui.Close(main);
 				});
 			}
 			finally

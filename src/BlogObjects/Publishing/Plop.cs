@@ -330,10 +330,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 			string old = m_Settings[name];
 			if (old == value) return;
 			m_Settings[name] = value;
-			if (SettingChanged != null)
-			{
-				SettingChanged(this, new StringModifiedEventArgs(name, old, value));
-			}
+			SettingChanged?.Invoke(this, new StringModifiedEventArgs(name, old, value));
 		}
 
 		/// <summary>Display name (setting "plopName").</summary>
@@ -582,14 +579,8 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 				f.DialogResult = DialogResult.OK;
 				if (!modal) f.Close();
 			};
-			cf.ShowScriptEditor += delegate(object s, DescribedEventArgs e)
-			{
-				if (ShowScriptEditor != null) ShowScriptEditor(this, e);
-			};
-			cf.ShowTemplateEditor += delegate(object s, DescribedEventArgs e)
-			{
-				if (ShowTemplateEditor != null) ShowTemplateEditor(this, e);
-			};
+			cf.ShowScriptEditor += (s, e) => ShowScriptEditor?.Invoke(this, e);
+			cf.ShowTemplateEditor += (s, e) => ShowTemplateEditor?.Invoke(this, e);
 			if (!modal)
 			{
 				f.Show(owner);
@@ -638,19 +629,13 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 		/// <summary>Raises LogEvent.</summary>
 		protected void Log(string message, Util.LogLevel level, Util.LogEventSeverity severity)
 		{
-			OnUi(delegate()
-			{
-				if (LogEvent != null) LogEvent(this, new PlopLogEventArgs(this, message, level, severity));
-			});
+			OnUi(() => LogEvent?.Invoke(this, new PlopLogEventArgs(this, message, level, severity)));
 		}
 
 		/// <summary>Raises SynchronizeProgress with the plop in ContextObjects.</summary>
 		protected void OnSynchronizeProgress(string status, short progress)
 		{
-			OnUi(delegate()
-			{
-				if (SynchronizeProgress != null) SynchronizeProgress(this, new StatusUpdateEventArgs(status, progress, this));
-			});
+			OnUi(() => SynchronizeProgress?.Invoke(this, new StatusUpdateEventArgs(status, progress, this)));
 		}
 
 		private void PublishProgress(string status, short progress, Article article)
@@ -658,18 +643,12 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 			StatusUpdateEventArgs e = article == null
 				? new StatusUpdateEventArgs(status, progress, this)
 				: new StatusUpdateEventArgs(status, progress, this, article);
-			OnUi(delegate()
-			{
-				if (PublishBlogProgress != null) PublishBlogProgress(this, e);
-			});
+			OnUi(() => PublishBlogProgress?.Invoke(this, e));
 		}
 
 		private void RaiseImportProgress(string status, short progress)
 		{
-			if (ImportProgress != null)
-			{
-				ImportProgress(this, new StatusUpdateEventArgs(status, progress, this));
-			}
+			ImportProgress?.Invoke(this, new StatusUpdateEventArgs(status, progress, this));
 		}
 
 		#endregion
@@ -857,24 +836,10 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 				Article a = candidates[i];
 				if (a == null || a.Deleted) continue;
 				string postId = PostIdOf(a);
-				bool send;
-				if (postId == "")
+				if (postId == "" || mode == PublishMode.Full || (mode != PublishMode.NewOnly && ChangedSincePost(a)))
 				{
-					send = true;
+					list.Add(new KeyValuePair<Article, string>(a, postId));
 				}
-				else if (mode == PublishMode.Full)
-				{
-					send = true;
-				}
-				else if (mode == PublishMode.NewOnly)
-				{
-					send = false;
-				}
-				else
-				{
-					send = ChangedSincePost(a);
-				}
-				if (send) list.Add(new KeyValuePair<Article, string>(a, postId));
 			}
 			return list;
 		}
@@ -891,13 +856,16 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 			Result r = new Result();
 			try
 			{
-				OnUi(delegate()
-				{
-					if (PublishBlogStarted != null) PublishBlogStarted(this, new PublishEventArgs(this));
-				});
+				OnUi(() => PublishBlogStarted?.Invoke(this, new PublishEventArgs(this)));
 				PublishProgress("Publishing blog", 0, null);
 				int failed = 0;
 				StringBuilder details = new StringBuilder();
+				void Fail(string msg)
+				{
+					failed++;
+					Log(msg, Util.LogLevel.Normal, Util.LogEventSeverity.Error);
+					details.Append(msg).Append("\r\n");
+				}
 				try
 				{
 					List<KeyValuePair<Article, string>> work;
@@ -953,10 +921,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 							}
 							catch (Exception ex)
 							{
-								failed++;
-								string msg = "Article \"" + a.Title + "\" (" + a.Id + ") was not posted: " + ex.Message;
-								Log(msg, Util.LogLevel.Normal, Util.LogEventSeverity.Error);
-								details.Append(msg).Append("\r\n");
+								Fail("Article \"" + a.Title + "\" (" + a.Id + ") was not posted: " + ex.Message);
 							}
 						}
 						for (int i = 0; i < templates.Count; i++, step++)
@@ -968,10 +933,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 							}
 							catch (Exception ex)
 							{
-								failed++;
-								string msg = "Template \"" + templates[i].Id + "\" was not written: " + ex.Message;
-								Log(msg, Util.LogLevel.Normal, Util.LogEventSeverity.Error);
-								details.Append(msg).Append("\r\n");
+								Fail("Template \"" + templates[i].Id + "\" was not written: " + ex.Message);
 							}
 						}
 						PublishProgress("Publish complete", 100, null);
@@ -986,10 +948,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 				}
 				r.PostSuccess = r.Posted > 0;
 				r.Details = details.ToString().Trim();
-				OnUi(delegate()
-				{
-					if (PublishBlogStopped != null) PublishBlogStopped(this, new PublishResultsEventArgs(this, r));
-				});
+				OnUi(() => PublishBlogStopped?.Invoke(this, new PublishResultsEventArgs(this, r)));
 			}
 			finally
 			{
@@ -999,25 +958,28 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 			return r;
 		}
 
-		/// <summary>
-		/// Records a post: the plop reference gets postId and publishDate, the article's
-		/// PublishDate becomes now and Modified false.
-		/// </summary>
+		/// <summary>Records a post and raises ArticlePublishedStateChanged (RecordPost, PublishDate now).</summary>
 		private void MarkPosted(Article a, string postId)
 		{
 			OnUi(delegate()
 			{
-				string now = MiscUtil.DateToRFC822String(DateTime.Now, true);
-				PlopReference r = a.PlopReferences.GetOrCreate(Id);
-				r.Settings["postId"] = postId;
-				r.Settings["publishDate"] = now;
-				a.PublishDate = now;
-				a.Modified = false;
-				if (ArticlePublishedStateChanged != null)
-				{
-					ArticlePublishedStateChanged(this, new Article.ArticleEventArgs(a));
-				}
+				RecordPost(a, postId, null);
+				ArticlePublishedStateChanged?.Invoke(this, new Article.ArticleEventArgs(a));
 			});
+		}
+
+		/// <summary>
+		/// Records the article as post postId here: the plop reference gets postId and publishDate
+		/// now, the article's PublishDate becomes publishDate (null = now) and Modified false.
+		/// </summary>
+		private void RecordPost(Article a, string postId, string publishDate)
+		{
+			string now = MiscUtil.DateToRFC822String(DateTime.Now, true);
+			PlopReference r = a.PlopReferences.GetOrCreate(Id);
+			r.Settings["postId"] = postId;
+			r.Settings["publishDate"] = now;
+			a.PublishDate = publishDate ?? now;
+			a.Modified = false;
 		}
 
 		/// <summary>
@@ -1059,38 +1021,34 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 		/// <summary>Imports the host's newest posts (at most max) the blog does not hold yet.</summary>
 		public void ImportRecentPosts(int max)
 		{
-			RunImport("Importing the " + max + " most recent posts.", max);
+			RunImport("Importing the " + max + " most recent posts.", () => ImportPosts(max, RaiseImportProgress) + " new post(s) imported.");
 		}
 
 		/// <summary>Imports every post of the host the blog does not hold yet.</summary>
 		public void ImportAllPosts()
 		{
-			RunImport("Importing all posts.", int.MaxValue);
+			RunImport("Importing all posts.", () => ImportPosts(int.MaxValue, RaiseImportProgress) + " new post(s) imported.");
 		}
 
-		private void RunImport(string what, int max)
+		/// <summary>
+		/// One import, raising ImportStarted (with what) and ImportStopped (with the outcome work
+		/// returns after a successful Login, or why it failed).
+		/// </summary>
+		private void RunImport(string what, Func<string> work)
 		{
-			if (ImportStarted != null) ImportStarted(this, new DescribedEventArgs(what));
+			ImportStarted?.Invoke(this, new DescribedEventArgs(what));
 			string outcome;
 			try
 			{
 				string error;
-				if (!Login(out error))
-				{
-					outcome = "Import failed: " + error;
-				}
-				else
-				{
-					int added = ImportPosts(max, RaiseImportProgress);
-					outcome = added + " new post(s) imported.";
-				}
+				outcome = Login(out error) ? work() : "Import failed: " + error;
 			}
 			catch (Exception ex)
 			{
 				outcome = "Import failed: " + ex.Message;
 				Log(outcome, Util.LogLevel.Normal, Util.LogEventSeverity.Error);
 			}
-			if (ImportStopped != null) ImportStopped(this, new DescribedEventArgs(outcome));
+			ImportStopped?.Invoke(this, new DescribedEventArgs(outcome));
 		}
 
 		/// <summary>
@@ -1120,13 +1078,8 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 					a.Title = p.Title;
 					a.Body = p.Body;
 					a.Author = p.Author;
-					string date = MiscUtil.DateToRFC822String(p.Date, true);
-					a.CreateDate = date;
-					a.PublishDate = date;
-					PlopReference r = a.PlopReferences.GetOrCreate(Id);
-					r.Settings["postId"] = p.PostId;
-					r.Settings["publishDate"] = MiscUtil.DateToRFC822String(DateTime.Now, true);
-					a.Modified = false;
+					a.CreateDate = MiscUtil.DateToRFC822String(p.Date, true);
+					RecordPost(a, p.PostId, a.CreateDate);
 				});
 				held[p.PostId] = true;
 				added++;
@@ -1139,42 +1092,26 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 		/// <summary>Reads the host's templates into the plop's templates.</summary>
 		public void ImportRemoteTemplates()
 		{
-			if (ImportStarted != null) ImportStarted(this, new DescribedEventArgs("Importing templates."));
-			string outcome;
-			try
+			RunImport("Importing templates.", delegate()
 			{
-				string error;
-				if (!Login(out error))
+				string[] ids = RemoteTemplateIds;
+				for (int i = 0; i < ids.Length; i++)
 				{
-					outcome = "Import failed: " + error;
-				}
-				else
-				{
-					string[] ids = RemoteTemplateIds;
-					for (int i = 0; i < ids.Length; i++)
+					RaiseImportProgress("Reading template \"" + ids[i] + "\"", (short)(100 * i / ids.Length));
+					string text = RemoteGetTemplate(ids[i]) ?? "";
+					Template t = m_Templates[ids[i]];
+					if (t == null)
 					{
-						RaiseImportProgress("Reading template \"" + ids[i] + "\"", (short)(100 * i / ids.Length));
-						string text = RemoteGetTemplate(ids[i]);
-						Template t = m_Templates[ids[i]];
-						if (t == null)
-						{
-							m_Templates.Add(new Template(ids[i], text == null ? "" : text));
-						}
-						else
-						{
-							t.Text = text == null ? "" : text;
-						}
+						m_Templates.Add(new Template(ids[i], text));
 					}
-					RaiseImportProgress("Templates imported", 100);
-					outcome = ids.Length + " template(s) imported.";
+					else
+					{
+						t.Text = text;
+					}
 				}
-			}
-			catch (Exception ex)
-			{
-				outcome = "Import failed: " + ex.Message;
-				Log(outcome, Util.LogLevel.Normal, Util.LogEventSeverity.Error);
-			}
-			if (ImportStopped != null) ImportStopped(this, new DescribedEventArgs(outcome));
+				RaiseImportProgress("Templates imported", 100);
+				return ids.Length + " template(s) imported.";
+			});
 		}
 
 		#endregion
@@ -1197,10 +1134,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 			m_Ui = ui;
 			try
 			{
-				OnUi(delegate()
-				{
-					if (SynchronizeStarted != null) SynchronizeStarted(this, new PlopEventArgs(this));
-				});
+				OnUi(() => SynchronizeStarted?.Invoke(this, new PlopEventArgs(this)));
 				try
 				{
 					SynchronizeCore();
@@ -1210,10 +1144,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 				{
 					Log("Synchronize failed: " + ex.Message, Util.LogLevel.Normal, Util.LogEventSeverity.Error);
 				}
-				OnUi(delegate()
-				{
-					if (SynchronizeStopped != null) SynchronizeStopped(this, new PlopEventArgs(this));
-				});
+				OnUi(() => SynchronizeStopped?.Invoke(this, new PlopEventArgs(this)));
 			}
 			finally
 			{
