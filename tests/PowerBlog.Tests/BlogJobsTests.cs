@@ -215,8 +215,9 @@ namespace PowerBlog.Tests
 					Assert.Equal(first.Title + " body", cell(1, "COL_BODY"));
 					Assert.NotEqual("", cell(1, "COL_CREATEDATE"));
 
-					// the selected article is rendered in the preview pane
+					// the selected article is rendered in the preview pane, and the Article menu follows it
 					Assert.Same(first, browser.SelectedArticle);
+					Assert.True(Menu(main, "Article", "Edit Article").Enabled);
 					AxSHDocVw.AxWebBrowser preview = Ui.Get<AxSHDocVw.AxWebBrowser>(browser, "ArticlePreview");
 					Assert.Contains(first.Body, ((mshtml.HTMLDocument)preview.Document).body.innerHTML);
 
@@ -371,6 +372,7 @@ namespace PowerBlog.Tests
 				Assert.Equal(new[] { "From ba", "From blog 1", "From blog 2", "From html", "Own" }, blog.Articles.ToArray().Select(x => x.Title).OrderBy(t => t));
 				Assert.Contains("<p>html body</p>", blog.Articles.ToArray().Single(x => x.Title == "From html").Body);
 				Assert.Equal(5, new Blog(target).Articles.Count);
+				Assert.Equal(5, main.SelectedBlogBrowser.GetVisibleArticles().Length);
 
 				var q2 = Answer(FileName(rss), Box(DialogResult.OK));
 				Click(main, "File", "Export", "RSS 2.0 Document");

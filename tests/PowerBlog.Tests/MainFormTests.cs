@@ -108,6 +108,14 @@ namespace PowerBlog.Tests
 					Assert.Contains("shown line", text);
 					Assert.DoesNotContain("hidden line", text);
 				}
+
+				// Ticked during a session, Log To File opens the file then.
+				App.UserViewSettings.LogToFile = false;
+				form = Ui.StartMainForm();
+				Menu(form, "View", "Log", "Log To File").PerformClick();
+				form.Log("line after ticking");
+				Ui.Close(form);
+				Assert.Contains("line after ticking", File.ReadAllText(Path.Combine(App.AppDir, "PowerBlog.log")));
 			});
 		}
 
@@ -117,14 +125,26 @@ namespace PowerBlog.Tests
 			WithMainForm(form =>
 			{
 				bool shown = Ui.Get<StatusBar>(form, "sbStatusBar").Visible;
+				bool captions = Menu(form, "View", "Toolbar", "Show Captions").Checked;
 				Menu(form, "View", "Status Bar").PerformClick();
 				Assert.Equal(!shown, Ui.Get<StatusBar>(form, "sbStatusBar").Visible);
+				Menu(form, "View", "Toolbar", "Show Captions").PerformClick();
+				Menu(form, "View", "Toolbar", "Icon Size", "Large").PerformClick();
+				form.WindowState = FormWindowState.Normal;
+				form.Bounds = new System.Drawing.Rectangle(30, 40, 700, 500);
 				Ui.Close(form);
 
 				form = Ui.StartMainForm();
 				Assert.Equal(!shown, Ui.Get<StatusBar>(form, "sbStatusBar").Visible);
 				Assert.Equal(!shown, Menu(form, "View", "Status Bar").Checked);
+				ToolBar bar = Ui.Get<ToolBar>(form, "MainToolbar");
+				Assert.Equal(!captions, bar.Buttons.Cast<ToolBarButton>().Any(b => b.Text != ""));
+				Assert.Equal(32, bar.ImageList.ImageSize.Height);
+				Assert.Equal(FormWindowState.Normal, form.WindowState);
+				Assert.Equal(new System.Drawing.Rectangle(30, 40, 700, 500), form.Bounds);
 				Menu(form, "View", "Status Bar").PerformClick();
+				Menu(form, "View", "Toolbar", "Show Captions").PerformClick();
+				Menu(form, "View", "Toolbar", "Icon Size", "Small").PerformClick();
 			});
 		}
 

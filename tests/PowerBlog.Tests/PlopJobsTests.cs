@@ -159,6 +159,10 @@ namespace PowerBlog.Tests
 				Click(main, "Plop", "Configuration...");
 				Assert.Empty(q);
 				Assert.Equal("9", shownBlogId());
+				browser.CurrentView = BlogBrowser.BlogBrowserView.Article;
+				first.Settings["blogId"] = "10";
+				browser.CurrentView = BlogBrowser.BlogBrowserView.Plop;
+				Assert.Equal("10", shownBlogId());
 
 				Select(main, second.Id + "__PLOP");
 				Click(main, "Plop", "Primary");
@@ -253,9 +257,10 @@ namespace PowerBlog.Tests
 				Click(main, "Blog", "Import Recent Articles");
 				Assert.Equal(new[] { "Remote 2", "Remote 3" }, blog.Articles.ToArray().Select(a => a.Title).OrderBy(t => t));
 				Assert.Contains("Import completed", main.txtLog.Text);
+				Assert.Equal(2, main.SelectedBlogBrowser.GetVisibleArticles().Length);
 
 				Click(main, "Blog", "Import All Articles");
-				Assert.Equal(3, blog.Articles.Count);
+				Assert.Equal(3, main.SelectedBlogBrowser.GetVisibleArticles().Length);
 				Click(main, "Blog", "Import Template(s)");
 				Assert.Equal("<html>remote</html>", plop.Templates["main"].Text);
 
@@ -267,7 +272,7 @@ namespace PowerBlog.Tests
 				Assert.Equal(5, blog.Articles.Count);
 				host.NewPost("<title>Remote 6</title>");
 				Click(main, "Plop", "Import All Articles");
-				Assert.Equal(6, blog.Articles.Count);
+				Assert.Equal(6, main.SelectedBlogBrowser.GetVisibleArticles().Length);
 				Click(main, "Plop", "Import Template(s)");
 				Assert.Equal("<html>again</html>", plop.Templates["main"].Text);
 			});
@@ -282,12 +287,15 @@ namespace PowerBlog.Tests
 				main.PublishBlog(blog, Plop.PublishMode.NewAndUpdated);
 				Assert.Equal(2, ServerPosts().Length);
 
+				// with the login no longer saved, the login dialog asks for it
+				blog.Plops[0].LoginId = "";
 				Article doomed = blog.Articles.ToArray().Single(a => a.Title == "Doomed");
 				main.SelectedBlogBrowser.SelectedArticle = doomed;
-				var q = Answer(Box(DialogResult.OK), Box(DialogResult.OK));
+				var q = Answer(Box(DialogResult.OK), Box(DialogResult.OK), On<Login>(d => { d.Username = "me"; d.Password = "pw"; PressOK(d); }));
 				Click(main, "Article", "Delete Article");
 				Assert.Empty(q);
 				Assert.Equal(new[] { "<title>Stays</title><p>Stays body</p>" }, ServerPosts());
+				Assert.Contains("Post of article \"Doomed\" removed.", main.txtLog.Text);
 				Assert.True(doomed.Deleted);
 			});
 		}
@@ -305,6 +313,7 @@ namespace PowerBlog.Tests
 			{
 				Toolbar(main, "Synchronize");
 				Assert.Equal(new[] { "Local", "Posted elsewhere" }, main.SelectedBlogBrowser.GetVisibleArticles().Select(a => a.Title).OrderBy(t => t));
+				Assert.Contains("1 new post(s) imported.", main.txtLog.Text);
 			});
 			new UserConfig { DefaultBlogs = new[] { atStart } }.Save();
 			WithMainForm(main =>
@@ -420,7 +429,7 @@ namespace PowerBlog.Tests
 				Ui.Get<Button>(editor, "btnSave").PerformClick();
 				Assert.Equal("x = 1", plop.Scripts["tidy"].Text);
 				Assert.NotNull(Select(main, "tidy__SCRIPT"));
-				q = Answer(On<InputBox>(d => { d.Value = "other"; PressOK(d); }));
+				q = Answer(On<InputBox>(d => { d.Value = "js"; PressOK(d); }));
 				Click(main, "Plop", "Scripts", "New Script...");
 				Assert.Empty(q);
 				editor.Close();
@@ -434,16 +443,17 @@ namespace PowerBlog.Tests
 				Click(main, "Plop", "Scripts", "Edit Script...");
 				Assert.Equal("x = 1", Ui.Get<TextBox>(editor, "txtText").Text);
 
-				Select(main, "other__SCRIPT");
+				Select(main, "js__SCRIPT");
+				Ui.Call(main, "BlogTree_DoubleClick", Tree(main), EventArgs.Empty);
 				Click(main, "Plop", "Scripts", "Delete Script...");
-				Assert.Null(plop.Scripts["other"]);
+				Assert.Null(plop.Scripts["js"]);
 				Tree(main).UpdateTree();
-				Assert.Null(Find(Tree(main).Nodes, "other__SCRIPT"));
+				Assert.Null(Find(Tree(main).Nodes, "js__SCRIPT"));
 
 				Click(main, "File", "Save Blog");
 				Plop again = new Blog(path).Plops[plop.Id];
 				Assert.Equal("x = 1", again.Scripts["tidy"].Text);
-				Assert.Null(again.Scripts["other"]);
+				Assert.Null(again.Scripts["js"]);
 			});
 		}
 	}

@@ -77,6 +77,18 @@ namespace PowerBlog.Tests
 			Ui.Call(main, handler, t, EventArgs.Empty);
 		}
 
+		/// <summary>Right-clicks the subscription's node (its context menu is stopped as it opens) and returns the node then selected.</summary>
+		private static TreeNode RightClick(MainForm main, string tree, string handler, string menu, Blog blog)
+		{
+			TreeView t = Ui.Get<TreeView>(main, tree);
+			System.Drawing.Rectangle r = t.Nodes.Cast<TreeNode>().First(n => (string)n.Tag == blog.Id).Bounds;
+			EventHandler stop = delegate { throw new OperationCanceledException(); };
+			Ui.Get<ContextMenu>(main, menu).Popup += stop;
+			Assert.Throws<System.Reflection.TargetInvocationException>(() => Ui.Call(main, handler, t, new MouseEventArgs(MouseButtons.Right, 1, r.X + 2, r.Y + 2, 0)));
+			Ui.Get<ContextMenu>(main, menu).Popup -= stop;
+			return t.SelectedNode;
+		}
+
 		private static bool HasNode(MainForm main, string tree, Blog blog)
 		{
 			return Ui.Get<TreeView>(main, tree).Nodes.Cast<TreeNode>().Any(n => (string)n.Tag == blog.Id && n.Text == blog.Name);
@@ -136,15 +148,24 @@ namespace PowerBlog.Tests
 		public void J30_FeedViewSynchronizeByMenuAndTimer_Remove()
 		{
 			string feed = FeedStart + ItemOne + "</channel></rss>";
-			WebServer http = new WebServer(path => feed);
+			ManualResetEventSlim served = new ManualResetEventSlim(true);
+			WebServer http = new WebServer(path => { served.Wait(); return feed; });
 			string url = http.Root;
 			try
 			{
 				WithMainForm(main =>
 				{
 					Blog blog = main.OpenRssBlog(url + "feed.xml", false, false);
+					Blog other = main.OpenRssBlog(url + "other.xml", false, false);
 					OnNode(main, "RssTree", blog, "RssContextMenu_View_Click");
 					Assert.Same(blog, ShownBlog(main));
+
+					// A right-click acts on the feed clicked, not on the one selected before.
+					Assert.Equal(other.Id, RightClick(main, "RssTree", "RssTree_MouseUp", "RssContextMenu", other).Tag);
+					Answer(Box(DialogResult.OK));
+					Ui.Call(main, "RssContextMenu_Remove_Click", null, EventArgs.Empty);
+					Assert.DoesNotContain(other, main.RssBlogs.Cast<Blog>());
+					Assert.Contains(blog, main.RssBlogs.Cast<Blog>());
 
 					feed = FeedStart + ItemTwo + ItemOne.Replace(">One<", ">One, edited<") + "</channel></rss>";
 					OnNode(main, "RssTree", blog, "RssContextMenu_Sync_Click");
@@ -158,6 +179,20 @@ namespace PowerBlog.Tests
 					blog.Plops[0].Settings["lastSynchronized"] = DateTime.Now.AddMinutes(-61).ToString("o");
 					Ui.Call(main, "RssSyncTimer_Tick", null, EventArgs.Empty);
 					Assert.Equal("Three", blog.Articles[2].Title);
+					Assert.Equal(3, main.SelectedBlogBrowser.GetVisibleArticles().Length);
+
+					// The sync at start (feeds sync on load) shows what it brings in the feed's open tab.
+					Ui.Close(main);
+					feed = FeedStart + ItemThree.Replace("g3", "g4") + ItemThree + ItemTwo + ItemOne + "</channel></rss>";
+					served.Reset();
+					main = Ui.StartMainForm();
+					string id = blog.Id;
+					blog = main.RssBlogs.Cast<Blog>().Single(b => b.Id == id);
+					OnNode(main, "RssTree", blog, "RssContextMenu_View_Click");
+					Ui.Pump(300);
+					served.Set();
+					Until(() => main.SelectedBlogBrowser.GetVisibleArticles().Length == 4);
+					Assert.Equal(4, main.SelectedBlogBrowser.GetVisibleArticles().Length);
 
 					Answer(Box(DialogResult.OK));
 					OnNode(main, "RssTree", blog, "RssContextMenu_Remove_Click");
@@ -239,8 +274,18 @@ namespace PowerBlog.Tests
 					Thread play = PlayNntp(server, NewsOne);
 					Blog blog = main.OpenNntpBlog(url, false, false);
 					Assert.True(play.Join(10000));
+					play = PlayNntp(server);
+					Blog other = main.OpenNntpBlog(url.Replace("test.group", "other.group"), false, false);
+					Assert.True(play.Join(10000));
 					OnNode(main, "NntpTree", blog, "NewsgroupContextMenu_View_Click");
 					Assert.Same(blog, ShownBlog(main));
+
+					// A right-click acts on the group clicked, not on the one selected before.
+					Assert.Equal(other.Id, RightClick(main, "NntpTree", "NewsgroupsTree_MouseUp", "NewsgroupContextMenu", other).Tag);
+					Answer(Box(DialogResult.OK));
+					Ui.Call(main, "NewsgroupContextMenu_Remove_Click", null, EventArgs.Empty);
+					Assert.DoesNotContain(other, main.NntpBlogs.Cast<Blog>());
+					File.Delete(other.SourceFile);
 
 					// Only the articles after the last one fetched are read.
 					play = PlayNntp(server, NewsOne, NewsTwo);

@@ -514,7 +514,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
 					Status = "Loaded.";
 
 					// Row 1 is selected after the load, which replaces any selection restored from
-					// prevSelected above.
+					// prevSelected above. The list is no longer resetting, so SelectedArticle reads it.
+					bResettingList = false;
 					if(ArticleList.Rows > 0) {
 						ArticleList.SelectedRow = 1;
 						RefreshPreview();
@@ -1544,6 +1545,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
 
 		#region Misc Menthod Forwarding
 		private void ArticleListTabs_SelectionChanged(object sender, System.EventArgs e) {
+			// The Plops tab gets a new form made on the plop's current settings, which may have changed since.
+			if(CurrentView == BlogBrowserView.Plop) {PlopList_SelectedIndexChanged(PlopList, EventArgs.Empty);}
 			if(App.fMainForm != null) {
 				if(CurrentView == BlogBrowserView.Plop) {
 					App.fMainForm.CurrentStatus = MainForm.StatusType.EditingPlop;

@@ -324,7 +324,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				return false;
 			}
 
-			if (node.Tag.ToString().Substring(node.Tag.ToString().Length - 7) == "__PLOPS")
+			if (node.Tag.ToString().Length >= 7 && node.Tag.ToString().Substring(node.Tag.ToString().Length - 7) == "__PLOPS")
 			{
 				return true;
 			}
@@ -340,7 +340,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			}
 
 			// "__PLOP" does not match a plops tag: the last 6 chars of "x__PLOPS" are "_PLOPS".
-			if (node.Tag.ToString().Substring(node.Tag.ToString().Length - 6) == "__PLOP")
+			if (node.Tag.ToString().Length >= 6 && node.Tag.ToString().Substring(node.Tag.ToString().Length - 6) == "__PLOP")
 			{
 				return true;
 			}
@@ -355,7 +355,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				return false;
 			}
 
-			if (node.Tag.ToString().Substring(node.Tag.ToString().Length - 11) == "__TEMPLATES")
+			if (node.Tag.ToString().Length >= 11 && node.Tag.ToString().Substring(node.Tag.ToString().Length - 11) == "__TEMPLATES")
 			{
 				return true;
 			}
@@ -372,7 +372,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 			// Likewise, the last 10 chars of "x__TEMPLATES" are "_TEMPLATES", so a templates node
 			// never passes this test.
-			if (node.Tag.ToString().Substring(node.Tag.ToString().Length - 10) == "__TEMPLATE")
+			if (node.Tag.ToString().Length >= 10 && node.Tag.ToString().Substring(node.Tag.ToString().Length - 10) == "__TEMPLATE")
 			{
 				return true;
 			}
@@ -419,7 +419,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				return false;
 			}
 
-			if (node.Tag.ToString().Substring(node.Tag.ToString().Length - 9) == "__SCRIPTS")
+			if (node.Tag.ToString().Length >= 9 && node.Tag.ToString().Substring(node.Tag.ToString().Length - 9) == "__SCRIPTS")
 			{
 				return true;
 			}
@@ -434,7 +434,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				return false;
 			}
 
-			if (node.Tag.ToString().Substring(node.Tag.ToString().Length - 8) == "__SCRIPT")
+			if (node.Tag.ToString().Length >= 8 && node.Tag.ToString().Substring(node.Tag.ToString().Length - 8) == "__SCRIPT")
 			{
 				return true;
 			}

@@ -647,6 +647,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				System.Windows.Forms.TreeNode NodeUnder = RssTree.GetNodeAt(e.X,e.Y);
 				if (NodeUnder != null)
 				{
+					RssTree.SelectedNode = NodeUnder;
 					RssContextMenu.Show((Control)sender, new System.Drawing.Point(e.X,e.Y));
 				}
 			}
@@ -664,6 +665,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				System.Windows.Forms.TreeNode NodeUnder = NntpTree.GetNodeAt(e.X,e.Y);
 				if (NodeUnder != null)
 				{
+					NntpTree.SelectedNode = NodeUnder;
 					NewsgroupContextMenu.Show((Control)sender, new System.Drawing.Point(e.X,e.Y));
 				}
 			}

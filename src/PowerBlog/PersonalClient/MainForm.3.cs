@@ -709,6 +709,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			if (blog != null && blog.DefaultPlop != null)
 			{
 				blog.DefaultPlop.ImportAllPosts();
+				this.ResetArticleLists(blog);
 			}
 		}
 		public void MainMenuBlogImport_Templates_Click(object sender, EventArgs e)
@@ -897,6 +898,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				DescribedEventHandler deh2 = new DescribedEventHandler(Plop_ImportStopped);
 				plop.ImportStopped += deh2;
 				plop.ImportRecentPosts(plop.MaxRecentPosts);
+				this.ResetArticleLists(plop.OwnerBlog);
 				plop.ImportStarted -= deh;
 				plop.ImportProgress -= suh;
 				plop.ImportStopped -= deh2;

@@ -66,15 +66,27 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			blog.PlopSynchronizeProgress+=new StatusUpdateEventHandler(Blog_PlopSynchronizeProgress);
 			BlogObjects.Publishing.Plop.PlopEventHandler npsseh = new BlogObjects.Publishing.Plop.PlopEventHandler(Blog_PlopSynchronizeStopped);
 			blog.PlopSynchronizeStopped+=new BlogObjects.Publishing.Plop.PlopEventHandler(Blog_PlopSynchronizeStopped);
+			BlogObjects.Publishing.Plop.PlopLogEventHandler nleh = new BlogObjects.Publishing.Plop.PlopLogEventHandler(Blog_PlopLogEvent);
+			blog.PlopLogEvent+=nleh;
 			// Synchronize is called directly and blocks until it returns. The handlers are
 			// detached only afterwards, so they must stay attached for the whole call.
 			blog.Synchronize();
 			blog.PlopSynchronizeStarted-=nopeh;
 			blog.PlopSynchronizeProgress-=npeh;
 			blog.PlopSynchronizeStopped-=npsseh;
+			blog.PlopLogEvent-=nleh;
 
 			// update article lists to make sure new posts
 			// if any, are shown.
+			this.ResetArticleLists(blog);
+		}
+
+		/// <summary>
+		/// Resets the article list of each tab showing the blog, so articles that arrived in it
+		/// (synchronized or imported) are shown.
+		/// </summary>
+		public void ResetArticleLists(BlogObjects.Blog blog)
+		{
 			for (int i=0; i<this.DocList.TabPages.Count; i++)
 			{
 				// Refresh only the BlogBrowser tabs showing this blog, so posts that the sync
@@ -215,6 +227,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			if (plop != null)
 			{
 				plop.ImportAllPosts();
+				this.ResetArticleLists(plop.OwnerBlog);
 			}
 		}
 
@@ -605,6 +618,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				// app exits abruptly.
 				if (LogFileWriter == null)
 				{
+					// Switched on after start-up, the file is opened here as the constructor does.
+					if (LogFile == null) LogFile = System.IO.File.Open(App.AppDir + @"\PowerBlog.log", System.IO.FileMode.Create, System.IO.FileAccess.Write);
 					LogFileWriter = new StreamWriter(LogFile);
 					
 					// add header...
@@ -755,6 +770,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			
 			this.RaiseLoadStatusUpdate("Loading", 60);
 
+			// Add toolbar buttons before the menu applies the saved captions and icon size
+			this.ConfigToolbar();
+
 			// configure menu...
 			this.ConfigMenu();
 			
@@ -777,9 +795,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// Configure multipane
 			this.DocList.Appearance = Crownwood.Magic.Controls.TabControl.VisualAppearance.MultiDocument;
 			
-			// Add toolbar buttons
-			this.ConfigToolbar();
-
 			this.Log("PowerBlog Personal Client\r\nThe Essential Weblog Publishing Client\r\n");
 
 			this.OpenDialog.InitialDirectory = App.UserDir;
@@ -812,6 +827,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			}
 			else
 			{
+				// The designer starts the form minimized, so it is made normal for the bounds to take.
+				this.WindowState = System.Windows.Forms.FormWindowState.Normal;
 				// A stored value of zero means nothing was saved, so the designer default is kept
 				// for that dimension.
 				if (ViewSettings.MainForm_Top != 0)
@@ -849,6 +866,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						mod = "Synchronizing " + this.LoadedBlogs[i].Name + " : " + this.LoadedBlogs[i].Plops[j].Name + " in the background.";
 						this.Log(mod);
 
+						this.LoadedBlogs[i].Plops[j].SynchronizeStopped += new BlogObjects.Publishing.Plop.PlopEventHandler(Plop_SynchronizeStopped);
 						this.LoadedBlogs[i].Plops[j].Async_Synchronize();
 					}
 				}
@@ -863,6 +881,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						mod = "Synchronizing " + this.RssBlogs[i].Name + " : " + this.RssBlogs[i].Plops[j].Name + " in the background.";
 						this.Log(mod);
 
+						this.RssBlogs[i].Plops[j].SynchronizeStopped += new BlogObjects.Publishing.Plop.PlopEventHandler(Plop_SynchronizeStopped);
 						this.RssBlogs[i].Plops[j].Async_Synchronize();
 					}
 				}
@@ -877,6 +896,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						mod = "Synchronizing " + this.NntpBlogs[i].Name + " : " + this.NntpBlogs[i].Plops[j].Name + " in the background.";
 						this.Log(mod);
 
+						this.NntpBlogs[i].Plops[j].SynchronizeStopped += new BlogObjects.Publishing.Plop.PlopEventHandler(Plop_SynchronizeStopped);
 						this.NntpBlogs[i].Plops[j].Async_Synchronize();
 					}
 				}

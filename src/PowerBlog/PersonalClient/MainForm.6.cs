@@ -76,6 +76,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 				MessageBox.Show( this, e.Message, "Error during import", MessageBoxButtons.OK, MessageBoxIcon.Error );
 				return false;		
 			}
+			this.ResetArticleLists( this.SelectedBlog );
 			MessageBox.Show( this, "Import complete.", "Import complete", MessageBoxButtons.OK, MessageBoxIcon.Information );
 			// The blog is auto-saved only after every file has imported. If an error occurs, the
 			// files imported before it remain in the blog unsaved.

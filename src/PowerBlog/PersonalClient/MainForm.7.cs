@@ -521,7 +521,12 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					{
 						// On the first confirmation, the article is removed from the web and only
 						// flagged Deleted. It is deleted locally only when it was already flagged.
+						// As in publishing, the blog's plops may ask for a login and log the removal.
+						selected.OwnerBlog.PlopCredentialsRequested += Blog_PlopCredentialsRequested;
+						selected.OwnerBlog.PlopLogEvent += Blog_PlopLogEvent;
 						bb.RemovePost(selected, true, (selected.Deleted == true));
+						selected.OwnerBlog.PlopCredentialsRequested -= Blog_PlopCredentialsRequested;
+						selected.OwnerBlog.PlopLogEvent -= Blog_PlopLogEvent;
 						if ( selected.Deleted == true )
 						{
 							bb.DeleteArticle(selected);

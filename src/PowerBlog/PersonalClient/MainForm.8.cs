@@ -810,6 +810,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 		private void WebTree_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
+			this.SelectedControl = this.WebTree;
 		}
 
 		public string WebTreeUrl(TreeNode node)
@@ -875,6 +876,17 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			string s = "Synchronization ended for " + e.Plop.OwnerBlog.Name;
 			Log(s);
 			TempStatusText = s;
+			this.ResetArticleLists(e.Plop.OwnerBlog);
+		}
+
+		/// <summary>
+		/// Shows what a background synchronize started at load brought in; the handler is
+		/// attached for that one run.
+		/// </summary>
+		private void Plop_SynchronizeStopped(object sender, Plop.PlopEventArgs e)
+		{
+			e.Plop.SynchronizeStopped -= new Plop.PlopEventHandler(Plop_SynchronizeStopped);
+			this.ResetArticleLists(e.Plop.OwnerBlog);
 		}
 
 		private void Plop_PublishBlogStarted(object sender, Plop.PublishEventArgs e)
