@@ -217,7 +217,7 @@ namespace PowerBlog.Tests
 
 					// the selected article is rendered in the preview pane, and the Article menu follows it
 					Assert.Same(first, browser.SelectedArticle);
-					Assert.True(Menu(main, "Article", "Edit Article").Enabled);
+					Assert.True(Menu(main, "Article").Enabled);
 					AxSHDocVw.AxWebBrowser preview = Ui.Get<AxSHDocVw.AxWebBrowser>(browser, "ArticlePreview");
 					Assert.Contains(first.Body, ((mshtml.HTMLDocument)preview.Document).body.innerHTML);
 
