@@ -145,6 +145,12 @@ namespace PowerBlog.Tests
 				Menu(form, "View", "Status Bar").PerformClick();
 				Menu(form, "View", "Toolbar", "Show Captions").PerformClick();
 				Menu(form, "View", "Toolbar", "Icon Size", "Small").PerformClick();
+				Menu(form, "View", "Toolbar", "Show Toolbar").PerformClick();
+				Ui.Close(form);
+
+				form = Ui.StartMainForm();
+				Menu(form, "View", "Toolbar", "Show Toolbar").PerformClick();
+				Assert.Equal(Ui.Get<Panel>(form, "ToolbarPanel").Bottom, Ui.Get<Control>(form, "MainArea").Top);
 			});
 		}
 

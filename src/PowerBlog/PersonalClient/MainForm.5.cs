@@ -358,6 +358,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 			var oCmd = MainMenu.MenuCommands["&View"].MenuCommands["T&oolbar"].MenuCommands["Show &Toolbar"];
 			oCmd.Checked = MainToolbar.Visible;
 			SizeMainToolbar();
+			// A panel sized while hidden can keep its old height, so the form is laid out again.
+			PerformLayout();
 			App.UserViewSettings.DisplayMainToolbar = oCmd.Checked;
 		}
 
