@@ -168,12 +168,24 @@ namespace PowerBlog.Tests
 				Click(main, "Plop", "Primary");
 				Assert.Same(second, blog.DefaultPlop);
 
+				// Removed from the tree, the plop shown in the Plops tab leaves it to the other one.
+				browser.SelectedPlop = second;
 				q = Answer(Box(DialogResult.OK));
 				Click(main, "Plop", "Remove Plop");
 				Assert.Empty(q);
 				Assert.Equal(1, blog.Plops.Count);
 				Tree(main).UpdateTree();
 				Assert.Null(Find(Tree(main).Nodes, second.Id + "__PLOP"));
+				Assert.Equal("10", shownBlogId());
+
+				// Removed from the blog tab while its Plops tab shows, the last plop leaves the list and its form.
+				Ui.Call(main, "DocList_SelectionChanged", null, EventArgs.Empty);
+				q = Answer(Box(DialogResult.OK));
+				Click(main, "Plop", "Remove Plop");
+				Assert.Empty(q);
+				Assert.Equal(0, blog.Plops.Count);
+				Assert.Empty(Ui.Get<ListBox>(browser, "PlopList").Items);
+				Assert.Empty(Ui.Get<Panel>(browser, "PlopConfigPanel").Controls);
 			});
 		}
 

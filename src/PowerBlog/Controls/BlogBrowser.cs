@@ -1538,7 +1538,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
 			}
 			if(foundIndex > -1) {
 				PlopConfigPanel.Controls.RemoveAt(foundIndex);
-				ResetPlopList();
+				// Nothing is selected until the plop has left the blog, so no row points past its plops.
+				PlopList.SelectedIndex = -1;
 			}
 		}
 		#endregion
