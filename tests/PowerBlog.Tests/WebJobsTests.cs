@@ -167,17 +167,18 @@ namespace PowerBlog.Tests
 					Ui.Call(main, "WebTree_DoubleClick", tree, EventArgs.Empty);
 					Until(() => CurrentBrowser(main).Title == "Site one");
 
-					// With a site selected, the toolbar's Browse opens it.
-					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == two);
-					Assert.True(Ui.Get<ToolBar>(main, "MainToolbar").Buttons.Cast<ToolBarButton>().Single(b => (string)b.Tag == "Browse").Enabled);
-					Toolbar(main, "Browse");
-					Until(() => CurrentBrowser(main).Title == "Site two");
-					Assert.Equal("Site two", CurrentBrowser(main).Title);
-
 					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == two);
 					Ui.Get<MenuItem>(main, "WebsContextMenu_View").PerformClick();
 					Until(() => CurrentBrowser(main).Title == "Site two");
 
+					// With a site selected, the toolbar's Browse opens it.
+					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == one);
+					Assert.True(Ui.Get<ToolBar>(main, "MainToolbar").Buttons.Cast<ToolBarButton>().Single(b => (string)b.Tag == "Browse").Enabled);
+					Toolbar(main, "Browse");
+					Until(() => CurrentBrowser(main).Title == "Site one");
+					Assert.Equal("Site one", CurrentBrowser(main).Title);
+
+					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == two);
 					Ui.Get<MenuItem>(main, "WebsContextMenu_Remove").PerformClick();
 					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == one);
 					Ui.Get<MenuItem>(main, "WebsContextMenu_Remove").PerformClick();
