@@ -74,7 +74,18 @@ namespace PowerBlog.Tests
 			Assert.True(file.Save());
 			WithBlog(path, (main, blog) =>
 			{
-				var q = Answer(
+				// Cancelled while the Plops tab shows, the new plop leaves the blog, its list and its form, with no error box.
+				BlogBrowser browser = main.SelectedBlogBrowser;
+				browser.CurrentView = BlogBrowser.BlogBrowserView.Plop;
+				var q = Answer(AddPlop("BloggerApi"), On<DescriptionDialog>(PressOK), Config(), Box(DialogResult.OK));
+				Click(main, "Blog", "New Plop (Publishing Mechanism)...");
+				Assert.Single(q);
+				q.Clear();
+				Assert.Equal(0, blog.Plops.Count);
+				Assert.Empty(Ui.Get<ListBox>(browser, "PlopList").Items);
+				Assert.Empty(Ui.Get<Panel>(browser, "PlopConfigPanel").Controls);
+
+				q = Answer(
 					AddPlop("BloggerApi"),
 					On<DescriptionDialog>(d => { d.Value_Name = "My host"; PressOK(d); }),
 					Config(host.Url, "1", "me", "pw"));

@@ -311,6 +311,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 								oPlop.ShowScriptEditor -= deConfigScriptEditor;
 								oPlop.ShowTemplateEditor -= deConfigTemplateEditor;
 								if ( lCancelled == true ) {
+									if ( SelectedBlogBrowser != null ) {
+										SelectedBlogBrowser.UnloadPlopConfig( oPlop );
+									}
 									blog.RemovePlop( oPlop );
 								} else if ( SelectedBlogBrowser != null ) {
 									SelectedBlogBrowser.ReloadPlopConfig( oPlop );
