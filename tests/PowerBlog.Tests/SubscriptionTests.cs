@@ -177,7 +177,13 @@ namespace PowerBlog.Tests
 					Ui.Call(main, "RssSyncTimer_Tick", null, EventArgs.Empty);
 					Assert.Equal(2, blog.Articles.Count);
 					blog.Plops[0].Settings["lastSynchronized"] = DateTime.Now.AddMinutes(-61).ToString("o");
+					// With an article selected in the open tab, the item it changes back to "One" is changed on the UI thread.
+					main.SelectedBlogBrowser.SelectedArticle = blog.Articles[0];
+					List<int> threads = new List<int>();
+					blog.ArticleChanged += (s, e) => threads.Add(Thread.CurrentThread.ManagedThreadId);
 					Ui.Call(main, "RssSyncTimer_Tick", null, EventArgs.Empty);
+					Assert.Equal("One", blog.Articles[0].Title);
+					Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, threads.Distinct());
 					Assert.Equal("Three", blog.Articles[2].Title);
 					Assert.Equal(3, main.SelectedBlogBrowser.GetVisibleArticles().Length);
 

@@ -115,11 +115,15 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 						// 423: no article with that number (cancelled or expired).
 						continue;
 					}
-					if (AddArticle(ReadMultiLine(reader), known))
+					List<string> lines = ReadMultiLine(reader);
+					OnUi(delegate()
 					{
-						added++;
-					}
-					Settings["lastArticle"] = n.ToString();
+						if (AddArticle(lines, known))
+						{
+							added++;
+						}
+						Settings["lastArticle"] = n.ToString();
+					});
 				}
 				writer.WriteLine("QUIT");
 				reader.ReadLine();

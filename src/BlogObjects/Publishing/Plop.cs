@@ -29,6 +29,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 	//                                                     posts when ImportRecentPosts is supported.
 	//   protected void OnSynchronizeProgress(status, pct)  reports synchronize progress.
 	//   protected void Log(message, level, severity)       raises LogEvent.
+	//   protected void OnUi(work)                          runs work on the run's UI thread (see Threads).
 	//   protected virtual IPlopConfigForm CreateConfigForm()  a new config UserControl, or null.
 	//   public virtual bool PublishEnabled                 subscriptions return false.
 	//   public virtual Icon Icon16                         the tree icon.
@@ -621,7 +622,7 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 		}
 
 		/// <summary>Runs work on the UI thread of the current run.</summary>
-		private void OnUi(ThreadStart work)
+		protected void OnUi(ThreadStart work)
 		{
 			Send(m_Ui, work);
 		}

@@ -43,7 +43,8 @@ namespace Galvirel.Applications.PowerBlog.BlogObjects.Publishing
 			string data = Util.StringFromURL(Url);
 			RssDocument rss = new RssDocument(data);
 			OnSynchronizeProgress("Reading feed " + rss.Channel.Title, 50);
-			int changed = rss.MergeInto(OwnerBlog);
+			int changed = 0;
+			OnUi(delegate() { changed = rss.MergeInto(OwnerBlog); });
 			Log(changed + " new or changed item(s) from " + Url, Util.LogLevel.Normal, Util.LogEventSeverity.Info);
 			OnSynchronizeProgress("Feed synchronized", 100);
 		}
