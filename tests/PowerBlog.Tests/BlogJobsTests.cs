@@ -215,6 +215,12 @@ namespace PowerBlog.Tests
 					Assert.Equal(first.Title + " body", cell(1, "COL_BODY"));
 					Assert.NotEqual("", cell(1, "COL_CREATEDATE"));
 
+					// a browser's own AutoPreview wins over the user setting
+					browser.AutoPreview = false;
+					Assert.False(browser.AutoPreview);
+					Assert.Equal("", cell(1, "COL_BODY"));
+					browser.AutoPreview = true;
+
 					// the selected article is rendered in the preview pane, and the Article menu follows it
 					Assert.Same(first, browser.SelectedArticle);
 					Assert.True(Menu(main, "Article").Enabled);
@@ -292,6 +298,17 @@ namespace PowerBlog.Tests
 				Assert.Empty(q);
 				Assert.Equal(new[] { "Delete", "Remove from web?" }, captions);
 				Assert.False(live.Deleted);
+
+				// No to removing it from the web deletes it here only
+				q = Answer(Box(DialogResult.OK), f =>
+				{
+					Button no = f.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "No");
+					if (no != null) no.PerformClick();
+					return no != null;
+				});
+				Click(main, "Article", "Delete Article");
+				Assert.Empty(q);
+				Assert.True(live.Deleted);
 			});
 		}
 

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Galvirel.Applications.PowerBlog.BlogObjects;
 using Galvirel.Applications.PowerBlog.BlogObjects.Publishing;
+using Galvirel.Applications.PowerBlog.Controls;
 using Galvirel.Applications.PowerBlog.PersonalClient;
 using Xunit;
 using static PowerBlog.Tests.Ui;
@@ -69,6 +71,15 @@ namespace PowerBlog.Tests
 				Assert.True(main.QueryClearBlogs());
 				Assert.False(blog.Dirty);
 				Assert.Equal("Renamed", new Blog(path).Name);
+
+				// every loaded blog's tab closes with them
+				main.OpenBlog(path);
+				main.OpenBlog(Save(NewBlog("Other"), Path.Combine(dir, "other.blog")));
+				Pump(500);
+				Func<int> blogTabs = () => Enumerable.Range(0, main.DocList.TabPages.Count).Count(i => main.DocList.TabPages[i].Control is BlogBrowser);
+				Assert.Equal(2, blogTabs());
+				Assert.True(main.QueryClearBlogs());
+				Assert.Equal(0, blogTabs());
 			});
 		}
 

@@ -22,6 +22,13 @@ namespace PowerBlog.Tests
 		public void J16_NewArticle_SavingKeepsIt_ClosingUnsavedRemovesIt_OneEditorPerArticle()
 		{
 			string path = SavedBlog("Edited");
+			Ui.WithMainForm(main =>
+			{
+				// with no blog, adding one is offered first
+				var q = Ui.Answer(Ui.On<NewOrOpenBlogDialog>(d => d.Close()));
+				Assert.False(main.StartNewArticle());
+				Assert.Empty(q);
+			});
 			Ui.WithBlog(path, (main, blog) =>
 			{
 				Ui.Click(main, "File", "New Blog Article");

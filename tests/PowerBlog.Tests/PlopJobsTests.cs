@@ -314,7 +314,7 @@ namespace PowerBlog.Tests
 				blog.Plops[0].LoginId = "";
 				Article doomed = blog.Articles.ToArray().Single(a => a.Title == "Doomed");
 				main.SelectedBlogBrowser.SelectedArticle = doomed;
-				var q = Answer(Box(DialogResult.OK), Box(DialogResult.OK), On<Login>(d => { d.Username = "me"; d.Password = "pw"; PressOK(d); }));
+				var q = Answer(Box(DialogResult.OK), Box(DialogResult.Yes), On<Login>(d => { d.Username = "me"; d.Password = "pw"; PressOK(d); }));
 				Click(main, "Article", "Delete Article");
 				Assert.Empty(q);
 				Assert.Equal(new[] { "<title>Stays</title><p>Stays body</p>" }, ServerPosts());

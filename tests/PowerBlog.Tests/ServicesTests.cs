@@ -122,6 +122,14 @@ namespace PowerBlog.Tests
 				Ui.Close(form);
 			});
 
+			// Offline (nothing listens there), the check is skipped and the form loads.
+			Assert.Empty(Start("http://127.0.0.1:" + FreePort() + "/VersionSvc.asmx", out form));
+			Ui.Run(() =>
+			{
+				Assert.True(form.Visible);
+				Ui.Close(form);
+			});
+
 			int newerPort = FreePort();
 			Process newer = StartServer(newerPort, "999.0.0.0");
 			try

@@ -104,6 +104,12 @@ namespace PowerBlog.Tests
 					Toolbar(main, "Refresh");
 					Until(() => wb.Title == "Page C changed");
 					Assert.Equal("Page C changed", main.DocList.SelectedTab.Title);
+
+					// with no tab left, Refresh and Synchronize do nothing
+					Click(main, "File", "Close All");
+					Assert.Equal(0, main.DocList.TabPages.Count);
+					Toolbar(main, "Refresh");
+					Toolbar(main, "Synchronize");
 				});
 			}
 		}

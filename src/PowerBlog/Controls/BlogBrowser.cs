@@ -125,6 +125,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
 			}
 			set {
 				bAutoPreview = value;
+				// An assigned value is kept instead of the user setting.
+				bResetAutoPreviewCheck = false;
 				ResetArticleList();
 			}
 		}
@@ -396,7 +398,6 @@ namespace Galvirel.Applications.PowerBlog.Controls
 		public void ResetArticleList(Blog blog, ArticleFilter filter) {
 			lock(this) {
 				bResettingList = true;
-				bResetAutoPreviewCheck = true; //force reloading of the autopreview setting
 				bool showDeleted = filter.ShowDeleted;
 				oCurrentArticle = null;
 				if(blog != null) {
@@ -465,10 +466,11 @@ namespace Galvirel.Applications.PowerBlog.Controls
 								}
                                 
 								// Progress is cnt / articleCount * 100 with the fraction cut off,
-								// so 7 of 40 articles gives "17.5" and then 17. An exact value
-								// such as "25" has no "." and leaves shLoadProgress unchanged, and
-								// the value never reaches 100 inside the loop.
-								string percent = ((((double)cnt/(double)articleCount)*(double)100)).ToString();
+								// so 7 of 40 articles gives "17.5" and then 17, whatever the
+								// locale's decimal separator. An exact value such as "25" has no
+								// "." and leaves shLoadProgress unchanged, and the value never
+								// reaches 100 inside the loop.
+								string percent = ((((double)cnt/(double)articleCount)*(double)100)).ToString(System.Globalization.CultureInfo.InvariantCulture);
 								if(percent.IndexOf(".") > -1) {
 									percent = percent.Substring(0,percent.IndexOf("."));
 									shLoadProgress = short.Parse(percent);
@@ -1082,9 +1084,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
 
 		private void UnHoverRow(int row) {
 			if(row == 0 || row > ArticleList.Rows) {return;}
-			// This loop stops before the last column, while HoverRow colours columns 1 through
-			// Columns, so the last column is not reset here.
-			for(int i=1;i<ArticleList.Columns;i++) {
+			// Every column HoverRow coloured, 1 through Columns, is reset.
+			for(int i=1;i<=ArticleList.Columns;i++) {
 				PBGrid6.cGridCell cell = null;
 				try {
 					cell = ArticleList.get_Cell(row,i);
@@ -1483,6 +1484,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 				if((e.Description.Trim() != "")) {
 					scriptEditor.CurrentScript = thePlop.Scripts[e.Description];
 				}
+				scriptEditor.Show();
 			}
 		}
 
@@ -1499,6 +1501,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 				if((e.Description.Trim() != "")) {
 					templateEditor.CurrentTemplate = thePlop.Templates[e.Description];
 				}
+				templateEditor.Show();
 			}
 		}
 

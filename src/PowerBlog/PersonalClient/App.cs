@@ -55,7 +55,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private static extern int sndPlaySoundA(string lpszSoundName, int uFlags);
 
 		[System.Runtime.InteropServices.DllImport("winmm.dll")]
-		internal static extern int PlaySound(Byte[] pszSound, Int16 hMod, long fdwSound);
+		internal static extern int PlaySound(Byte[] pszSound, IntPtr hMod, int fdwSound);
 
 		[System.Runtime.InteropServices.DllImport("kernel32")]
 		private static extern int GetWindowsDirectoryA(System.Text.StringBuilder lpBuffer, int nSize);
@@ -314,6 +314,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						}
 						BinaryReader br = new BinaryReader(fs);
 						Byte[] sData = br.ReadBytes((int)br.BaseStream.Length);
+						br.Close();
 						// An empty resource writes no file, so extraction will be attempted again
 						// on the next call.
 						if (sData != null && sData.Length > 0)
@@ -364,7 +365,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 			try 
 			{
-				return PlaySound(audio, 0, sndFlags);
+				return PlaySound(audio, IntPtr.Zero, sndFlags);
 			} 
 			catch (Exception ex) 
 			{

@@ -216,7 +216,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
             for (int i = 0; i < this.Nodes.Count; i++)
             {
                 Blog blog = this.BlogFromNode(this.Nodes[i]);
-                this.Nodes[i].Text = blog.Name;
+                this.ResetBlogNodeText(this.Nodes[i], blog, blog.Name);
             }
 		}
 
@@ -576,7 +576,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// then do something w/ your win32 name..
 			plopNode.Text = plop.Name;
             
-			// remember to subscribe
+			// remember to subscribe, once however often the tree is updated
+			plop.SettingChanged -= new StringModifiedEventHandler(Plop_SettingChanged);
 			plop.SettingChanged += new StringModifiedEventHandler(Plop_SettingChanged);
 
 			TreeNode templatesNode = null;

@@ -237,6 +237,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				// With no selected blog, Primary is disabled and its check mark is left as it was.
 				if(SelBlog!=null) 
 				{
+					mc.Enabled = true;
 					if(SelBlog.DefaultPlop != null)
 					{
 						// The target is primary when its Id matches the blog's default target.
@@ -458,6 +459,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 		private void WebsContextMenu_Remove_Click(object sender, System.EventArgs e)
 		{
+			if(WebTree.SelectedNode == null) return;
 			WebSites.Remove(WebTree.SelectedNode.Text);
 			WebTree.SelectedNode.Remove();
 		}
@@ -510,8 +512,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void RssTree_DoubleClick(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.TreeNode node = RssTree.SelectedNode;
-			if(node==null) return;
-			// A selected node without a Tag would throw here.
+			// Only feed nodes carry the blog Id in their Tag.
+			if(node==null || node.Tag==null) return;
 			string blogid = node.Tag.ToString();
 			Galvirel.Applications.PowerBlog.BlogObjects.Blog blog = null;
 			for(int i=0;i<RssBlogs.Count;i++)
@@ -571,7 +573,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void RssContextMenu_Sync_Click(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.TreeNode node = RssTree.SelectedNode;
-			if(node==null) return;
+			if(node==null || node.Tag==null) return;
 			string blogid = node.Tag.ToString();
 			Galvirel.Applications.PowerBlog.BlogObjects.Blog blog = null;
 			for(int i=0;i<RssBlogs.Count;i++)
@@ -587,7 +589,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void NewsgroupContextMenu_View_Click(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.TreeNode node = NntpTree.SelectedNode;
-			if(node==null) return;
+			if(node==null || node.Tag==null) return;
 			string blogid = node.Tag.ToString();
 			Galvirel.Applications.PowerBlog.BlogObjects.Blog blog = null;
 			for(int i=0;i<NntpBlogs.Count;i++)
@@ -612,7 +614,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void NewsgroupContextMenu_Sync_Click(object sender, System.EventArgs e)
 		{
 			System.Windows.Forms.TreeNode node = NntpTree.SelectedNode;
-			if(node==null) return;
+			if(node==null || node.Tag==null) return;
 			string blogid = node.Tag.ToString();
 			Galvirel.Applications.PowerBlog.BlogObjects.Blog blog = null;
 			for(int i=0;i<NntpBlogs.Count;i++)

@@ -290,8 +290,10 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				{
 					// Alternates between the icon at the status's own index and the one right
 					// after it on each tick, so the saving icon blinks. The toggle flips on every
-					// read, so read it only once per tick.
-					this.StatusImagePanel.Icon = Icon.FromHandle(new Bitmap(this.Images16.Images[(int)CurrentStatus + (StatusIconToggle)]).GetHicon());
+					// read, so read it only once per tick. The frame's bitmap is released once the
+					// icon is made from it.
+					using (Bitmap frame = new Bitmap(this.Images16.Images[(int)CurrentStatus + (StatusIconToggle)]))
+						this.StatusImagePanel.Icon = Icon.FromHandle(frame.GetHicon());
 					break;
 				}
 				case MainForm.StatusType.PublishingBlog:
@@ -299,7 +301,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					// For publishing the second frame sits 24 images past the status's index
 					// rather than next to it. With the toggle at 1, the index is the status value
 					// plus 24.
-					this.StatusImagePanel.Icon = Icon.FromHandle(new Bitmap(this.Images16.Images[(int)CurrentStatus + (StatusIconToggle * 24)]).GetHicon());
+					using (Bitmap frame = new Bitmap(this.Images16.Images[(int)CurrentStatus + (StatusIconToggle * 24)]))
+						this.StatusImagePanel.Icon = Icon.FromHandle(frame.GetHicon());
 					break;
 				}
 				default:
@@ -308,7 +311,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					// text loads a new one.
 					if (OperationStatus.Text != strStatus)
 					{
-						this.StatusImagePanel.Icon = Icon.FromHandle(new Bitmap(this.Images16.Images[(int)CurrentStatus]).GetHicon());
+						using (Bitmap frame = new Bitmap(this.Images16.Images[(int)CurrentStatus]))
+							this.StatusImagePanel.Icon = Icon.FromHandle(frame.GetHicon());
 					}
 					break;
 				}
@@ -499,8 +503,14 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 							{
 								string html = BlogObjects.Util.GenerateArticleHtml(article);
 								StreamWriter sw = System.IO.File.CreateText(dlgFile.FileName);
-								sw.Write(html);
-								sw.Close();
+								try
+								{
+									sw.Write(html);
+								}
+								finally
+								{
+									sw.Close();
+								}
 								break;
 							}
 						}
@@ -725,18 +735,23 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		public void ImportRemoteTemplates(Plop plop)
 		{
 			// The handlers are attached only for the length of the call and detached afterwards,
-			// so repeated imports do not stack duplicate handlers. If the import throws, they stay
-			// attached.
+			// also when the import throws, so repeated imports do not stack duplicate handlers.
 			DescribedEventHandler deh = new DescribedEventHandler(Plop_ImportStarted);
 			plop.ImportStarted += deh;
 			StatusUpdateEventHandler suh = new StatusUpdateEventHandler(Plop_ImportProgress);
 			plop.ImportProgress += suh;
 			DescribedEventHandler deh2 = new DescribedEventHandler(Plop_ImportStopped);
 			plop.ImportStopped += deh2;
-			plop.ImportRemoteTemplates();
-			plop.ImportStarted -= deh;
-			plop.ImportProgress -= suh;
-			plop.ImportStopped -= deh2;
+			try
+			{
+				plop.ImportRemoteTemplates();
+			}
+			finally
+			{
+				plop.ImportStarted -= deh;
+				plop.ImportProgress -= suh;
+				plop.ImportStopped -= deh2;
+			}
 		}
 
 		public void MainMenuBlogEnabled_Click(object sender, EventArgs e)
@@ -897,11 +912,17 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				plop.ImportProgress += suh;
 				DescribedEventHandler deh2 = new DescribedEventHandler(Plop_ImportStopped);
 				plop.ImportStopped += deh2;
-				plop.ImportRecentPosts(plop.MaxRecentPosts);
-				this.ResetArticleLists(plop.OwnerBlog);
-				plop.ImportStarted -= deh;
-				plop.ImportProgress -= suh;
-				plop.ImportStopped -= deh2;
+				try
+				{
+					plop.ImportRecentPosts(plop.MaxRecentPosts);
+					this.ResetArticleLists(plop.OwnerBlog);
+				}
+				finally
+				{
+					plop.ImportStarted -= deh;
+					plop.ImportProgress -= suh;
+					plop.ImportStopped -= deh2;
+				}
 			}
 		}
 		public void MainMenuPlopImport_Recent_Articles_Click(object sender, EventArgs e)

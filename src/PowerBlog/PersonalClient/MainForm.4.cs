@@ -69,12 +69,18 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			BlogObjects.Publishing.Plop.PlopLogEventHandler nleh = new BlogObjects.Publishing.Plop.PlopLogEventHandler(Blog_PlopLogEvent);
 			blog.PlopLogEvent+=nleh;
 			// Synchronize is called directly and blocks until it returns. The handlers are
-			// detached only afterwards, so they must stay attached for the whole call.
-			blog.Synchronize();
-			blog.PlopSynchronizeStarted-=nopeh;
-			blog.PlopSynchronizeProgress-=npeh;
-			blog.PlopSynchronizeStopped-=npsseh;
-			blog.PlopLogEvent-=nleh;
+			// detached only afterwards, even when it throws, so they stay attached for the whole call.
+			try
+			{
+				blog.Synchronize();
+			}
+			finally
+			{
+				blog.PlopSynchronizeStarted-=nopeh;
+				blog.PlopSynchronizeProgress-=npeh;
+				blog.PlopSynchronizeStopped-=npsseh;
+				blog.PlopLogEvent-=nleh;
+			}
 
 			// update article lists to make sure new posts
 			// if any, are shown.
@@ -715,31 +721,38 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			this.RaiseLoadStatusUpdate("Checking for PowerBlog updates", 40);
 
 			// The update check runs before anything else is loaded. If the user accepts the
-			// update, the form closes and the rest of loading is skipped.
+			// update, the form closes and the rest of loading is skipped. An unreachable or
+			// failing version service, or a version it gives that does not parse, skips the check.
 			if (UserConfig.AutoUpdate)
 			{
-				// get app version...
-
-				PowerBlog.PersonalClient.net.powerblog.services.version.VersionSvc vs = new PowerBlog.PersonalClient.net.powerblog.services.version.VersionSvc();
-				if (! vs.isCurrentVersion("YOUR-PRODUCT-KEY", "YOUR-CLIENT-SOFTWARE-ID", Application.ProductVersion))
+				try
 				{
-					string sver = vs.getCurrentVersion("YOUR-PRODUCT-KEY", "YOUR-CLIENT-SOFTWARE-ID");
-					// A null or empty version string skips the prompt. Any other string must parse
-					// as a Version, or the constructor throws.
-					if (sver != null && sver != "")
-					{
-						Version ver = new Version(sver);
-						string srvurl = vs.getCurrentDownloadURL("YOUR-PRODUCT-KEY", "YOUR-CLIENT-SOFTWARE-ID");
+					// get app version...
 
-						// prompt...
-						if (MessageBox.Show(this, "There is a newer version of PowerBlog available for download.\r\n\r\nCURRENT VERSION: " + sver + "\r\n\r\nINSTALLED VERSION: " + Application.ProductVersion + "\r\n\r\nDo you wish to download and install this version?", "Update Available", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+					PowerBlog.PersonalClient.net.powerblog.services.version.VersionSvc vs = new PowerBlog.PersonalClient.net.powerblog.services.version.VersionSvc();
+					if (! vs.isCurrentVersion("YOUR-PRODUCT-KEY", "YOUR-CLIENT-SOFTWARE-ID", Application.ProductVersion))
+					{
+						string sver = vs.getCurrentVersion("YOUR-PRODUCT-KEY", "YOUR-CLIENT-SOFTWARE-ID");
+						// A null or empty version string skips the prompt. Any other string must parse
+						// as a Version, or the constructor throws and the check is skipped.
+						if (sver != null && sver != "")
 						{
-							App.OpenExternalBrowser(srvurl);
+							Version ver = new Version(sver);
+							string srvurl = vs.getCurrentDownloadURL("YOUR-PRODUCT-KEY", "YOUR-CLIENT-SOFTWARE-ID");
+
+							// prompt...
+							if (MessageBox.Show(this, "There is a newer version of PowerBlog available for download.\r\n\r\nCURRENT VERSION: " + sver + "\r\n\r\nINSTALLED VERSION: " + Application.ProductVersion + "\r\n\r\nDo you wish to download and install this version?", "Update Available", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+							{
+								App.OpenExternalBrowser(srvurl);
 						
-							this.Close();
-							return;
+								this.Close();
+								return;
+							}
 						}
 					}
+				}
+				catch (Exception)
+				{
 				}
 			}
 
@@ -926,11 +939,10 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 							
 							BlogObjects.Blog blog = new BlogObjects.Blog();
 							// A lone article is loaded into a new throwaway blog so it can be
-							// opened. This assumes the import adds at least one article, since the
-							// first entry is opened.
+							// opened. The first entry is opened when the import added one.
 							blog.ImportArticles(true, BlogObjects.Blog.ImportDuplicateIdOption.AllowImportDuplicate, baXml.SelectSingleNode("/article"));
 
-							this.OpenArticle(blog.Articles[0]);
+							if (blog.Articles.Count > 0) this.OpenArticle(blog.Articles[0]);
 							break;
 						}
 					

@@ -496,6 +496,10 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 						return false;
 					}
 				} else {
+					// With no blog selected, the user may add one, as above.
+					if (SelectedBlog == null && ShowAddBlogDialog() && SelectedBlog != null) {
+						return StartNewArticle();
+					}
 					return false;
 				}
 			}
@@ -541,10 +545,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 					for (int j = 0; j < LoadedBlogs.Count; j++) {
 						if (oBlogBrowser.Blog == LoadedBlogs[j]) {
 							CloseDocListPage(i);
-							// Setting i to the page count ends the outer loop right after the
-							// first matching page is closed. Closing a page shifts the indices of
-							// the pages after it.
-							i = DocList.TabPages.Count;
+							// Closing a page shifts the pages after it down by one, so the same
+							// index is looked at again.
+							i--;
 							break;
 						}
 					}

@@ -69,6 +69,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 							oBrowser.Navigate( sItem, true );
 							oArticle.Title = oBrowser.Title;
 							oArticle.Body = ((mshtml.DispHTMLDocument) oBrowser.Document).body.innerHTML;
+							oBrowser.Dispose();
 						break;
 					}				
 				}

@@ -442,7 +442,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					if (DocList.TabPages[i].Control.GetType() == typeof(WebBrowser))
 					{
 						WebBrowser tmpWb = (WebBrowser)DocList.TabPages[i].Control;
-						if (tmpWb.WindowId == Url)
+						if (tmpWb.WindowId == windowId)
 						{
 							DocList.SelectedIndex = i;
 							// Navigation happens only when the address differs, so reselecting the
@@ -512,7 +512,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				}
 				if ( prompt==true )
 				{
-					dres = MessageBox.Show(this, "Remove this article from the web as well?", "Remove from web?", MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
+					dres = MessageBox.Show(this, "Remove this article from the web as well?", "Remove from web?", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Asterisk);
 					if (dres == DialogResult.Cancel)
 					{
 						return false;

@@ -91,10 +91,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					break;
 				case "Synchronize":
 					// Synchronize prefers the blog of the active document tab and falls back to
-					// the selected blog. This assumes a tab is selected; SelectedTab being null
-					// would throw.
-					System.Windows.Forms.Control ctl = DocList.SelectedTab.Control;
-					if (ctl.GetType() == typeof(Galvirel.Applications.PowerBlog.Controls.BlogBrowser))
+					// the selected blog, also when no tab is open.
+					System.Windows.Forms.Control ctl = DocList.SelectedTab != null ? DocList.SelectedTab.Control : null;
+					if (ctl != null && ctl.GetType() == typeof(Galvirel.Applications.PowerBlog.Controls.BlogBrowser))
 					{
 						Galvirel.Applications.PowerBlog.Controls.BlogBrowser bb = ((Galvirel.Applications.PowerBlog.Controls.BlogBrowser)ctl);
 						this.SynchronizeBlog(bb.Blog);
@@ -106,7 +105,11 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					}
 					break;
 				case "Refresh":
-					System.Windows.Forms.Control ctl2 = DocList.SelectedTab.Control;
+					System.Windows.Forms.Control ctl2 = DocList.SelectedTab != null ? DocList.SelectedTab.Control : null;
+					if (ctl2 == null)
+					{
+						break;
+					}
 					if (ctl2.GetType() == typeof(Galvirel.Applications.PowerBlog.Controls.BlogBrowser))
 					{
 						Galvirel.Applications.PowerBlog.Controls.BlogBrowser bb = ((Galvirel.Applications.PowerBlog.Controls.BlogBrowser)ctl2);

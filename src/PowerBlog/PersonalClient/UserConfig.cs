@@ -12,8 +12,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 	public class UserConfig
 	{
 		/// <summary>
-		/// Stays null when App.UserDir does not exist; every setter then returns early and Save
-		/// fails into its warning box.
+		/// Stays null when App.UserDir does not exist or the config file there can't be read;
+		/// every setter then returns early and Save fails into its warning box, leaving the file.
 		/// </summary>
 		private XmlDocument ConfigDoc=null;
 
@@ -31,9 +31,9 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				doc.XmlResolver=null;
 				if(File.Exists(fileName))
 				{
-					// An unreadable or malformed file is ignored, leaving doc empty so the default
-					// skeleton below replaces it.
-					try{doc.Load(fileName);}catch{}
+					// An unreadable or malformed file is kept as it is: no settings are used or
+					// saved over it.
+					try{doc.Load(fileName);}catch{return;}
 				}
 				// An empty OuterXml means nothing was loaded; the skeleton gives every startup
 				// list an empty node and stamps the product version.
@@ -62,13 +62,20 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 			try
 			{
-				// The old file is deleted before the new one is written, so a failure after this
-				// point leaves no config file on disk.
+				// The settings are written to a new file that replaces the old one only once it
+				// is complete, so a failure leaves the old config file as it was.
+				StreamWriter file=File.CreateText(fileName+".new");
+				try
+				{
+					file.Write(this.ConfigDoc.OuterXml);
+					file.Flush();
+				}
+				finally
+				{
+					file.Close();
+				}
 				if(File.Exists(fileName))File.Delete(fileName);
-				StreamWriter file=File.CreateText(fileName);
-				file.Write(this.ConfigDoc.OuterXml);
-				file.Flush();
-				file.Close();
+				File.Move(fileName+".new",fileName);
 			}
 			catch(Exception e)
 			{
