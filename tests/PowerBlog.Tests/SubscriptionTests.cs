@@ -77,16 +77,10 @@ namespace PowerBlog.Tests
 			Ui.Call(main, handler, t, EventArgs.Empty);
 		}
 
-		/// <summary>Right-clicks the subscription's node (its context menu is stopped as it opens) and returns the node then selected.</summary>
+		/// <summary>Right-clicks the subscription's node (Ui.RightClick) and returns the node then selected.</summary>
 		private static TreeNode RightClick(MainForm main, string tree, string handler, string menu, Blog blog)
 		{
-			TreeView t = Ui.Get<TreeView>(main, tree);
-			System.Drawing.Rectangle r = t.Nodes.Cast<TreeNode>().First(n => (string)n.Tag == blog.Id).Bounds;
-			EventHandler stop = delegate { throw new OperationCanceledException(); };
-			Ui.Get<ContextMenu>(main, menu).Popup += stop;
-			Assert.Throws<System.Reflection.TargetInvocationException>(() => Ui.Call(main, handler, t, new MouseEventArgs(MouseButtons.Right, 1, r.X + 2, r.Y + 2, 0)));
-			Ui.Get<ContextMenu>(main, menu).Popup -= stop;
-			return t.SelectedNode;
+			return Ui.RightClick(main, tree, handler, menu, n => (string)n.Tag == blog.Id);
 		}
 
 		private static bool HasNode(MainForm main, string tree, Blog blog)

@@ -205,6 +205,18 @@ namespace PowerBlog.Tests
 			return null;
 		}
 
+		/// <summary>Right-clicks the tree's first node that fits (its context menu is stopped as it opens) and returns the node then selected.</summary>
+		public static TreeNode RightClick(MainForm main, string tree, string handler, string menu, Func<TreeNode, bool> fits)
+		{
+			TreeView t = Get<TreeView>(main, tree);
+			System.Drawing.Rectangle r = t.Nodes.Cast<TreeNode>().First(fits).Bounds;
+			EventHandler stop = delegate { throw new OperationCanceledException(); };
+			Get<ContextMenu>(main, menu).Popup += stop;
+			Assert.Throws<TargetInvocationException>(() => Call(main, handler, t, new MouseEventArgs(MouseButtons.Right, 1, r.X + 2, r.Y + 2, 0)));
+			Get<ContextMenu>(main, menu).Popup -= stop;
+			return t.SelectedNode;
+		}
+
 		#endregion
 
 		#region Answering modal windows

@@ -184,7 +184,8 @@ namespace PowerBlog.Tests
 					Until(() => CurrentBrowser(main).Title == "Site one");
 					Assert.Equal("Site one", CurrentBrowser(main).Title);
 
-					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == two);
+					// A right-click selects the site clicked, which Remove then acts on.
+					Assert.Equal(two, Ui.RightClick(main, "WebTree", "WebTree_MouseUp", "WebsContextMenu", n => n.Text == two).Text);
 					Ui.Get<MenuItem>(main, "WebsContextMenu_Remove").PerformClick();
 					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == one);
 					Ui.Get<MenuItem>(main, "WebsContextMenu_Remove").PerformClick();
