@@ -77,12 +77,6 @@ namespace PowerBlog.Tests
 			Ui.Call(main, handler, t, EventArgs.Empty);
 		}
 
-		/// <summary>Right-clicks the subscription's node (Ui.RightClick) and returns the node then selected.</summary>
-		private static TreeNode RightClick(MainForm main, string tree, string handler, string menu, Blog blog)
-		{
-			return Ui.RightClick(main, tree, handler, menu, n => (string)n.Tag == blog.Id);
-		}
-
 		private static bool HasNode(MainForm main, string tree, Blog blog)
 		{
 			return Ui.Get<TreeView>(main, tree).Nodes.Cast<TreeNode>().Any(n => (string)n.Tag == blog.Id && n.Text == blog.Name);
@@ -155,7 +149,7 @@ namespace PowerBlog.Tests
 					Assert.Same(blog, ShownBlog(main));
 
 					// A right-click acts on the feed clicked, not on the one selected before.
-					Assert.Equal(other.Id, RightClick(main, "RssTree", "RssTree_MouseUp", "RssContextMenu", other).Tag);
+					Assert.Equal(other.Id, Ui.RightClick(main, "RssTree", "RssTree_MouseUp", "RssContextMenu", n => (string)n.Tag == other.Id).Tag);
 					Answer(Box(DialogResult.OK));
 					Ui.Call(main, "RssContextMenu_Remove_Click", null, EventArgs.Empty);
 					Assert.DoesNotContain(other, main.RssBlogs.Cast<Blog>());
@@ -281,7 +275,7 @@ namespace PowerBlog.Tests
 					Assert.Same(blog, ShownBlog(main));
 
 					// A right-click acts on the group clicked, not on the one selected before.
-					Assert.Equal(other.Id, RightClick(main, "NntpTree", "NewsgroupsTree_MouseUp", "NewsgroupContextMenu", other).Tag);
+					Assert.Equal(other.Id, Ui.RightClick(main, "NntpTree", "NewsgroupsTree_MouseUp", "NewsgroupContextMenu", n => (string)n.Tag == other.Id).Tag);
 					Answer(Box(DialogResult.OK));
 					Ui.Call(main, "NewsgroupContextMenu_Remove_Click", null, EventArgs.Empty);
 					Assert.DoesNotContain(other, main.NntpBlogs.Cast<Blog>());

@@ -92,7 +92,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				case "Synchronize":
 					// Synchronize prefers the blog of the active document tab and falls back to
 					// the selected blog, also when no tab is open.
-					System.Windows.Forms.Control ctl = DocList.SelectedTab != null ? DocList.SelectedTab.Control : null;
+					System.Windows.Forms.Control ctl = this.SelectedTabControl;
 					if (ctl != null && ctl.GetType() == typeof(Galvirel.Applications.PowerBlog.Controls.BlogBrowser))
 					{
 						Galvirel.Applications.PowerBlog.Controls.BlogBrowser bb = ((Galvirel.Applications.PowerBlog.Controls.BlogBrowser)ctl);
@@ -105,7 +105,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					}
 					break;
 				case "Refresh":
-					System.Windows.Forms.Control ctl2 = DocList.SelectedTab != null ? DocList.SelectedTab.Control : null;
+					System.Windows.Forms.Control ctl2 = this.SelectedTabControl;
 					if (ctl2 == null)
 					{
 						break;
