@@ -212,8 +212,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 				int selection = PlopList.SelectedIndex;
 				if(selection == -1) {return null;}
 				
-				Plop plop = Blog.Plops[selection];
-				return plop;
+				return Blog.Plops[selection];
 			}
 			set {
 				for(int i=0;i<Blog.Plops.Count;i++) {
@@ -622,9 +621,9 @@ namespace Galvirel.Applications.PowerBlog.Controls
 				if(txt.Length >= 200) {
 					txt = txt.Substring(0,197) + "...";
 				}
-				ArticleList.PB_SetArticleBdyColumn(row,GetArticleListRealColIndex("COL_BODY"),txt,true,ArticleList.Font.Name,false,true,(int)System.Drawing.ColorTranslator.ToWin32(Color.Blue));
+				ArticleList.PB_SetArticleBdyColumn(row,GetArticleListRealColIndex("COL_BODY"),txt,true,ArticleList.Font.Name,false,true,System.Drawing.ColorTranslator.ToWin32(Color.Blue));
 			} else {
-				ArticleList.PB_SetArticleBdyColumn(row,GetArticleListRealColIndex("COL_BODY"),"",false,ArticleList.Font.Name,false,true,(int)System.Drawing.ColorTranslator.ToWin32(Color.Blue));
+				ArticleList.PB_SetArticleBdyColumn(row,GetArticleListRealColIndex("COL_BODY"),"",false,ArticleList.Font.Name,false,true,System.Drawing.ColorTranslator.ToWin32(Color.Blue));
 			}
 			if(art == CurrentArticle) {
 				RefreshPreview();
@@ -1046,8 +1045,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
                     App.EditorWindows.Add(newEditor);
                     newEditor.Show();
                 } else {
-                    ((ArticleEditor)App.EditorWindows[newEditor.Id]).Show();
-                    ((ArticleEditor)App.EditorWindows[newEditor.Id]).Focus();
+                    App.EditorWindows[newEditor.Id].Show();
+                    App.EditorWindows[newEditor.Id].Focus();
                 }
             }
 		}
@@ -1210,8 +1209,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
 		public bool CanSelectNextArticle {
 			get {
 				if(SelectedArticle != null) {
-					int RowCount = GetArticleRow(SelectedArticle);
-					return RowCount < ArticleList.Rows;
+					int row = GetArticleRow(SelectedArticle);
+					return row < ArticleList.Rows;
 				} else {
 					return false;
 				}
@@ -1220,8 +1219,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
 		public bool CanSelectPreviousArticle {
 			get {
 				if(SelectedArticle != null) {
-					int RowCount = GetArticleRow(SelectedArticle);
-					return RowCount > 1;
+					int row = GetArticleRow(SelectedArticle);
+					return row > 1;
 				} else {
 					return false;
 				}
@@ -1392,8 +1391,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 				// Only config forms that are UserControls can be placed in the panel. Any other
 				// form shows the "not available" message.
 				if(ctrl.GetType().IsSubclassOf(typeof(UserControl))) {
-					UserControl uCtrl = (UserControl)ctrl;
-					ShowPlopConfig(plop,uCtrl);
+					ShowPlopConfig(plop,(UserControl)ctrl);
 				} else {
 					ShowNoPlopConfig();
 				}
@@ -1405,10 +1403,8 @@ namespace Galvirel.Applications.PowerBlog.Controls
 		private void ShowPlopConfig(Plop plop, UserControl ctrl) {
 			if(ctrl == null) {ShowNoPlopConfig(); return;}
 			PlopConfigPanel.Controls.Clear();
-			System.Windows.Forms.Control cnt;
 			// The panel has already been cleared above, so this loop body does not run.
 			for(int i=0;i<PlopConfigPanel.Controls.Count;i++) {
-				cnt = PlopConfigPanel.Controls[PlopConfigPanel.Controls.Count-i-1];
 				PlopConfigPanel.Controls.RemoveAt(PlopConfigPanel.Controls.Count-i-1);
 			}
 			PlopConfigPanel.Controls.Add(ctrl);

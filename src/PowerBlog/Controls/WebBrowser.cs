@@ -46,8 +46,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 			// NavigateComplete event is still raised for it.
 			if((string)e.uRL!="about:blank")
 			{
-				string urlPath=(string)e.uRL;
-				txtNavigation.Text=urlPath;
+				txtNavigation.Text=(string)e.uRL;
 				bool alreadyExists=false;
 				for(int i=0;i<txtNavigation.Items.Count;i++)
 				{
@@ -327,7 +326,7 @@ namespace Galvirel.Applications.PowerBlog.Controls
 		{
 			if(this.StatusTextChanged!=null)
 			{
-				StatusTextChanged(this,new Galvirel.Applications.DescribedEventArgs((string)e.text));
+				StatusTextChanged(this,new Galvirel.Applications.DescribedEventArgs(e.text));
 			}
 		}
 
