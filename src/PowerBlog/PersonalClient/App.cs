@@ -95,9 +95,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			Globals.AppUserPath = UserDir;
 			App.StartupArgs = args;
 
-			App t = new App();
-			string x = t.GetType().FullName;
-			t = null;
+			App app = new App();
+			app = null;
 
 			// The splash must be shown before MainForm is built so that load progress can be
 			// reported to it.
@@ -133,8 +132,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			{
 				// Exceptions escaping the message loop are wrapped as terminating. This makes the
 				// handler offer to send a report, just as it does for domain-level crashes.
-				UnhandledExceptionEventArgs ex = new UnhandledExceptionEventArgs(e, true);
-				AppUnhandledException(fMainForm, ex);
+				AppUnhandledException(fMainForm, new UnhandledExceptionEventArgs(e, true));
 			}
 
 			fMainForm = null;
@@ -397,20 +395,20 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			if (! File.Exists(sSoundFile))
 			{
 				// The Windows directory, e.g. C:\Windows\ ("" where there is none).
-				string host = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
-				if (host != "" && host.Substring(host.Length - 1, 1) != @"\") { host = host + @"\"; }
+				string winDir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+				if (winDir != "" && winDir.Substring(winDir.Length - 1, 1) != @"\") { winDir = winDir + @"\"; }
 
 				if (File.Exists(Application.StartupPath + @"\" + sSoundFile)) 
 				{
 					sSoundFile = Application.StartupPath + @"\" + sSoundFile;
 				}
-				else if (File.Exists(host + @"media\" + sSoundFile)) 
+				else if (File.Exists(winDir + @"media\" + sSoundFile)) 
 				{
-					sSoundFile = host + @"media\" + sSoundFile;
+					sSoundFile = winDir + @"media\" + sSoundFile;
 				}
-				else if (File.Exists(host + @"media\" + sSoundFile + ".wav")) 
+				else if (File.Exists(winDir + @"media\" + sSoundFile + ".wav")) 
 				{
-					sSoundFile = host + @"media\" + sSoundFile + ".wav";
+					sSoundFile = winDir + @"media\" + sSoundFile + ".wav";
 				}
 				else if (! bIgnoreErrors)
 				{
