@@ -475,8 +475,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		// also fixes any other recent-blog problems
 		public bool CheckBlogPlopsNode(TreeNode blogNode)
 		{
-			ArrayList expansionPending = new ArrayList();
-
 			// first get the blog object
 			Blog b = this.BlogFromNode(blogNode);
 
@@ -519,7 +517,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					TreeNode node = this.CreatePlopNode(plop);
 
 					plopsNode.Nodes.Insert(i, node);
-					expansionPending.Add(node);
 				}
 
 				// ensure it's the right node (blog)
@@ -552,10 +549,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			while (plopsNode.Nodes.Count > b.Plops.Count)
 			{
 				plopsNode.Nodes.RemoveAt(plopsNode.Nodes.Count - 1);
-			}
-
-			for (int i = 0; i < expansionPending.Count; i++)
-			{
 			}
 
 			return true;
@@ -707,7 +700,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		{
 			// Image indices 61/62 and the ones below index into this control's ImageList. Plop
 			// icons are appended to the same list at run time.
-			TreeNode n = new TreeNode(blog.Name, 61, 62);
+			TreeNode n = new TreeNode(blog.Name, MainForm.ICON_BLOG_CLOSED, MainForm.ICON_BLOG_OPEN);
 			n.Tag = blog.Id + "__BLOG";
 
 			// May add " [file name]" to the text when the source file exists on disk.
@@ -804,7 +797,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 		private TreeNode CreatePlopNode(Plop plop)
 		{
-			int ImageIndex = -1;
+			int imageIndex = -1;
 			// One icon per plop type. The first plop of a type appends its Icon16 to the ImageList
 			// and caches the index. Later plops of that type reuse the cached index. ImageList
 			// must be set before any plop node is made.
@@ -813,15 +806,15 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				lock (base.ImageList)
 				{
 					this.ImageList.Images.Add(plop.Icon16);
-					ImageIndex = this.ImageList.Images.Count - 1;
+					imageIndex = this.ImageList.Images.Count - 1;
 				}
-				this.TypedIcons16.Add(plop.GetType(), ImageIndex);
+				this.TypedIcons16.Add(plop.GetType(), imageIndex);
 			}
 			else
 			{
-				ImageIndex = (int)this.TypedIcons16[plop.GetType()];
+				imageIndex = (int)this.TypedIcons16[plop.GetType()];
 			}
-			TreeNode n = new TreeNode(plop.Name, ImageIndex, ImageIndex);
+			TreeNode n = new TreeNode(plop.Name, imageIndex, imageIndex);
 			n.Tag = plop.Id + "__PLOP";
 			// Scripts come before templates here. The sync methods look these nodes up by tag, so
 			// the order is not relied on.
@@ -838,8 +831,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 			for (int i=0; i < plop.Scripts.Count; i++)
 			{
-				PlopScript temp = plop.Scripts[i];
-				TreeNode cn = this.CreateScriptNode(temp); 
+				PlopScript scr = plop.Scripts[i];
+				TreeNode cn = this.CreateScriptNode(scr); 
 				
 				n.Nodes.Add(cn);
 			}
@@ -1019,14 +1012,14 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				if (this.IsPlopTemplateNode(tmplNode))
 				{
 					// get the plop
-					Plop tabp = this.PlopFromNode(tmplNode);
+					Plop plop = this.PlopFromNode(tmplNode);
 
 					// collection..sh
 					string tempId = tmplNode.Tag.ToString();
 					// "__TEMPLATE" is 10 chars, so "t1__TEMPLATE" gives "t1".
 					tempId = tempId.Substring(0, tempId.Length - 10);
 
-					return tabp.Templates[tempId];
+					return plop.Templates[tempId];
 				}
 			}
 			catch 
@@ -1076,14 +1069,14 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				if (this.IsPlopScriptNode(scrNode))
 				{
 					// get the plop
-					Plop tabp = this.PlopFromNode(scrNode);
+					Plop plop = this.PlopFromNode(scrNode);
 
 					// collection..sh
 					string scrId = scrNode.Tag.ToString();
 					// "__SCRIPT" is 8 chars, so "s1__SCRIPT" gives "s1".
 					scrId = scrId.Substring(0, scrId.Length - 8);
 
-					return tabp.Scripts[scrId];
+					return plop.Scripts[scrId];
 				}
 			}
 			catch 
