@@ -270,7 +270,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// date has changed, to avoid needless repaints.
 			if (sTime != DateTimePanel.Text) DateTimePanel.Text = sTime;
 
-			IconConverter ico = new IconConverter();
 			string strStatus = CurrentStatus.ToString();
 			// Puts a space before each upper-case letter after the first, so an enum name like
 			// SavingBlog shows as "Saving Blog". The index is bumped past the inserted space so
@@ -727,8 +726,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			Blog blog = SelectedBlog;
 			if (blog != null && blog.DefaultPlop != null)
 			{
-				Plop plop = blog.DefaultPlop;
-				ImportRemoteTemplates(plop);
+				ImportRemoteTemplates(blog.DefaultPlop);
 			}
 		}
 
