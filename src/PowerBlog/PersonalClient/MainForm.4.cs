@@ -43,7 +43,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// The bar is drawn 5 pixels right of the first panel, 6 pixels from the top and 12
 			// pixels high. Its width is the raw progress value in pixels, so 100 gives a 100-pixel
 			// bar.
-			g.FillRectangle(this.ProgressPen.Brush, this.sbStatusBar.Panels[0].Width + 5, 6, (int)this.progress, 12);
+			g.FillRectangle(this.ProgressPen.Brush, this.sbStatusBar.Panels[0].Width + 5, 6, this.progress, 12);
 		}
 
 		#endregion
@@ -305,7 +305,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			BlogObjects.Publishing.Plop plop = this.BlogTree.PlopFromNode(this.BlogTree.SelectedNode);
 			if (plop != null)
 			{
-				TemplateEditor te = this.ShowTemplateEditor(plop);
+				this.ShowTemplateEditor(plop);
 			}
 		}
 
@@ -867,7 +867,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 			// trigger bg syncs to be safe...
 
-			string mod;
+			string message;
 			// Background syncs are started without waiting for them, one for each plop flagged
 			// SynchronizeOnLoad, across normal, RSS and NNTP blogs.
 			for (int i=0; i<LoadedBlogs.Count; i++)
@@ -876,8 +876,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				{
 					if (this.LoadedBlogs[i].Plops[j].SynchronizeOnLoad)
 					{
-						mod = "Synchronizing " + this.LoadedBlogs[i].Name + " : " + this.LoadedBlogs[i].Plops[j].Name + " in the background.";
-						this.Log(mod);
+						message = "Synchronizing " + this.LoadedBlogs[i].Name + " : " + this.LoadedBlogs[i].Plops[j].Name + " in the background.";
+						this.Log(message);
 
 						this.LoadedBlogs[i].Plops[j].SynchronizeStopped += new BlogObjects.Publishing.Plop.PlopEventHandler(Plop_SynchronizeStopped);
 						this.LoadedBlogs[i].Plops[j].Async_Synchronize();
@@ -891,8 +891,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				{
 					if (this.RssBlogs[i].Plops[j].SynchronizeOnLoad)
 					{
-						mod = "Synchronizing " + this.RssBlogs[i].Name + " : " + this.RssBlogs[i].Plops[j].Name + " in the background.";
-						this.Log(mod);
+						message = "Synchronizing " + this.RssBlogs[i].Name + " : " + this.RssBlogs[i].Plops[j].Name + " in the background.";
+						this.Log(message);
 
 						this.RssBlogs[i].Plops[j].SynchronizeStopped += new BlogObjects.Publishing.Plop.PlopEventHandler(Plop_SynchronizeStopped);
 						this.RssBlogs[i].Plops[j].Async_Synchronize();
@@ -906,8 +906,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				{
 					if (this.NntpBlogs[i].Plops[j].SynchronizeOnLoad)
 					{
-						mod = "Synchronizing " + this.NntpBlogs[i].Name + " : " + this.NntpBlogs[i].Plops[j].Name + " in the background.";
-						this.Log(mod);
+						message = "Synchronizing " + this.NntpBlogs[i].Name + " : " + this.NntpBlogs[i].Plops[j].Name + " in the background.";
+						this.Log(message);
 
 						this.NntpBlogs[i].Plops[j].SynchronizeStopped += new BlogObjects.Publishing.Plop.PlopEventHandler(Plop_SynchronizeStopped);
 						this.NntpBlogs[i].Plops[j].Async_Synchronize();

@@ -378,16 +378,14 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 		///<summary>Selects the next visible article in the list of the currently selected blog.</summary>
 		public void NavDown() {
 			if (SelectedBlogBrowser != null) {
-				var oBlogBrowser = SelectedBlogBrowser;
-				oBlogBrowser.SelectNextArticle();
+				SelectedBlogBrowser.SelectNextArticle();
 			}
 		}
 
 		///<summary>Selects the previous visible article in the list of the currently selected blog.</summary>
 		public void NavUp() {
 			if (SelectedBlogBrowser != null) {
-				var oBlogBrowser = SelectedBlogBrowser;
-				oBlogBrowser.SelectPreviousArticle();
+				SelectedBlogBrowser.SelectPreviousArticle();
 			}
 		}
 
@@ -575,8 +573,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 			if (dlg.ShowDialog(this) == DialogResult.Cancel) return false;
 			if (dlg.Url.Trim() == "http://" || dlg.Url.Trim() == "") return false;
 
-			string SiteUrl = dlg.Url;
-			return AddWebSite(SiteUrl);
+			return AddWebSite(dlg.Url);
 		}
 
 		public bool ShowAddRssDialog() {
