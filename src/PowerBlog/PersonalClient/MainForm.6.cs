@@ -46,7 +46,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 						break;
 						case 1:
 
-							Blog oTempBlog = new Blog();
 							XmlDocument oXmlDoc = new XmlDocument();
 							// With no resolver set, the loader does not fetch external DTDs or
 							// entities referenced by the file. The same setting is used for every
@@ -136,8 +135,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 			if (oDialog.ShowDialog(this) == DialogResult.Cancel ) {
 				return false;
 			}
-			XmlDocument oXmlDoc = oRssDoc.XmlDocument;
-			oXmlDoc.Save( oDialog.FileName );
+			oRssDoc.XmlDocument.Save( oDialog.FileName );
 			MessageBox.Show( this, "Blog export to RSS 2.0 document successful.", "Export Complete", MessageBoxButtons.OK, MessageBoxIcon.Information );
 			return true;
 		}
@@ -185,8 +183,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 				}
 				Blog oNewBlog = new Blog();
 
-				bool lTooSoon = false;
-				while ( !lTooSoon ) {
+				bool lNameFound = false;
+				while ( !lNameFound ) {
 					bool lIsTaken = false;
 					// The counter advances on every try and is never reset. If "Untitled Blog 1"
 					// is already loaded and the counter is 0, the first try yields 1, which is
@@ -199,7 +197,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 						}
 					}
 					if ( !lIsTaken ) {
-						lTooSoon = true;
+						lNameFound = true;
 					}
 				}
 
@@ -257,8 +255,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 						this.RevertStatus( StatusType.OpeningBlog );
 						return true;
 					} catch ( Exception e ) {
-						string s = e.Message;
-						MessageBox.Show( this, s + "\r\n\r\n" + oOpen.FileName, "Error while opening file", MessageBoxButtons.OK, MessageBoxIcon.Error );
+						MessageBox.Show( this, e.Message + "\r\n\r\n" + oOpen.FileName, "Error while opening file", MessageBoxButtons.OK, MessageBoxIcon.Error );
 						this.RevertStatus( StatusType.OpeningBlog );
 						return false;
 					}
@@ -379,22 +376,19 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 			} else if ( BlogTree.IsTemplatesNode(node) && BlogTree.IsPlopNode(node.Parent) ) {
 				Plop oPlop = BlogTree.PlopFromNode(node);
 				if ( oPlop != null ) {
-					TemplateEditor oEditor = ShowTemplateEditor( oPlop );
-					return oEditor;
+					return ShowTemplateEditor( oPlop );
 				}
 			} else if ( BlogTree.IsPlopNode(node) ) {
 				Plop oPlop = BlogTree.PlopFromNode(node);
 				if ( oPlop != null ) {
-					TemplateEditor oEditor = ShowTemplateEditor( oPlop );
-					return oEditor;
+					return ShowTemplateEditor( oPlop );
 				}
 			} else if ( BlogTree.IsBlogNode(node) ) {
 				// A blog node falls back to the blog's default plop. If there is none, null is
 				// returned.
 				Plop oPlop = BlogTree.BlogFromNode(node).DefaultPlop;
 				if ( oPlop != null ) {
-					TemplateEditor oEditor = ShowTemplateEditor( oPlop );
-					return oEditor;
+					return ShowTemplateEditor( oPlop );
 				}
 			}
 			return null; 
@@ -437,20 +431,17 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 			} else if ( BlogTree.IsScriptsNode(node) && BlogTree.IsPlopNode(node.Parent) ) {
 				Plop oPlop = BlogTree.PlopFromNode(node);
 				if ( oPlop != null ) {
-					ScriptEditor oEditor = ShowScriptEditor( oPlop );
-					return oEditor;
+					return ShowScriptEditor( oPlop );
 				}
 			} else if ( BlogTree.IsPlopNode(node) ) {
 				Plop oPlop = BlogTree.PlopFromNode(node);
 				if ( oPlop != null ) {
-					ScriptEditor oEditor = ShowScriptEditor( oPlop );
-					return oEditor;
+					return ShowScriptEditor( oPlop );
 				}
 			} else if ( BlogTree.IsBlogNode(node) ) {
 				Plop oPlop = BlogTree.BlogFromNode(node).DefaultPlop;
 				if ( oPlop != null ) {
-					ScriptEditor oEditor = ShowScriptEditor( oPlop );
-					return oEditor;
+					return ShowScriptEditor( oPlop );
 				}
 			}
 			return null; 
@@ -508,8 +499,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 			string[] sDefaultRssSubscriptions = UserConfig.DefaultRssSubscriptions;
 			foreach ( string sRssSubscription in sDefaultRssSubscriptions ) {
 				try {
-					Blog oRSSBlog = new Blog( sRssSubscription );
-					this.OpenRssBlog( oRSSBlog, false, false );
+					this.OpenRssBlog( new Blog( sRssSubscription ), false, false );
 				} catch ( Exception e ) {
 					this.Log(  e.Message + " : " + sRssSubscription,  BlogObjects.Util.LogLevel.Error, BlogObjects.Util.LogEventSeverity.High );
 				}
@@ -518,8 +508,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 			string[] sDefaultNewsgroupSubscriptions = UserConfig.DefaultNewsgroupSubscriptions;
 			foreach ( string sNewsgroupSubscription in sDefaultNewsgroupSubscriptions ) {
 				try {
-					Blog oNNTPBlog = new Blog( sNewsgroupSubscription );
-					this.OpenNntpBlog( oNNTPBlog, false, false );
+					this.OpenNntpBlog( new Blog( sNewsgroupSubscription ), false, false );
 				} catch ( Exception e ) {
 					this.Log(  e.Message + " : " + sNewsgroupSubscription,  BlogObjects.Util.LogLevel.Error, BlogObjects.Util.LogEventSeverity.High );
 				}
@@ -702,8 +691,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 		}
 
 		public Blog OpenBlog( string blogFile ) {
-			Blog oBlog = this.LoadBlog( blogFile );
-			return this.OpenBlog( oBlog );
+			return this.OpenBlog( this.LoadBlog( blogFile ) );
 		}
 
 		public Blog OpenBlog( Blog blog ) {

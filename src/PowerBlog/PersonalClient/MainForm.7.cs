@@ -42,8 +42,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 							{
 								for (int j=0; j<LoadedBlogs.Count; j++)
 								{
-									Blog b = LoadedBlogs[j];
-									if (b.Id == blog.Id)
+									if (LoadedBlogs[j].Id == blog.Id)
 									{
 										found = true;
 									}
@@ -64,8 +63,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			{
 				for (int i=0; i<LoadedBlogs.Count; i++)
 				{
-					Blog b = LoadedBlogs[i];
-					if (b.Id == blog.Id)
+					if (LoadedBlogs[i].Id == blog.Id)
 					{
 						found = true;
 					}
@@ -87,7 +85,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				browser.StatusTextChange += new TempStatusTextEventHandler(BlogBrowser_StatusTextChange);
 				browser.RequestArticleListContextMenu += new AxPBGrid6.__PBGrid_MouseUpEventHandler(BlogBrowser_RequestArticleListContextMenu);
 				browser.BlogNameChanged += new BasicBlogEventHandler(BlogBrowser_BlogNameChanged);
-				TabPage tpg = new TabPage(blog.Name, browser, (Icon)ImageToIcon(new Bitmap(Images16.Images[IMG_BLOG])));
+				TabPage tpg = new TabPage(blog.Name, browser, ImageToIcon(new Bitmap(Images16.Images[IMG_BLOG])));
 				
 				DocList.TabPages.Add(tpg);
 				// This must run after the add so that a first tab makes the tab strip visible.
@@ -102,8 +100,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		public Galvirel.Applications.PowerBlog.BlogObjects.Blog OpenRssBlog(string url, bool showConfig, bool display)
 		{
 			RssListTab.Selected = true;
-			string data = Galvirel.Applications.PowerBlog.BlogObjects.Util.StringFromURL(url);
-			RssDocument rss = new RssDocument(data);
+			RssDocument rss = new RssDocument(Galvirel.Applications.PowerBlog.BlogObjects.Util.StringFromURL(url));
 			// A feed with no Source of its own is tagged with the URL it was fetched from, so the
 			// blog built from it keeps a way back to the feed.
 			if (rss.Channel.Source == "")
@@ -209,8 +206,8 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					{
 						// Existing subscriptions are matched by that same stripped path, so two
 						// servers carrying the same group count as the same newsgroup.
-						string sUrl = new Uri(System.Text.RegularExpressions.Regex.Replace(NntpBlogs[i].Plops[j].Url, "^news:", "nntp:")).AbsolutePath.Replace("/", "");
-						if (sUrl == blog.Name)
+						string sNewsgroup = new Uri(System.Text.RegularExpressions.Regex.Replace(NntpBlogs[i].Plops[j].Url, "^news:", "nntp:")).AbsolutePath.Replace("/", "");
+						if (sNewsgroup == blog.Name)
 						{
 							blogIndex = i;
 							break;
@@ -463,7 +460,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			wb.StatusTextChanged += new DescribedEventHandler(Browser_StatusTextChanged);
 			wb.Navigate(Url);
 			wb.WindowId = windowId;
-			TabPage tpg = new TabPage(Url, wb, (Icon)ImageToIcon(new Bitmap(this.Images16.Images[IMG_WEB])));
+			TabPage tpg = new TabPage(Url, wb, ImageToIcon(new Bitmap(this.Images16.Images[IMG_WEB])));
 			// The tab is stored on the browser so Browser_TitleChanged can retitle it.
 			wb.Container = tpg;
 			DocList.TabPages.Add(tpg);
@@ -573,8 +570,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 		public Icon ImageToIcon(Bitmap img)
 		{
-			IntPtr iptr = img.GetHicon();
-			return Icon.FromHandle(iptr);
+			return Icon.FromHandle(img.GetHicon());
 		}
 
 		#region new sub : SelectedArticle/Plop/Template/Script()
@@ -861,8 +857,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			}
 			catch (Exception ex)
 			{
-				string errMsg = ex.Message;
-				MessageBox.Show(this, errMsg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show(this, ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -870,8 +865,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		{
 			if (this.SelectedBlogBrowser != null)
 			{
-				BlogBrowser bb = this.SelectedBlogBrowser;
-				return bb.CreateArticle();
+				return this.SelectedBlogBrowser.CreateArticle();
 			}
 			else
 			{
