@@ -57,10 +57,10 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						BlogTree.SelectedNode = NodeUnder;
 					}
 					PopupMenu Menu = new PopupMenu();
-					MenuCommand BlogMenu = MenuCmdByName(new string[]{"Plop"});
-					for(int i=0;i<BlogMenu.MenuCommands.Count;i++)
+					MenuCommand PlopMenu = MenuCmdByName(new string[]{"Plop"});
+					for(int i=0;i<PlopMenu.MenuCommands.Count;i++)
 					{
-						Menu.MenuCommands.Add(BlogMenu.MenuCommands[i]);
+						Menu.MenuCommands.Add(PlopMenu.MenuCommands[i]);
 					}
 					System.Drawing.Point Location = ((Control)sender).PointToScreen(new System.Drawing.Point(0, 0));
 					Menu.TrackPopup(new System.Drawing.Point(Location.X+e.X,Location.Y+e.Y));
@@ -72,10 +72,10 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						BlogTree.SelectedNode = NodeUnder;
 					}
 					PopupMenu Menu = new PopupMenu();
-					MenuCommand BlogMenu = MenuCmdByName(new string[]{"Plop","Scripts"});
-					for(int i=0;i<BlogMenu.MenuCommands.Count;i++)
+					MenuCommand ScriptsMenu = MenuCmdByName(new string[]{"Plop","Scripts"});
+					for(int i=0;i<ScriptsMenu.MenuCommands.Count;i++)
 					{
-						Menu.MenuCommands.Add(BlogMenu.MenuCommands[i]);
+						Menu.MenuCommands.Add(ScriptsMenu.MenuCommands[i]);
 					}
 					System.Drawing.Point Location = ((Control)sender).PointToScreen(new System.Drawing.Point(0, 0));
 					Menu.TrackPopup(new System.Drawing.Point(Location.X+e.X,Location.Y+e.Y));
@@ -87,10 +87,10 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 						BlogTree.SelectedNode = NodeUnder;
 					}
 					PopupMenu Menu = new PopupMenu();
-					MenuCommand BlogMenu = MenuCmdByName(new string[]{"Plop","Templates"});
-					for(int i=0;i<BlogMenu.MenuCommands.Count;i++)
+					MenuCommand TemplatesMenu = MenuCmdByName(new string[]{"Plop","Templates"});
+					for(int i=0;i<TemplatesMenu.MenuCommands.Count;i++)
 					{
-						Menu.MenuCommands.Add(BlogMenu.MenuCommands[i]);
+						Menu.MenuCommands.Add(TemplatesMenu.MenuCommands[i]);
 					}
 					System.Drawing.Point Location = ((Control)sender).PointToScreen(new System.Drawing.Point(0, 0));
 					Menu.TrackPopup(new System.Drawing.Point(Location.X+e.X,Location.Y+e.Y));

@@ -215,7 +215,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			if (e.Button == System.Windows.Forms.MouseButtons.Right)
 			{
 				// handle right-clicks
-				(LogContextMenu as System.Windows.Forms.Menu).MenuItems[0].Enabled = txtLog.SelectionLength > 0;
+				LogContextMenu.MenuItems[0].Enabled = txtLog.SelectionLength > 0;
 			}
 		}
 		/// <summary>
@@ -469,8 +469,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			ArrayList newWebNodes = new ArrayList();
 			for(int i=0;i<this.WebSites.Count;i++)
 			{
-				string url = this.WebSites[i];
-
 				// Only sites at an index past the current node count get nodes, so existing nodes
 				// are never rebuilt or renamed. An edited or reordered site list is not reflected.
 				if (this.WebTree.Nodes.Count <= i)

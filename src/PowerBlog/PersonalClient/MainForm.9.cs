@@ -241,12 +241,12 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		{
 			// The function name is appended only when present, so a message with no function name
 			// gets no empty "()" suffix.
-			string profix = e.Message;
+			string message = e.Message;
 			if( e.Function != "" )
 			{
-				profix += ": (" + e.Function + ") ";
+				message += ": (" + e.Function + ") ";
 			}
-			Log(profix, e.LogLevel, e.LogEventSeverity);
+			Log(message, e.LogLevel, e.LogEventSeverity);
 		}
 
 		private void Blog_PublishStarted(object sender, EventArgs e)
@@ -267,8 +267,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void Blog_ArticlePublishProgress(object sender, StatusUpdateEventArgs e)
 		{
 			CurrentStatus = StatusType.PublishingBlog;
-			// The cast to short assumes the percentage stays within 0 to 100.
-			Progress = (short) e.Progress;
+			Progress = e.Progress;
 			// TempStatusText is used rather than StatusText, so the text is shown for now without
 			// becoming the status that RevertStatus restores.
 			TempStatusText = e.Status;
@@ -350,7 +349,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// otherwise reset the bar to empty.
 			if( e.Progress > 0 )
 			{
-				Progress = (short) e.Progress;
+				Progress = e.Progress;
 			}
 		}
 
@@ -408,7 +407,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		private void Article_PublishProgress(object sender, StatusUpdateEventArgs e)
 		{
 			CurrentStatus = StatusType.PublishingArticle;
-			Progress = (short) e.Progress;
+			Progress = e.Progress;
 			TempStatusText = e.Status;
 			Log("Article \"" + ((Article) sender).Title +  "\" (" + ((Article) sender).Id + ") publish progress: " + e.Progress + "% - " + e.Status, LogLevel.Verbose, LogEventSeverity.Info);
 		}
@@ -467,7 +466,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			// Zero progress is skipped so that text-only updates leave the bar where it is.
 			if( e.Progress > 0 )
 			{
-				Progress = (short) e.Progress;
+				Progress = e.Progress;
 			}
 		}
 
