@@ -95,9 +95,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 			Globals.AppUserPath = UserDir;
 			App.StartupArgs = args;
 
-			App app = new App();
-			app = null;
-
 			// The splash must be shown before MainForm is built so that load progress can be
 			// reported to it.
 			fSplash = new SplashScreen();
