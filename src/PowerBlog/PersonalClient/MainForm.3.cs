@@ -442,7 +442,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 		}
 		public void MainMenuFileExportRSS_20_Document_Click(object sender, EventArgs e)
 		{
-			ShowImportRSSDialog();
+			ShowExportRSSDialog();
 		}
 
 		public void MainMenuFileClose_Click(object sender, EventArgs e)

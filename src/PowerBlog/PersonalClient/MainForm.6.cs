@@ -120,7 +120,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 
 		#endregion
 		#region Export methods.
-		public bool ShowImportRSSDialog() {
+		public bool ShowExportRSSDialog() {
 			if ( SelectedBlog == null ) {
 				return false;
 			}
@@ -352,7 +352,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient {
 				return theEditor;
 			}
 			TemplateEditor editor = new TemplateEditor();
-			editor.Closed += new EventHandler(this.TemplateEditor);
+			editor.Closed += new EventHandler(this.TemplateEditor_Closed);
 			editor.Saved += new EventHandler(this.TemplateEditor_Saved);
 			editor.OwnerPlop = plop;
 			this.OpenedTemplateEditors.Add( plop.Id, editor );

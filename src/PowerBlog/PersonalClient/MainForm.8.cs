@@ -748,7 +748,7 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 				e.Node.ImageIndex = ICON_BLOG_CLOSED;
 		}
 
-		private void TemplateEditor(object sender, System.EventArgs e)
+		private void TemplateEditor_Closed(object sender, System.EventArgs e)
 		{
 			try
 			{
