@@ -466,7 +466,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 
 		public void UpdateWebSiteTree()
 		{
-			ArrayList newWebNodes = new ArrayList();
 			for(int i=0;i<this.WebSites.Count;i++)
 			{
 				// Only sites at an index past the current node count get nodes, so existing nodes
@@ -476,7 +475,6 @@ namespace Galvirel.Applications.PowerBlog.PersonalClient
 					TreeNode node = this.CreateWebSiteNode(this.WebSites[i], this.WebSites.GetKey(i));
 
 					WebTree.Nodes.Add(node);
-					newWebNodes.Add(node);
 				}
 			}
 		}
